@@ -1,0 +1,5 @@
+namespace RaldeNor.Model.Messages.Client
+{
+    public class HeartbeatMessage : ClientMessageBase
+    { }
+}

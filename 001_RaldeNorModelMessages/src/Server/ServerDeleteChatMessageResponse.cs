@@ -1,0 +1,6 @@
+namespace RaldeNor.Model.Messages.Server {
+    /// <summary>
+    /// Only the base response fields.
+    /// </summary>
+    public class ServerDeleteChatMessageResponse : ServerResponseMessageBase { }
+}

@@ -1,0 +1,7 @@
+using Fusion;
+using UnityEngine;
+
+public class AnimationSyncer : NetworkBehaviour
+{
+    public Animator animator;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class ResetEmote : StateMachineBehaviour
+{
+    public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+    {
+        animator.SetInteger("Emote", 0);
+    }
+}
