@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using RaldeNor.Extensions;
 using RaldeNor.Model.Enums;
-using RaldeNor.Model.Messages.Chat;
 using RaldeNor.Model.CustomTypes;
 using Version = RaldeNor.Model.CustomTypes.Version;
 

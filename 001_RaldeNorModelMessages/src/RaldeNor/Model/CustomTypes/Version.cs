@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 
 namespace RaldeNor.Model.CustomTypes 
 {
@@ -87,11 +86,7 @@ namespace RaldeNor.Model.CustomTypes
             return false;
         }
 
-        /// <summary>
-        /// Declared through SpecialName so that C# treats it as the &gt;= operator.
-        /// </summary>
-        [SpecialName]
-        public static bool op_GreaterThanOrEqual( Version self, Version other )
+        public static bool operator >=( Version self, Version other )
         {
             if (self.Major > other.Major) return true;
             if (self.Major == other.Major && self.Minor > other.Minor) return true;
@@ -104,12 +99,15 @@ namespace RaldeNor.Model.CustomTypes
         /// Lets a version be compared against a string; a malformed string throws the same
         /// ArgumentException as the string constructor.
         /// </summary>
-        [SpecialName]
-        public static bool op_GreaterThanOrEqual( Version self, string otherStr )
+        public static bool operator >=( Version self, string otherStr )
         {
             var other = new Version(otherStr);
-            return op_GreaterThanOrEqual(self, other);
+            return self >= other;
         }
+
+        public static bool operator <=( Version self, Version other ) => !(self > other);
+
+        public static bool operator <=( Version self, string otherStr ) => self <= new Version(otherStr);
 
         /// <summary>
         /// Only Major and Minor appear in the suffix, so 1.2.7 yields "_1_2" and builds within one
