@@ -2,7 +2,6 @@ using Fusion;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.Events;
 using UnityEngine.Localization;
 using System.Linq;
 using System;

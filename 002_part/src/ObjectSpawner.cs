@@ -189,7 +189,7 @@ public class ObjectSpawner : NetworkBehaviour
 
         if (CommonVars.carSeatISleptIn == 0)
         {
-            CommonVars.ourPlayer.TurnOnTheEngine(CommonVars.ourCar.GetComponentInChildren<Item>(), true);
+            CommonVars.ourPlayer.TurnOnTheEngine(CommonVars.ourCar.GetComponentInChildren<Item>(), true, 0);
         }
     }
 

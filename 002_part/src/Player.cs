@@ -7,12 +7,9 @@ using UnityEngine.SceneManagement;
 using UnityEngine.Localization.Settings;
 using TMPro;
 using System.Linq;
-using Gateway.Telepathy.Common;
 using RTLTMPro;
-using Photon.Realtime;
 using NetPlayer = Fusion.PlayerRef;
 using System;
-using UnityEngine.Scripting;
 using UnityEngine.Rendering;
 
 public class Player : NetworkBehaviour, IPlayerLeft
@@ -72,6 +69,7 @@ public class Player : NetworkBehaviour, IPlayerLeft
         myBody = GetComponent<Rigidbody>();
     }
     public Transform myCamera;
+    public Flashlight myFlashlight;
     [Networked] public string inAVehicle { get; set; }
     [Networked] public string whoseVehicle { get; set; }
     [Networked] public int myPassengerNum { get; set; }

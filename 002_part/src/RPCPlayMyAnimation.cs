@@ -21,7 +21,7 @@ public class RPCPlayMyAnimation : NetworkBehaviour
     /// the call is received.
     /// </summary>
     [Rpc]
-    void RPCPlay(RpcInfo rpcInfo = default)
+    public void RPCPlay(RpcInfo rpcInfo = default)
     {
         if (playAudioToo)
         {

@@ -1,0 +1,7 @@
+public enum EntityType
+{
+    Smiler,
+    Hound,
+    Bacteria,
+    Partygoer
+}

@@ -1,0 +1,28 @@
+// Stand-in for Photon Realtime's app settings and authentication values as Fusion carries them (not available from a registry).
+using System;
+
+namespace Fusion.Photon.Realtime
+{
+    [Serializable]
+    public class FusionAppSettings
+    {
+        public string AppIdFusion;
+        public string AppVersion;
+        public string FixedRegion;
+    }
+
+    public class AuthenticationValues
+    {
+        public AuthenticationValues() { }
+        public AuthenticationValues(string userId) { UserId = userId; }
+
+        public string UserId { get; set; }
+        public string AuthGetParameters { get; set; }
+
+        public void AddAuthParameter(string key, string value)
+        {
+            var pair = Uri.EscapeDataString(key) + "=" + Uri.EscapeDataString(value ?? "");
+            AuthGetParameters = string.IsNullOrEmpty(AuthGetParameters) ? pair : AuthGetParameters + "&" + pair;
+        }
+    }
+}

@@ -1,0 +1,27 @@
+// Stand-in for Unity's legacy Animation component: records what was played (Unity engine, not available from a registry).
+using System;
+
+namespace UnityEngine
+{
+    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+
+    public class Animation : Behaviour
+    {
+        [NonSerialized] bool playing;
+        [NonSerialized] string lastPlayed;
+        [NonSerialized] int playCount;
+
+        public bool isPlaying => playing;
+
+        public bool Play() => Play(PlayMode.StopSameLayer);
+        public bool Play(PlayMode mode) => Play("");
+        public bool Play(string animation)
+        {
+            playing = true;
+            lastPlayed = animation;
+            playCount++;
+            return true;
+        }
+        public void Stop() => playing = false;
+    }
+}

@@ -1,0 +1,150 @@
+// Stand-in for UnityEngine.Vector3 (Unity engine, not available from a registry).
+using System;
+using System.Globalization;
+
+namespace UnityEngine;
+
+public struct Vector3 : IEquatable<Vector3>
+{
+    public float x;
+    public float y;
+    public float z;
+
+    public Vector3(float x, float y, float z)
+    {
+        this.x = x;
+        this.y = y;
+        this.z = z;
+    }
+
+    public Vector3(float x, float y)
+    {
+        this.x = x;
+        this.y = y;
+        z = 0f;
+    }
+
+    public static Vector3 zero => new Vector3(0f, 0f, 0f);
+    public static Vector3 one => new Vector3(1f, 1f, 1f);
+    public static Vector3 up => new Vector3(0f, 1f, 0f);
+    public static Vector3 down => new Vector3(0f, -1f, 0f);
+    public static Vector3 left => new Vector3(-1f, 0f, 0f);
+    public static Vector3 right => new Vector3(1f, 0f, 0f);
+    public static Vector3 forward => new Vector3(0f, 0f, 1f);
+    public static Vector3 back => new Vector3(0f, 0f, -1f);
+
+    public float this[int index]
+    {
+        get
+        {
+            switch (index)
+            {
+                case 0: return x;
+                case 1: return y;
+                case 2: return z;
+                default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+            }
+        }
+        set
+        {
+            switch (index)
+            {
+                case 0: x = value; break;
+                case 1: y = value; break;
+                case 2: z = value; break;
+                default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+            }
+        }
+    }
+
+    public float sqrMagnitude => x * x + y * y + z * z;
+    public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
+    public Vector3 normalized => Normalize(this);
+
+    public void Normalize() => this = Normalize(this);
+
+    public static Vector3 Normalize(Vector3 value)
+    {
+        float mag = value.magnitude;
+        return mag > 1e-5f ? value / mag : zero;
+    }
+
+    public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
+
+    public static Vector3 Cross(Vector3 a, Vector3 b) =>
+        new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
+
+    public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
+
+    public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
+
+    public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) =>
+        new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
+
+    public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
+    {
+        Vector3 diff = target - current;
+        float sqrDist = diff.sqrMagnitude;
+        if (sqrDist == 0f || (maxDistanceDelta >= 0f && sqrDist <= maxDistanceDelta * maxDistanceDelta))
+            return target;
+        return current + diff / MathF.Sqrt(sqrDist) * maxDistanceDelta;
+    }
+
+    public static float Angle(Vector3 from, Vector3 to)
+    {
+        float denominator = MathF.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
+        if (denominator < 1e-15f)
+            return 0f;
+        float cos = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
+        return MathF.Acos(cos) * Mathf.Rad2Deg;
+    }
+
+    public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis) =>
+        Angle(from, to) * Mathf.Sign(Dot(axis, Cross(from, to)));
+
+    public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal) =>
+        inDirection - 2f * Dot(inNormal, inDirection) * inNormal;
+
+    public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
+
+    public static Vector3 Project(Vector3 vector, Vector3 onNormal)
+    {
+        float sqrMag = Dot(onNormal, onNormal);
+        if (sqrMag < Mathf.Epsilon)
+            return zero;
+        return onNormal * (Dot(vector, onNormal) / sqrMag);
+    }
+
+    public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal) =>
+        vector - Project(vector, planeNormal);
+
+    public static Vector3 Min(Vector3 a, Vector3 b) =>
+        new Vector3(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y), MathF.Min(a.z, b.z));
+
+    public static Vector3 Max(Vector3 a, Vector3 b) =>
+        new Vector3(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y), MathF.Max(a.z, b.z));
+
+    public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
+    {
+        if (vector.sqrMagnitude > maxLength * maxLength)
+            return vector.normalized * maxLength;
+        return vector;
+    }
+
+    public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
+    public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
+    public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
+    public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
+    public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
+    public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
+
+    public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1e-5f * 1e-5f;
+    public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
+
+    public bool Equals(Vector3 other) => x == other.x && y == other.y && z == other.z;
+    public override bool Equals(object obj) => obj is Vector3 other && Equals(other);
+    public override int GetHashCode() => HashCode.Combine(x, y, z);
+
+    public override string ToString() =>
+        string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
+}
