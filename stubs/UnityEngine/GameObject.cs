@@ -69,6 +69,7 @@ namespace UnityEngine
                     if (r != null && !r.IsAbstract && GetComponent(r) == null) AddComponent(r);
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
+            Engine.InitSerializedDefaults(c);
             components.Add(c);
             Engine.Register(c);
             Engine.Sync(this);

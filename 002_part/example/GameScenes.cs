@@ -1,0 +1,420 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Fusion;
+using Fusion.Addons.SimpleKCC;
+using FiveMinuteChat.UI;
+using RTLTMPro;
+using Stubs;
+using TMPro;
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.Localization;
+using UnityEngine.Rendering.Universal;
+using UnityEngine.UI;
+
+/// <summary>
+/// The game's scenes, built in code as the editor would have saved them: the build list, the
+/// objects the scripts look up, and the prefabs they spawn. The example and the tests share it.
+/// </summary>
+public static class GameScenes
+{
+    public const string DefaultAvatar = "https://api.readyplayer.me/v1/avatars/629e38611e270d2d0bc17d3b.glb";
+    public static readonly string[] Names = { "Startup", "Social Space", "Level 0", "Level 3", "Menu", "Level 1", "Level 69", "Entity Test", "Level 12" };
+    public const int GroundLayer = 8, SafeEntityLayer = 12, HostileEntityLayer = 14;
+
+    public static Player PlayerPrefab;
+    public static Entity EntityPrefab;
+    public static Item ExitPrefab, ChipsPrefab;
+
+    /// <summary>Runs after a scene's own objects are built, so a run can add to it.</summary>
+    public static Action<string> Extra;
+
+    /// <summary>Resets the engine and registers every scene, with fresh prefabs.</summary>
+    public static void Register(Action<string> extra = null)
+    {
+        Host.Reset();
+        CommonVars.died = CommonVars.paused = CommonVars.usingTerminal = CommonVars.chatOpen = false;
+        CommonVars.nextLevel = "";
+        CommonVars.carSeatISleptIn = 0;
+        CommonVars.carModelISleptIn = CommonVars.carOwnerISleptIn = null;
+        Extra = extra;
+        Host.SetLocalizedString("Entities", "Hound", "Hound");
+        Host.SetLocalizedString("Entities", "HoundHelp", "Run! Hounds are fast but give up when you hide.");
+        PlayerPrefab = BuildPlayer();
+        EntityPrefab = BuildEntity("Hound", EntityType.Hound, 1);
+        ExitPrefab = BuildItem("Level Exit", Items.NoClipPoint, 1, isExit: true);
+        ChipsPrefab = BuildItem("Chips", Items.Chips, 5);
+        foreach (string name in Names)
+        {
+            Host.RegisterScene(name, () =>
+            {
+                if (name == "Startup") BuildNetManager();
+                if (name == "Startup" || name == "Menu") BuildUI();
+                else BuildLevel();
+                Extra?.Invoke(name);
+            });
+        }
+    }
+
+    /// <summary>A logged-in account with the default avatar and no car.</summary>
+    public static void LogIn(string username = "Tester")
+    {
+        AccountInfo.id = "7";
+        AccountInfo.username = username;
+        AccountInfo.rank = "3";
+        AccountInfo.rankRaw = 3500;
+        AccountInfo.chips = 100;
+        AccountInfo.banned = "";
+        AccountInfo.emotes = "x&Wave,Dance";
+        AccountInfo.equipped_skins = new[] { DefaultAvatar, "", "", "No Car Default" };
+        AccountInfo.inventory = "50&3&2&1&1&100";
+        AccountInfo.profilePicture = 0;
+        AccountInfo.offlineMode = false;
+        AccountInfo.authValues = new Fusion.Photon.Realtime.AuthenticationValues();
+        CommonVars.nextLevel = "";
+        CommonVars.died = false;
+    }
+
+    /// <summary>Loads the start-up scene, logs in and starts a one-player session in the named level.</summary>
+    public static Player StartLevel(string level, bool waitForTheStart = false)
+    {
+        Host.LoadScene(0);
+        LogIn();
+        var net = UnityEngine.Object.FindObjectOfType<NetManager>();
+        int index = Array.IndexOf(Names, level);
+        net.StartCoroutine(net.CheckUserInfoThenLoadLevel(index, new StartGameArgs
+        {
+            GameMode = GameMode.Single,
+            SessionName = level,
+            SceneManager = net.GetComponent<NetworkSceneManagerDefault>(),
+            Scene = SceneRef.FromIndex(index),
+        }));
+        Host.StepUntil(() => CommonVars.ourPlayer, 5);
+        if (waitForTheStart) Host.StepUntil(() => CommonVars.ourPlayer.gameStarted && !UIStuff.gameReadyText.activeSelf, 10);
+        return CommonVars.ourPlayer;
+    }
+
+    // ----- Small builders -----
+    public static GameObject Obj(string name, Transform parent = null, params Type[] components)
+    {
+        var go = new GameObject(name, components);
+        if (parent) go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    public static GameObject UiObj(string name, Transform parent, params Type[] components) =>
+        Obj(name, parent, components.Prepend(typeof(RectTransform)).ToArray());
+
+    public static T Ui<T>(string name, Transform parent, bool active = true) where T : Component
+    {
+        var go = UiObj(name, parent, typeof(T));
+        go.SetActive(active);
+        return go.GetComponent<T>();
+    }
+
+    static GameObject Inactive(GameObject go) { go.SetActive(false); return go; }
+
+    static GameObject Chain(Transform parent, params string[] names)
+    {
+        Transform t = parent;
+        foreach (string n in names) t = Obj(n, t).transform;
+        return t.gameObject;
+    }
+
+    public static RuntimeAnimatorController Controller(params string[] states)
+    {
+        var controller = Host.Controller();
+        foreach (string s in states) controller.State(s);
+        return controller;
+    }
+
+    static LocalizedString Localized(string entry) => new LocalizedString("Entities", entry);
+
+    // ----- Scenes -----
+    static void BuildNetManager()
+    {
+        var net = Obj("NetManager", null, typeof(NetworkRunner), typeof(NetworkSceneManagerDefault), typeof(NetManager));
+        net.tag = "NetManager";
+    }
+
+    static void BuildLevel()
+    {
+        var floor = Obj("Floor", null, typeof(BoxCollider));
+        floor.layer = GroundLayer;
+        floor.transform.position = new Vector3(0, -0.5f, 0);
+        floor.GetComponent<BoxCollider>().size = new Vector3(200, 1, 200);
+
+        Obj("Players").tag = "PlayersParent";
+        Obj("Vehicles").tag = "VehiclesParent";
+        var respawn = Obj("Respawn");
+        respawn.tag = "Respawn";
+        for (int i = 0; i < 4; i++) Obj("Spawn " + i, respawn.transform).transform.position = new Vector3(i * 5, 0, 0);
+        var wander = Obj("Wander Points");
+        wander.tag = "WanderPoints";
+        for (int i = 0; i < 3; i++) Obj("Point " + i, wander.transform).transform.position = new Vector3(-20, 0, i * 10);
+
+        var entitySpawn = Obj("Entity Spawn").transform;
+        entitySpawn.position = new Vector3(-20, 0, 0);
+        var itemPoints = Enumerable.Range(0, 4).Select(i => Obj("Item Point " + i).transform).ToArray();
+        for (int i = 0; i < itemPoints.Length; i++) itemPoints[i].position = new Vector3(10 + i * 3, 0, 10);
+
+        var manager = Obj("Game Manager", null, typeof(NetworkObject), typeof(GameManager), typeof(ObjectSpawner));
+        manager.GetComponent<ObjectSpawner>()
+            .Set("_playerPrefab", PlayerPrefab)
+            .Set("maximumNumberOfEntities", 1)
+            .Set("entities", new[] { EntityPrefab })
+            .Set("entitySpawnPoints", new[] { entitySpawn })
+            .Set("maximumNumberOfItems", 2)
+            .Set("items", new List<Item> { ExitPrefab, ChipsPrefab })
+            .Set("entityChips", ChipsPrefab)
+            .Set("knifeHitEffect", ChipsPrefab)
+            .Set("itemSpawnPoints", itemPoints);
+        Obj("Entity Manager", null, typeof(EntityManager));
+        Obj("Spectator", null, typeof(PlayerCamera)).GetComponent<PlayerCamera>().Set("followPower", 6f);
+        Obj("Fallback Camera", null, typeof(Camera)).GetComponent<Camera>().enabled = false;
+        var vehicleCamera = Obj("Vehicle Camera", null, typeof(Camera), typeof(AudioListener), typeof(VehicleCamera));
+        vehicleCamera.GetComponent<Camera>().enabled = false;
+        vehicleCamera.GetComponent<AudioListener>().enabled = false;
+        vehicleCamera.GetComponent<VehicleCamera>().enabled = false;
+        BuildUI();
+    }
+
+    static void BuildUI()
+    {
+        var canvas = UiObj("Canvas", null, typeof(UIStuff), typeof(UICaller), typeof(InputManager)).transform;
+        var ui = canvas.GetComponent<UIStuff>();
+        var loading = Ui<Image>("Loading", canvas, false).transform;
+        var error = Ui<Image>("Error", canvas, false).transform;
+        var yesNo = Ui<Image>("Yes No", canvas, false).transform;
+        var win = UiObj("Win", canvas, typeof(AddGemsAndRank));
+        win.SetActive(false);
+        win.GetComponent<AddGemsAndRank>()
+            .Set("payoutText", Ui<RTLTextMeshPro>("Payout", win.transform))
+            .Set("prevRank", Ui<Text>("Previous Rank", win.transform))
+            .Set("nextRank", Ui<Text>("Next Rank", win.transform))
+            .Set("rankSlider", Ui<Slider>("Rank", win.transform));
+        var leaderboardPanel = UiObj("Leaderboard Panel", canvas);
+        var chat = UiObj("Chat", canvas, typeof(TMP_InputField), typeof(ChatInputFieldBehavior));
+        chat.SetActive(false);
+        var emotes = UiObj("Emotes", canvas);
+        emotes.SetActive(false);
+        var emoteButtons = new[] { "Wave", "Dance", "Sit" }.Select(n => Inactive(UiObj(n, emotes.transform, typeof(Button)))).ToArray();
+
+        ui.Set("_loadingPanel", loading.gameObject)
+          .Set("_loadingState", Ui<TextMeshProUGUI>("State", loading))
+          .Set("_actionText", Ui<TextMeshProUGUI>("Action Text", canvas))
+          .Set("_backpackPanel", Inactive(UiObj("Backpack", canvas)))
+          .Set("_emotePanel", emotes)
+          .Set("_leaderboard", UiObj("Leaderboard", leaderboardPanel.transform).transform)
+          .Set("_playersListText", Ui<RTLTextMeshPro>("Players List", canvas))
+          .Set("_speedometer", Ui<TextMeshProUGUI>("Speedometer", canvas, false))
+          .Set("_errorPanel", error.gameObject)
+          .Set("_errorTitle", Ui<TextMeshProUGUI>("Title", error))
+          .Set("_errorMessage", Ui<TextMeshProUGUI>("Message", error))
+          .Set("_yesNoPanel", yesNo.gameObject)
+          .Set("_yesNoTitle", Ui<TextMeshProUGUI>("Title", yesNo))
+          .Set("_yesNoMessage", Ui<TextMeshProUGUI>("Message", yesNo))
+          .Set("_winPanel", win)
+          .Set("_gameReadyText", Ui<TextMeshProUGUI>("Game Ready", canvas).gameObject)
+          .Set("_chat", chat)
+          .Set("_notifications", UiObj("Notifications", canvas).transform)
+          .Set("_notificationPrefab", Ui<TextMeshProUGUI>("Notification", canvas, false))
+          .Set("_fade", Ui<Image>("Fade", canvas))
+          .Set("_heartBeat", Obj("Heart Beat", canvas, typeof(AudioSource)).GetComponent<AudioSource>())
+          .Set("_vignette", ScriptableObject.CreateInstance<Vignette>())
+          .Set("_lensDistortion", ScriptableObject.CreateInstance<LensDistortion>())
+          .Set("_colorGrading", ScriptableObject.CreateInstance<LiftGammaGain>())
+          .Set("_eyeAnimator", Ui<Animator>("Eye", canvas));
+        ui.Get<Animator>("_eyeAnimator").runtimeAnimatorController = Controller("Normal", "Scared", "Cooldown", "Drug");
+
+        var keys = UiObj("Car Keys", canvas).transform;
+        canvas.GetComponent<UICaller>()
+            .Set("pausePanel", Inactive(UiObj("Pause", canvas)))
+            .Set("emotePanel", emotes)
+            .Set("menuButton", Ui<Button>("Menu Button", canvas))
+            .Set("carKeysOtherThanSpawn", new[] { "Lock", "Kick", "Remove" }.Select(n => Ui<Button>(n, keys)).ToArray())
+            .Set("emoteButtons", emoteButtons)
+            .Set("carLock", keys.Find("Lock").gameObject.AddComponent<Image>())
+            .Set("carLocked", new Sprite { name = "Locked" })
+            .Set("carUnlocked", new Sprite { name = "Unlocked" });
+
+        var settings = UiObj("Key Settings", canvas).transform;
+        var input = canvas.GetComponent<InputManager>();
+        foreach (string key in new[] { "forward", "backward", "left", "right", "run", "jump", "horn", "use", "pause", "switch", "chat", "inventory" })
+            input.Set(key + "KeyName", Ui<RTLTextMeshPro>("Label", UiObj(key, settings, typeof(Button)).transform));
+        var carInput = Inactive(UiObj("Car Input", canvas));
+        UiObj("Pedals", carInput.transform);
+        UiObj("Horn", carInput.transform, typeof(Button));
+        input.Set("walkingJoystick", Ui<bl_Joystick>("Joystick", canvas))
+             .Set("showWhenMobile", new[] { Inactive(UiObj("Mobile Controls", canvas)) })
+             .Set("jumpButton", UiObj("Jump", canvas, typeof(Button)))
+             .Set("carInput", carInput)
+             .Set("walkInput", UiObj("Walk Input", canvas))
+             .Set("sleepInput", Inactive(UiObj("Sleep Input", canvas)));
+    }
+
+    // ----- Prefabs -----
+    static Player BuildPlayer()
+    {
+        GameObject root = null;
+        Host.Prefab("Player", p =>
+        {
+            root = p;
+            p.tag = "Player";
+            foreach (var t in new[] { typeof(CapsuleCollider), typeof(Rigidbody), typeof(NetworkObject), typeof(Player), typeof(SimpleKCC), typeof(ControllerKCC),
+                                      typeof(Eye), typeof(Inventory), typeof(InventoryUtil), typeof(CharacterCustomizationHandler), typeof(MouseLook), typeof(FollowButDontRotateLOL) })
+                p.AddComponent(t);
+            var capsule = p.GetComponent<CapsuleCollider>();
+            capsule.height = 1.85f;
+            capsule.radius = 0.25f;
+            capsule.center = new Vector3(0, 0.925f, 0);
+            Obj("Reflection Probe", p.transform, typeof(ReflectionProbe));
+
+            var camera = Chain(p.transform, "Camera Root", "Look Root", "Player Camera");
+            camera.transform.localPosition = new Vector3(0, 1.7f, 0);
+            foreach (var t in new[] { typeof(Camera), typeof(AudioListener), typeof(Animator), typeof(KCCCamera), typeof(InfoShower) }) camera.AddComponent(t);
+            camera.GetComponent<Animator>().runtimeAnimatorController = Controller("Intro", "End");
+            camera.GetComponent<KCCCamera>().enabled = false;
+            camera.GetComponent<InfoShower>()
+                .Set("myPlayer", p.GetComponent<Player>())
+                .Set("interactables", (LayerMask)(1 << SafeEntityLayer | 1 << HostileEntityLayer | 1))
+                .Set("blockables", (LayerMask)(1 << GroundLayer));
+            var flashlight = Obj("Flashlight", camera.transform, typeof(Flashlight));
+            flashlight.GetComponent<Flashlight>().Set("lightBeam", Obj("Beam", flashlight.transform));
+
+            var effects = Obj("Effects", p.transform).transform;
+            var hit = Obj("Hit", effects, typeof(ParticleSystem), typeof(AudioSource), typeof(RandomSoundPlayer2000));
+            hit.GetComponent<RandomSoundPlayer2000>().Set("playOnAwake", false).sounds = new[] { Host.Clip("Oof") };
+
+            var overhead = Obj("Overhead UI", p.transform).transform;
+            var nameTag = UiObj("Name Tag", overhead);
+            nameTag.SetActive(false);
+            var rankBg = Ui<Image>("Rank BG", overhead);
+            var hpBar = Ui<Image>("Bar", UiObj("HP", overhead).transform);
+
+            var handItems = Obj("Hand Items", p.transform).transform;
+            var custom = p.GetComponent<CharacterCustomizationHandler>();
+            foreach (string item in new[] { "knife", "flashlight", "almondWater", "greasyMarshmallows", "squirtGun" })
+                foreach (string variant in new[] { "Visual", "VisualF", "VisualFirstPerson" })
+                    custom.Set(item + variant, Inactive(Obj(item + variant, handItems)));
+
+            var inventory = p.GetComponent<Inventory>();
+            inventory.almondWaterPocket = Inactive(Obj("Almond Water Pocket", p.transform));
+            inventory.flashlightPocket = Inactive(Obj("Flashlight Pocket", p.transform));
+
+            BuildAvatar(p.transform, hit.GetComponent<RandomSoundPlayer2000>(), overhead.gameObject);
+
+            var player = p.GetComponent<Player>();
+            player.myFlashlight = flashlight.GetComponent<Flashlight>();
+            player.Set("playerScoreboardName", BuildScoreboardRow())
+                  .Set("gemEffect", Obj("Gems", effects, typeof(ParticleSystem)))
+                  .Set("usernameText", Ui<Text>("Username", nameTag.transform))
+                  .Set("rankText", Ui<Text>("Rank", rankBg.transform))
+                  .Set("hpBar", hpBar)
+                  .Set("hitEffect", hit.GetComponent<ParticleSystem>())
+                  .Set("startingEffect", Obj("Start", effects, typeof(ParticleSystem)).GetComponent<ParticleSystem>())
+                  .Set("blockables", (LayerMask)(1 << GroundLayer))
+                  .Set("profilePics", new[] { new Sprite { name = "Face 0" } })
+                  .Set("platformIcons", new[] { "Other", "Windows", "Android", "Apple", "Linux" }.Select(n => new Sprite { name = n }).ToArray())
+                  .Set("destroyWhenNotMyPlayer", new[] { Obj("Local HUD", p.transform) });
+        });
+        return root.GetComponent<Player>();
+    }
+
+    static void BuildAvatar(Transform player, RandomSoundPlayer2000 hitSounds, GameObject overhead)
+    {
+        var avatar = Obj("Avatar", player, typeof(SkinLoader));
+        var loading = Chain(avatar.transform, "Canvas", "Panel", "Frame", "Fill");
+        loading.AddComponent<Image>();
+        loading.transform.parent.parent.parent.gameObject.SetActive(false);
+        var loadingCharacter = Inactive(Obj("Loading Character", avatar.transform, typeof(Animator)));
+        var body = Obj("Default", avatar.transform, typeof(Animator));
+        var spine2 = Chain(body.transform, "Armature", "Hips", "Spine", "Spine1", "Spine2").transform;
+        Chain(spine2, "Neck", "Head");
+        var hand = Chain(spine2, "RightShoulder", "RightArm", "RightForeArm", "RightHand");
+        var items = Obj("Items", avatar.transform).transform;
+        avatar.GetComponent<SkinLoader>()
+            .Set("loadingCharacter", loadingCharacter)
+            .Set("defaultCharacter", body)
+            .Set("loadingBar", loading.GetComponent<Image>())
+            .Set("overHeadUI", overhead)
+            .Set("playerAnimatorController", Controller("Standing", "Idle", "Walking"))
+            .Set("hitEffect", hitSounds)
+            .Set("femaleOofSounds", new[] { Host.Clip("Female Oof") })
+            .Set("menuMale", Controller("Idle", "Special"))
+            .Set("menuFemale", Controller("Idle", "Special"))
+            .Set("itemsParent", items)
+            .Set("knife", Obj("Knife", items).transform)
+            .Set("flashlight", Obj("Flashlight Model", items).transform);
+    }
+
+    static GameObject BuildScoreboardRow() => Host.Prefab("Scoreboard Row", row =>
+    {
+        foreach (string text in new[] { "Username", "Rank", "Special Rank" }) UiObj(text, row.transform, typeof(Text));
+        UiObj("Rank BG", row.transform, typeof(Image));
+        UiObj("Profile Picture", row.transform, typeof(Image), typeof(Text));
+        UiObj("Platform Icon", row.transform, typeof(Image));
+        UiObj("Report Button", row.transform, typeof(Button));
+    });
+
+    /// <summary>An entity that patrols the wander points and hunts players it sees or hears.</summary>
+    public static Entity BuildEntity(string name, EntityType type, int maximum)
+    {
+        GameObject root = null;
+        Host.Prefab(name, e =>
+        {
+            root = e;
+            e.layer = HostileEntityLayer;
+            foreach (var t in new[] { typeof(CapsuleCollider), typeof(NetworkObject), typeof(NavMeshAgent), typeof(SimpleKCC), typeof(Entity) }) e.AddComponent(t);
+            e.GetComponent<CapsuleCollider>().center = new Vector3(0, 1, 0);
+            Obj("Sound", e.transform, typeof(AudioSource));
+            var model = Obj("Model", e.transform, typeof(Animator));
+            model.GetComponent<Animator>().runtimeAnimatorController = Controller("Walking", "Running", "Attack", "Attack Cooldown", "Getting Hit", "Die");
+            var entity = e.GetComponent<Entity>();
+            entity.hp = 100;
+            entity.entityName = type;
+            entity.maximumNumber = maximum;
+            entity.displayName = Localized(name);
+            entity.Set("quickHelp", Localized(name + "Help"))
+                  .Set("smilerFace", Obj("Face", e.transform))
+                  .Set("damage", 20f)
+                  .Set("ignoreLinecast", (LayerMask)(1 << GroundLayer))
+                  .Set("smilerAttackCooldownTime", 1f)
+                  .Set("pursuitEyesightDistance", 30f).Set("pursuitEyesightRadius", 60f).Set("pursuitHearingRange", 10f)
+                  .Set("eyesightDistance", 20f).Set("eyesightRadius", 45f).Set("hearingRange", 5f)
+                  .Set("wanderSpeed", 2f).Set("pursuitSpeed", 4f)
+                  .Set("toCooldownTime", 3f).Set("cooldownTime", 4f)
+                  .Set("myAnimator", model.GetComponent<Animator>())
+                  .Set("patrolClip", Host.Clip("Patrol", 5)).Set("pursuitClip", Host.Clip("Pursuit", 5)).Set("attackClip", Host.Clip("Attack"))
+                  .Set("dieClip", Host.Clip("Die")).Set("hitClips", new[] { Host.Clip("Hit") })
+                  .Set("deathEffect", Host.Prefab("Death Effect").transform);
+        });
+        return root.GetComponent<Entity>();
+    }
+
+    /// <summary>An item lying on the ground; chips carry nine bite visuals.</summary>
+    public static Item BuildItem(string name, Items kind, int maximum, bool isExit = false, bool onWall = false)
+    {
+        GameObject root = null;
+        Host.Prefab(name, i =>
+        {
+            root = i;
+            i.AddComponent<BoxCollider>().isTrigger = kind == Items.NoClipPoint;
+            i.AddComponent<NetworkObject>();
+            var item = i.AddComponent<Item>();
+            var model = Obj("Model", i.transform);
+            item.itemName = kind;
+            item.maximumNumber = maximum;
+            item.isExit = isExit;
+            item.onWall = onWall;
+            item.Set("possibleGrounds", (LayerMask)(1 << GroundLayer))
+                .Set("levelsToLoadWhenInLevel0", new[] { "Level 1" })
+                .Set("levelsToLoadWhenInLevel1", new[] { "Level 0" });
+            if (kind == Items.Chips)
+                item.Set("chipsVisual", Enumerable.Range(0, 9).Select(n => Obj("Bite " + n, model.transform)).ToArray())
+                    .Set("chipsVisualBG", Enumerable.Range(0, 9).Select(n => Obj("Bite BG " + n, model.transform)).ToArray());
+        });
+        return root.GetComponent<Item>();
+    }
+}
