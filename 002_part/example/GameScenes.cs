@@ -142,7 +142,7 @@ public static class GameScenes
     {
         var floor = Obj("Floor", null, typeof(BoxCollider));
         floor.layer = GroundLayer;
-        floor.transform.position = new Vector3(0, -0.5f, 0);
+        floor.transform.position = new Vector3(0, -0.51f, 0);
         floor.GetComponent<BoxCollider>().size = new Vector3(200, 1, 200);
 
         Obj("Players").tag = "PlayersParent";
@@ -182,7 +182,7 @@ public static class GameScenes
 
     static void BuildUI()
     {
-        var canvas = UiObj("Canvas", null, typeof(UIStuff), typeof(UICaller), typeof(InputManager)).transform;
+        var canvas = UiObj("Canvas", null, typeof(InputManager), typeof(UIStuff), typeof(UICaller)).transform;
         var ui = canvas.GetComponent<UIStuff>();
         var loading = Ui<Image>("Loading", canvas, false).transform;
         var error = Ui<Image>("Error", canvas, false).transform;
@@ -194,6 +194,7 @@ public static class GameScenes
             .Set("prevRank", Ui<Text>("Previous Rank", win.transform))
             .Set("nextRank", Ui<Text>("Next Rank", win.transform))
             .Set("rankSlider", Ui<Slider>("Rank", win.transform));
+        win.GetComponent<AddGemsAndRank>().Get<Slider>("rankSlider").maxValue = 1000;
         var leaderboardPanel = UiObj("Leaderboard Panel", canvas);
         var chat = UiObj("Chat", canvas, typeof(TMP_InputField), typeof(ChatInputFieldBehavior));
         chat.SetActive(false);
@@ -351,11 +352,12 @@ public static class GameScenes
 
     static GameObject BuildScoreboardRow() => Host.Prefab("Scoreboard Row", row =>
     {
-        foreach (string text in new[] { "Username", "Rank", "Special Rank" }) UiObj(text, row.transform, typeof(Text));
+        foreach (string text in new[] { "Rank", "Special Rank", "Username" }) UiObj(text, row.transform, typeof(Text));
         UiObj("Rank BG", row.transform, typeof(Image));
         UiObj("Profile Picture", row.transform, typeof(Image), typeof(Text));
         UiObj("Platform Icon", row.transform, typeof(Image));
         UiObj("Report Button", row.transform, typeof(Button));
+        Inactive(UiObj("Report", row.transform, typeof(ReportPlayer)));
     });
 
     /// <summary>An entity that patrols the wander points and hunts players it sees or hears.</summary>

@@ -147,8 +147,8 @@ public class AddGemsAndRank : MonoBehaviour
         UIStuff.loadingPanel.SetActive(true);
         UIStuff.loadingState.text = "Uploading Progress...";
 
-        InventoryUtil playerInv = CommonVars.ourPlayer.gameObject.GetComponent<InventoryUtil>();
-        string inv = Mathf.Ceil(playerInv.flashlightBattery).ToString() + "&" + playerInv.weapons.Get(Items.SquirtGun).ToString() + "&" + playerInv.items.Get(Items.AlmondWater).ToString() + "&" + playerInv.items.Get(Items.GreasyMarshmallows).ToString() + "&" + playerInv.items.Get(Items.HealthKit).ToString() + "&" + Mathf.Ceil(CommonVars.ourPlayer.hp).ToString();
+        InventoryUtil playerInv = CommonVars.ourPlayer ? CommonVars.ourPlayer.gameObject.GetComponent<InventoryUtil>() : null;
+        string inv = !playerInv ? AccountInfo.inventory : Mathf.Ceil(playerInv.flashlightBattery).ToString() + "&" + playerInv.weapons.Get(Items.SquirtGun).ToString() + "&" + playerInv.items.Get(Items.AlmondWater).ToString() + "&" + playerInv.items.Get(Items.GreasyMarshmallows).ToString() + "&" + playerInv.items.Get(Items.HealthKit).ToString() + "&" + Mathf.Ceil(CommonVars.ourPlayer.hp).ToString();
         AccountInfo.inventory = inv;
 
         currentForm = new WWWForm();

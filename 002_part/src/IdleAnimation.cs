@@ -485,7 +485,7 @@ public class IdleAnimation : MonoBehaviour
             // Depth is added so that, when names tie, a nested bone such as one under the head
             // wins over a shallower one.
             for (var cur = t; cur && cur.parent; cur = cur.parent) depth++;
-            score += depth;
+            if (score > 0) score += depth;
 
             if (score > bestScore)
             {
@@ -494,8 +494,7 @@ public class IdleAnimation : MonoBehaviour
             }
         }
 
-        // Returns null when no token matched and the only score came from depth. A score of 0 only
-        // arises for the root itself, whose depth is 0.
+        // Returns null when no token matched: depth is only added to a name that matched.
         return bestScore > 0 ? best : null;
     }
 

@@ -1,7 +1,7 @@
 using System;
 
 /// <summary>
-/// One-shot actions, true on the tick they are pressed.
+/// One-shot actions: horn, pause, use, weapon switch, chat and inventory.
 /// </summary>
 [Flags]
 public enum InputAction

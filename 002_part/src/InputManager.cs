@@ -227,9 +227,9 @@ public class InputManager : MonoBehaviour
             showWhenMobile[0].SetActive(show);
         }
 
-        // Only runs when the player is not in a vehicle. It passes show=true, so for a passenger
+        // Only runs when the player is in a vehicle. It passes show=true, so for a passenger
         // (myPassengerNum not 0) it shows the vehicle controls with driver-only parts disabled.
-        if (CommonVars.ourPlayer && string.IsNullOrEmpty(CommonVars.ourPlayer.inAVehicle))
+        if (CommonVars.ourPlayer && !string.IsNullOrEmpty(CommonVars.ourPlayer.inAVehicle))
         {
             ShowOrHideVehicleInput(true, CommonVars.ourPlayer.myPassengerNum != 0);
         }

@@ -428,6 +428,7 @@ public partial class Item : NetworkBehaviour, IDespawned
             if (transform.parent && transform.parent.GetComponent<NetworkObject>())
             {
                 CommonVars.netRunner.Despawn(transform.parent.GetComponent<NetworkObject>());
+                transform.parent.SetParent(null); // the destroy waits for the frame's end, so leave the cars parent now
             }
             else
             {
@@ -694,12 +695,12 @@ public partial class Item : NetworkBehaviour, IDespawned
     }
 
     /// <summary>
-    /// Every Item checks Cancel while a terminal is in use, so the terminal closes from whichever
-    /// instance picks up the press.
+    /// While a terminal is in use, Cancel closes it: only the terminal whose cinematic camera is
+    /// on (the one in use) reacts.
     /// </summary>
     void Update()
     {
-        if (CommonVars.usingTerminal)
+        if (CommonVars.usingTerminal && cinematicCamera && cinematicCamera.activeSelf)
         {
             if (Input.GetButtonDown("Cancel"))
             {

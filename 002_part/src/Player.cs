@@ -576,6 +576,9 @@ public class Player : NetworkBehaviour, IPlayerLeft
                     {
                         if (myPassengerNum == 0)
                         {
+                            CommonVars.carSeatISleptIn = (byte)myPassengerNum;
+                            CommonVars.carModelISleptIn = theCarImIn.transform.parent.name;
+                            CommonVars.carOwnerISleptIn = theCarImIn.ownerName;
                             foreach (Player player in FindObjectsByType<Player>(FindObjectsSortMode.None))
                             {
                                 player.RPC_SleepInCar(theCarImIn.gameObject.name, theCarImIn.ownerName);
@@ -684,7 +687,7 @@ public class Player : NetworkBehaviour, IPlayerLeft
                 {
                     StartCoroutine(CarEnterExitCooldown());
                     SetCameraRotationLockState(false);
-                    if (vehicle && SceneManager.GetActiveScene().buildIndex == 3)
+                    if (vehicle && CommonVars.gameManager.carSupportedLevel)
                     {
                         wasInACar = true;
                         TurnOnTheEngine(vehicle, assignAuth, passengerNumber);
@@ -697,6 +700,7 @@ public class Player : NetworkBehaviour, IPlayerLeft
                         myCollider.enabled = false;
 
                         theCarImIn = vehicle;
+                        GetComponent<FollowButDontRotateLOL>().IGotInACar(vehicle.seats[passengerNumber], true);
 
                         UIStuff.code.Hide();
                     }
@@ -719,6 +723,7 @@ public class Player : NetworkBehaviour, IPlayerLeft
                     StartCoroutine(CarEnterExitCooldown());
                     SetCameraRotationLockState(true);
                     wasInACar = false;
+                    GetComponent<FollowButDontRotateLOL>().IGotInACar(null, false);
                     if (Physics.BoxCast(transform.position + new Vector3(0, 1, 0), Vector3.one * 7.5f, Vector3.left, out RaycastHit floorSkeleton, transform.rotation, 0.1f, blockables))
                     {
                         ExitCarRPCAESP(floorSkeleton.point, vehicle);
@@ -770,7 +775,7 @@ public class Player : NetworkBehaviour, IPlayerLeft
         {
             myCar.RPC_DisownVehicle();
         }
-        Destroy(UIStuff.speedometer.gameObject);
+        UIStuff.speedometer.gameObject.SetActive(false);
         VehicleCamera vehicleCamera = FindObjectOfType<VehicleCamera>(true);
         if (vehicleCamera != null)
         {
@@ -841,6 +846,7 @@ public class Player : NetworkBehaviour, IPlayerLeft
                 CommonVars.entityManager.backupDirection = transform.position - (direction - 0.5f * new Vector3(UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value));
 
                 hp -= much;
+                StartCoroutine(DoDamageCooldown());
                 var newEmisMod = gemEffect.GetComponent<ParticleSystem>().emission;
                 if (much > 0)
                 {

@@ -4,6 +4,6 @@ public class ResetEmote : StateMachineBehaviour
 {
     public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
-        animator.SetInteger("Emote", 0);
+        animator.SetInteger("emote", 0);
     }
 }

@@ -62,8 +62,8 @@ public class SlideShow : MonoBehaviour
                 }
                 else
                 {
-                    // Sequential mode wraps index from the last slide to 0, and the next slide is
-                    // always index + 1 modulo the slide count.
+                    // Sequential mode wraps index from the last slide to 0, and the slide that fades
+                    // out is the previous one, index - 1 modulo the slide count.
                     if (index <= slides.Length - 2)
                     {
                         index += 1;
@@ -73,13 +73,13 @@ public class SlideShow : MonoBehaviour
                         index = 0;
                     }
                     currentSlide.texture = slides[index];
-                    if (index == slides.Length - 1)
+                    if (index == 0)
                     {
-                        nextSlide.texture = slides[0];
+                        nextSlide.texture = slides[slides.Length - 1];
                     }
                     else
                     {
-                        nextSlide.texture = slides[index + 1];
+                        nextSlide.texture = slides[index - 1];
                     }
                 }
                 currentSlideColor.a = 0f;

@@ -282,6 +282,7 @@ namespace UnityEngine
             fixedAccumulator = 0;
             SceneManager.ResetScenes();
             Time.ResetTime();
+            Random.InitState(0);
             Input.ResetInput();
             PlayerPrefs.DeleteAll();
             Application.ResetApplication();

@@ -1,0 +1,257 @@
+using System.Linq;
+using Stubs;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Issue 12: the avatar's SkinLoader (menu and level), RandomRandomness and IdleAnimation.
+public class AvatarTests
+{
+    const string OtherUrl = "https://models.example/v1/avatars/abc.glb";
+    static readonly Vector3 HidePos = new Vector3(0, 5, 0);
+
+    // The menu's avatar as the menu scene holds it: waiting in the hidden place, with its loading
+    // bar, loading character and default body, and the menu camera.
+    static void MenuAvatar(string scene, RuntimeAnimatorController male)
+    {
+        if (scene != "Menu") return;
+        GameScenes.Obj("Menu Camera", null, typeof(Camera)).tag = "MainCamera";
+        var avatar = GameScenes.Obj("Avatar", null, typeof(SkinLoader), typeof(MenuSkin));
+        avatar.transform.position = HidePos;
+        Transform bar = avatar.transform;
+        foreach (string n in new[] { "Canvas", "Panel", "Frame", "Fill" }) bar = GameScenes.Obj(n, bar).transform;
+        avatar.transform.GetChild(0).gameObject.SetActive(false);
+        var loading = GameScenes.Obj("Loading Character", avatar.transform, typeof(Animator));
+        loading.SetActive(false);
+        loading.GetComponent<Animator>().runtimeAnimatorController = GameScenes.Controller("Loading", "Special");
+        avatar.GetComponent<SkinLoader>()
+            .Set("loadingCharacter", loading)
+            .Set("defaultCharacter", GameScenes.Obj("Default", avatar.transform, typeof(Animator)))
+            .Set("loadingBar", bar.gameObject.AddComponent<Image>())
+            .Set("menuMale", male)
+            .Set("menuFemale", GameScenes.Controller("Idle", "Special"));
+    }
+
+    // Logs in at start-up and goes to the menu the way the game does.
+    static SkinLoader ToMenu(RuntimeAnimatorController male = null)
+    {
+        GameScenes.Register(scene => MenuAvatar(scene, male ?? GameScenes.Controller("Idle", "Special")));
+        Host.LoadScene(0);
+        GameScenes.LogIn();
+        var net = Object.FindObjectOfType<NetManager>();
+        net.StartCoroutine(net.CheckUserInfoThenLoadLevel(4, default, goingToMenu: true));
+        Host.Step(2);
+        return Object.FindObjectOfType<SkinLoader>();
+    }
+
+    static float Turn(Transform bone) => Quaternion.Angle(Quaternion.identity, bone.localRotation);
+    static GameObject Child(Component c, string name) => c.transform.Find(name).gameObject;
+
+    [Fact]
+    public void MenuSkinLoader_ShowsDefaultOrLoading_AndMovesBetweenShownAndHidden()
+    {
+        var skin = ToMenu();
+        var body = skin.Get<GameObject>("defaultCharacter");
+        skin.LoadMyFuckingAvatar();
+        Assert.True(body.activeSelf);
+        Assert.Same(body.GetComponent<Animator>(), skin.myAnimator);
+        Assert.Same(skin.Get<RuntimeAnimatorController>("menuMale"), skin.myAnimator.runtimeAnimatorController);
+        Assert.False(skin.myAnimator.enabled);           // still while hidden
+
+        skin.ShowAvatar(false);
+        Assert.Equal(Vector3.zero, skin.transform.position);
+        Assert.True(skin.myAnimator.enabled && skin.myAnimator.GetCurrentAnimatorStateInfo(0).IsName("Special"));
+        skin.HideAvatar();
+        Assert.Equal(HidePos, skin.transform.position);
+        Assert.False(body.activeSelf || skin.myAnimator.enabled);
+
+        AccountInfo.equipped_skins[0] = OtherUrl;
+        skin.ShowAvatar(false);
+        Assert.False(body.activeSelf);
+        Assert.True(Child(skin, "Loading Character").activeSelf && Child(skin, "Canvas").activeSelf);
+        Assert.Equal(OtherUrl, skin.Get<string>("downloading"));
+        skin.HideAvatar();
+        Assert.Equal(HidePos, skin.transform.position);
+        Assert.True(skin.doneDownloading);
+        Assert.Contains(Object.FindObjectsOfType<TMP_Text>(), t => t.text == "Avatar download is canceled");
+
+        AccountInfo.equipped_skins[0] = "";
+        skin.LoadMyFuckingAvatar();
+        Assert.True(UIStuff.errorPanel.activeSelf);
+        Assert.Equal("Failed Loading Avatar", UIStuff.code.Get<TMP_Text>("_errorTitle").text);
+    }
+
+    [Fact]
+    public void LevelSkinLoader_MakesTheSkinThePlayersFirstPersonAnimator()
+    {
+        GameScenes.Register();
+        var player = GameScenes.StartLevel("Level 0");
+        var skin = player.GetComponentInChildren<SkinLoader>(true);
+        var body = skin.Get<GameObject>("defaultCharacter").transform;
+        Assert.Same(body.GetComponent<Animator>(), player.myAnimator);
+        Assert.Same(skin.Get<RuntimeAnimatorController>("playerAnimatorController"), player.myAnimator.runtimeAnimatorController);
+        Assert.Equal("Hips", player.GetComponent<Inventory>().almondWaterPocket.transform.parent.name);
+        Assert.False(player.myAnimator.GetBool("skip"));  // the game has not started yet
+        Assert.Equal("Player Camera", body.parent.name);
+        Assert.Equal(0.45f, body.localScale.x, 3);
+        Assert.Equal(0.0001f, body.Find("Armature/Hips").localScale.x, 6);
+        Assert.Equal(Vector3.zero, body.Find("Armature/Hips/Spine/Spine1/Spine2/Neck").localScale);
+        Assert.False(skin.Get<GameObject>("overHeadUI").activeSelf);
+    }
+
+    [Fact]
+    public void LevelSkinLoader_LateJoinerInACar_SkipsStandingAndIsPutBackInItsCar()
+    {
+        GameScenes.Register();
+        GameScenes.StartLevel("Level 0");
+        GameScenes.Obj("Driver Seat");
+        var other = CommonVars.netRunner.Spawn(GameScenes.PlayerPrefab, new Vector3(3, 0, 3), Quaternion.identity, Fusion.PlayerRef.FromIndex(2), (r, o) =>
+        {
+            var p = o.GetComponent<Player>();
+            p.username = "Late"; p.rank = "2"; p.avatar = GameScenes.DefaultAvatar;
+            p.gameStarted = true; p.inAVehicle = "Driver Seat";
+        });
+        var skin = other.GetComponentInChildren<SkinLoader>(true);
+        Assert.True(other.myAnimator.GetBool("skip"));
+        Assert.False(other.myAnimator.GetBool("female"));
+        Assert.Same(skin.transform, skin.Get<GameObject>("defaultCharacter").transform.parent);   // third person
+        Assert.Null(other.inAVehicle);
+        Host.StepSeconds(2.1f);
+        Assert.Equal("Driver Seat", other.inAVehicle);
+    }
+
+    [Theory]
+    [InlineData("Knife", 0f, 90f, 270f)]
+    [InlineData("Flashlight", -0.25f, 0f, 0f)]
+    public void ShowItem_PutsItInTheRightHand_AndDontShowItemBackUnderItems(string item, float x, float ey, float ez)
+    {
+        GameScenes.Register();
+        var skin = GameScenes.StartLevel("Level 0").GetComponentInChildren<SkinLoader>(true);
+        string f = item == "Knife" ? "knife" : "flashlight";
+        skin.Set(f + "PosInHand", new Vector3(0.1f, 0.2f, 0.3f)).Set(f + "RotInHand", Quaternion.Euler(0, 0, 90));
+        var t = skin.Get<Transform>(f);
+        skin.ShowItem(item);
+        Assert.True(skin.myAnimator.GetBool(item));
+        Assert.Equal("RightHand", t.parent.name);
+        Assert.Equal(new Vector3(0.1f, 0.2f, 0.3f), t.localPosition);
+        Assert.Equal(90f, t.localEulerAngles.z, 2);
+        skin.DontShowItem(item);
+        Assert.False(skin.myAnimator.GetBool(item));
+        Assert.Same(skin.Get<Transform>("itemsParent"), t.parent);
+        Assert.Equal(new Vector3(x, 0, 0), t.localPosition);
+        Assert.True(Vector3.Distance(new Vector3(0, ey, ez), t.localEulerAngles) < 0.01f);
+    }
+
+    [Fact]
+    public void StraightMeUp_TurnsTheAvatarTo180_ReturnsItToTheOrigin_AndDropsStrays()
+    {
+        var skin = ToMenu();
+        skin.ShowAvatar(false);
+        var body = skin.myAnimator.transform;
+        body.SetLocalPositionAndRotation(new Vector3(1, 0, 0.5f), Quaternion.Euler(0, 90, 0));
+        var strays = new[] { "Avatar A", "Avatar B" }.Select(n => GameScenes.Obj(n, skin.transform, typeof(Animator))).ToArray();
+        skin.straightMeUp = true;
+        Assert.True(Host.StepUntil(() => !skin.straightMeUp, 3));
+        Assert.True(Quaternion.Angle(Quaternion.Euler(0, 180, 0), body.rotation) <= 1f);
+        Assert.True(body.localPosition.magnitude <= 0.2f);
+        Assert.All(strays, s => Assert.True(s == null));
+    }
+
+    [Fact]
+    public void RandomRandomness_SetsRandomnessAndRootMotionOnEnter_AndStraightensOnExit()
+    {
+        var rr = ScriptableObject.CreateInstance<RandomRandomness>().Set("parentIsSkinLoader", true).Set("enableRootMotion", true);
+        Random.InitState(5);
+        var skin = ToMenu(Host.Controller().State("Idle").State("Special", rr));
+        skin.ShowAvatar(false);                       // plays "Special"
+        var animator = skin.myAnimator;
+        float r = animator.GetFloat("Randomness");
+        Assert.True(r >= 1 && r <= 9 && r == Mathf.Round(r), $"Randomness {r}");
+        animator.applyRootMotion = false;
+        animator.Play("Idle");
+        Assert.True(skin.straightMeUp);
+        animator.Play("Special");
+        Assert.True(animator.applyRootMotion);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void RandomRandomness_GivesEveryWholeNumberFrom1To9_AndRootMotionOnlyWhenAsked(bool rootMotion)
+    {
+        GameScenes.Register();
+        Host.LoadScene(0);
+        Random.InitState(1);
+        var rr = ScriptableObject.CreateInstance<RandomRandomness>().Set("enableRootMotion", rootMotion);
+        var animator = GameScenes.Obj("Dancer", null, typeof(Animator)).GetComponent<Animator>();
+        animator.runtimeAnimatorController = Host.Controller().State("A", rr).State("B", rr);
+        var seen = Enumerable.Range(0, 300).Select(i => { animator.Play(i % 2 == 0 ? "A" : "B"); return animator.GetFloat("Randomness"); }).ToHashSet();
+        Assert.Equal(Enumerable.Range(1, 9).Select(i => (float)i).ToHashSet(), seen);
+        Assert.Equal(rootMotion, animator.applyRootMotion);
+    }
+
+    // A rigged head with blink shapes, with or without eye bones.
+    static IdleAnimation IdleModel(bool eyes)
+    {
+        IdleAnimation idle = null;
+        GameScenes.Register(scene =>
+        {
+            if (scene != "Startup") return;
+            var model = GameScenes.Obj("Model");
+            Transform t = model.transform;
+            foreach (string n in new[] { "Armature", "Hips", "Spine", "Spine1", "Spine2", "Neck", "Head" }) t = GameScenes.Obj(n, t).transform;
+            if (eyes) { GameScenes.Obj("LeftEye", t); GameScenes.Obj("RightEye", t); }
+            GameScenes.Obj("Body", model.transform, typeof(SkinnedMeshRenderer)).GetComponent<SkinnedMeshRenderer>().sharedMesh =
+                Host.BlendShapeMesh("Body", "mouthSmile", "eyeBlinkLeft", "eyeBlinkRight");
+            idle = model.AddComponent<IdleAnimation>();
+        });
+        Random.InitState(1);
+        Host.LoadScene(0);
+        Host.Step();
+        return idle;
+    }
+
+    [Fact]
+    public void IdleAnimation_Blinks_Breathes_MovesTheEyes_AndRestoresWhenDisabled()
+    {
+        var idle = IdleModel(eyes: true);
+        Assert.Equal(new[] { "Head", "LeftEye", "RightEye", "Spine", "Spine1", "Spine2" },
+            new[] { idle.headBone, idle.leftEyeBone, idle.rightEyeBone }.Concat(idle.spineBones).Select(b => b.name));
+        var body = idle.headRenderer;
+        Assert.Equal("Body", body.name);
+        float firstBlink = -1, peak = 0;
+        var spineTurn = new System.Collections.Generic.List<float>();
+        while (Time.time < 6.5f && (firstBlink < 0 || body.GetBlendShapeWeight(1) > 0))
+        {
+            Host.Step();
+            float w = Mathf.Max(body.GetBlendShapeWeight(1), body.GetBlendShapeWeight(2));
+            if (w > 0 && firstBlink < 0) firstBlink = Time.time;
+            peak = Mathf.Max(peak, w);
+            spineTurn.Add(Turn(idle.spineBones[2]));
+        }
+        Assert.InRange(firstBlink, 2.5f, 6.2f);
+        Assert.Equal(100f, peak, 3);
+        Assert.Equal(0f, body.GetBlendShapeWeight(1) + body.GetBlendShapeWeight(2));
+        Assert.True(spineTurn.Max() > 1f && spineTurn.Min() < 0.3f);      // breathing in and out
+        Assert.True(Turn(idle.leftEyeBone) < 0.001f);  // the eyes wait for the lids
+        Host.StepSeconds(0.1f);
+        Assert.True(Turn(idle.leftEyeBone) > 0.01f);
+
+        idle.enabled = false;
+        Assert.All(new[] { idle.headBone, idle.leftEyeBone, idle.spineBones[2] }, b => Assert.True(Turn(b) < 0.001f));
+        Assert.Equal(0f, body.GetBlendShapeWeight(1));
+    }
+
+    [Fact]
+    public void IdleAnimation_RigWithoutEyeBones_LeavesTheEyesUnset_AndTheHeadBreathing()
+    {
+        var idle = IdleModel(eyes: false);
+        Assert.Null(idle.leftEyeBone);
+        Assert.Null(idle.rightEyeBone);
+        Assert.Contains(Host.Logs, l => l.Contains("Assign leftEyeBone"));
+        float headTurn = 0;
+        for (int i = 0; i < 120; i++) { Host.Step(); headTurn = Mathf.Max(headTurn, Turn(idle.headBone)); }
+        Assert.True(headTurn > 0.3f, $"head turned {headTurn}");
+    }
+}
