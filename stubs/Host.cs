@@ -3,12 +3,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Fusion;
 using UnityEngine;
+using UnityEngine.Localization;
+using UnityEngine.Localization.Settings;
+using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 
 namespace Stubs
 {
-    public static partial class Host
+    public static class Host
     {
         /// <summary>Destroys every object and clears scenes, time, input, prefs and the subsystems.</summary>
         public static void Reset() => Engine.Reset();
@@ -113,5 +117,77 @@ namespace Stubs
             }
             throw new MissingFieldException(type.Name, name);
         }
+        // ----- Fusion -----
+        /// <summary>The args of the runner's last StartGame, or null if it was never started.</summary>
+        public static StartGameArgs LastStartArgs(NetworkRunner runner) => runner.startArgs;
+
+        /// <summary>The reason given to the runner's last Shutdown since it was started, or null.</summary>
+        public static ShutdownReason? LastShutdown(NetworkRunner runner) => runner.lastShutdown;
+
+        /// <summary>Tells the runner's live IPlayerLeft behaviours that a player left the session.</summary>
+        public static void PlayerLeft(NetworkRunner runner, PlayerRef player) => runner.RaisePlayerLeft(player);
+
+        // ----- Animation and audio -----
+        /// <summary>An animator controller; add its states with State(...). The first state is the default.</summary>
+        public static RuntimeAnimatorController Controller(string name = "Controller") => new RuntimeAnimatorController { name = name };
+
+        public static RuntimeAnimatorController State(this RuntimeAnimatorController controller, string state, params StateMachineBehaviour[] behaviours) =>
+            controller.State(state, 1f, behaviours);
+
+        /// <summary>Adds a state lasting length seconds at speed 1, with the behaviours that run while it plays.</summary>
+        public static RuntimeAnimatorController State(this RuntimeAnimatorController controller, string state, float length, params StateMachineBehaviour[] behaviours)
+        {
+            controller.states.Add(new RuntimeAnimatorController.State { name = state, length = length, behaviours = behaviours });
+            return controller;
+        }
+
+        public static AudioClip Clip(string name, float length = 1f) => new AudioClip(name, length);
+
+        // ----- Rendering -----
+        public static IReadOnlyList<RenderRequest> RenderRequests => RenderPipeline.requests;
+
+        public static void SetPixelSize(Camera camera, int width, int height)
+        {
+            camera.pixelW = width;
+            camera.pixelH = height;
+        }
+
+        public static Mesh BlendShapeMesh(string name, params string[] blendShapeNames)
+        {
+            var mesh = new Mesh { name = name };
+            mesh.blendShapes.AddRange(blendShapeNames);
+            return mesh;
+        }
+
+        public static RenderPipelineAsset PipelineAsset
+        {
+            get => GraphicsSettings.currentRenderPipeline;
+            set => GraphicsSettings.currentRenderPipeline = value;
+        }
+
+        // ----- Localization -----
+        public static void SetLocalizedString(string table, string entry, string text, string locale = "English (en)") =>
+            LocalizedString.Strings[(locale, table, entry)] = text;
+
+        public static void SelectLocale(string localeName)
+        {
+            var locale = ScriptableObject.CreateInstance<Locale>();
+            locale.LocaleName = localeName;
+            LocalizationSettings.SelectedLocale = locale;
+        }
+    }
+
+    // What RenderPipeline.SubmitRenderRequest was asked to render, with the camera as it was then.
+    public sealed class RenderRequest
+    {
+        public Camera Camera;
+        public object Request;
+        public RenderTexture Destination;
+        public int Frame;
+        public Vector3 Position;
+        public Quaternion Rotation;
+        public Matrix4x4 WorldToCamera, Projection, Culling;
+        public int CullingMask;
+        public bool InvertCulling;
     }
 }

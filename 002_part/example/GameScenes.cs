@@ -152,7 +152,7 @@ public static class GameScenes
         for (int i = 0; i < 4; i++) Obj("Spawn " + i, respawn.transform).transform.position = new Vector3(i * 5, 0, 0);
         var wander = Obj("Wander Points");
         wander.tag = "WanderPoints";
-        for (int i = 0; i < 3; i++) Obj("Point " + i, wander.transform).transform.position = new Vector3(-20, 0, i * 10);
+        foreach (float z in new[] { 30f, 10f, 20f }) Obj("Point " + wander.transform.childCount, wander.transform).transform.position = new Vector3(-20, 0, z);
 
         var entitySpawn = Obj("Entity Spawn").transform;
         entitySpawn.position = new Vector3(-20, 0, 0);
