@@ -73,11 +73,8 @@ namespace Stubs
             return condition();
         }
 
-        public static float FrameTime { get => Time.frameTime; set => Time.frameTime = value; }
-
         // ----- Next frame's input -----
         public static void SetAxis(string axis, float value) => Input.next.axes[axis] = value;
-        public static void HoldButton(string button) => Input.next.buttons.Add(button);
         public static void PressButton(string button) { Input.next.buttons.Add(button); Input.next.buttonsDown.Add(button); }
         public static void HoldKey(KeyCode key) => Input.next.keys.Add(key);
         public static void PressKey(KeyCode key)
@@ -121,9 +118,6 @@ namespace Stubs
         /// <summary>The args of the runner's last StartGame, or null if it was never started.</summary>
         public static StartGameArgs LastStartArgs(NetworkRunner runner) => runner.startArgs;
 
-        /// <summary>The reason given to the runner's last Shutdown since it was started, or null.</summary>
-        public static ShutdownReason? LastShutdown(NetworkRunner runner) => runner.lastShutdown;
-
         /// <summary>Tells the runner's live IPlayerLeft behaviours that a player left the session.</summary>
         public static void PlayerLeft(NetworkRunner runner, PlayerRef player) => runner.RaisePlayerLeft(player);
 
@@ -146,12 +140,6 @@ namespace Stubs
         // ----- Rendering -----
         public static IReadOnlyList<RenderRequest> RenderRequests => RenderPipeline.requests;
 
-        public static void SetPixelSize(Camera camera, int width, int height)
-        {
-            camera.pixelW = width;
-            camera.pixelH = height;
-        }
-
         public static Mesh BlendShapeMesh(string name, params string[] blendShapeNames)
         {
             var mesh = new Mesh { name = name };
@@ -159,22 +147,10 @@ namespace Stubs
             return mesh;
         }
 
-        public static RenderPipelineAsset PipelineAsset
-        {
-            get => GraphicsSettings.currentRenderPipeline;
-            set => GraphicsSettings.currentRenderPipeline = value;
-        }
-
         // ----- Localization -----
         public static void SetLocalizedString(string table, string entry, string text, string locale = "English (en)") =>
             LocalizedString.Strings[(locale, table, entry)] = text;
 
-        public static void SelectLocale(string localeName)
-        {
-            var locale = ScriptableObject.CreateInstance<Locale>();
-            locale.LocaleName = localeName;
-            LocalizationSettings.SelectedLocale = locale;
-        }
     }
 
     // What RenderPipeline.SubmitRenderRequest was asked to render, with the camera as it was then.

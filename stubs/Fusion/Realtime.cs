@@ -6,9 +6,6 @@ namespace Fusion.Photon.Realtime
     [Serializable]
     public class FusionAppSettings
     {
-        public string AppIdFusion;
-        public string AppVersion;
-        public string FixedRegion;
     }
 
     public class AuthenticationValues

@@ -9,9 +9,7 @@ namespace Fusion
         PlayerRef(int id) { this.id = id; }
         public static PlayerRef None => default;
         public static PlayerRef FromIndex(int index) => new PlayerRef(index);
-        public int PlayerId => id;
         public bool IsNone => id == 0;
-        public bool IsRealPlayer => id > 0;
         public bool Equals(PlayerRef other) => id == other.id;
         public override bool Equals(object obj) => obj is PlayerRef p && p.id == id;
         public override int GetHashCode() => id;
@@ -114,6 +112,5 @@ namespace Fusion
             get => sourceSet ? source : NetworkRunner.LocalPeer;
             set { source = value; sourceSet = true; }
         }
-        public bool IsInvokeLocal => true;
     }
 }

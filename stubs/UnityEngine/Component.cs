@@ -48,8 +48,6 @@ namespace UnityEngine
         [NonSerialized] internal bool awoken, onEnableCalled, started;
         [NonSerialized] internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
-        public bool useGUILayout { get; set; } = true;
-
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public Coroutine StartCoroutine(string methodName)
         {
@@ -62,16 +60,11 @@ namespace UnityEngine
             foreach (var c in coroutines.ToArray())
                 if (c.Root == routine) c.Stop();
         }
-        public void StopAllCoroutines()
-        {
-            foreach (var c in coroutines.ToArray()) c.Stop();
-        }
 
         public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time);
         public void CancelInvoke() => Engine.CancelInvokes(this, null);
         public void CancelInvoke(string methodName) => Engine.CancelInvokes(this, methodName);
         public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
 
-        public static void print(object message) => Debug.Log(message);
     }
 }

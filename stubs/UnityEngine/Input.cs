@@ -43,13 +43,10 @@ namespace UnityEngine
         internal static void ResetInput() { next = new FrameInput(); current = new FrameInput(); }
 
         public static float GetAxis(string axisName) => current.axes.TryGetValue(axisName, out var v) ? v : 0f;
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
         public static bool GetButton(string buttonName) => current.buttons.Contains(buttonName);
         public static bool GetButtonDown(string buttonName) => current.buttonsDown.Contains(buttonName);
         public static bool GetKey(KeyCode key) => current.keys.Contains(key);
         public static bool GetKeyDown(KeyCode key) => current.keysDown.Contains(key);
-        public static bool anyKey => current.keys.Count > 0 || current.buttons.Count > 0;
         public static bool anyKeyDown => current.keysDown.Count > 0 || current.buttonsDown.Count > 0;
-        public static Vector3 mousePosition => Vector3.zero;
     }
 }

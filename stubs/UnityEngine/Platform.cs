@@ -12,14 +12,10 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static float deltaTime => inFixed ? fixedDeltaTime : frameTime * timeScale;
-        public static float unscaledDeltaTime => frameTime;
         public static float fixedDeltaTime { get; set; } = 1f / 60f;
         public static float time => inFixed ? (float)fixedT : (float)now;
         public static double timeAsDouble => inFixed ? fixedT : now;
-        public static float fixedTime => (float)fixedT;
-        public static float unscaledTime => (float)unscaled;
         public static float realtimeSinceStartup => (float)unscaled;
-        public static bool inFixedTimeStep => inFixed;
 
         internal static void Advance()
         {
@@ -46,9 +42,7 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0) => prefs.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
         public static void SetFloat(string key, float value) => prefs[key] = value;
         public static float GetFloat(string key, float defaultValue = 0) => prefs.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
-        public static void DeleteKey(string key) => prefs.Remove(key);
         public static void DeleteAll() => prefs.Clear();
-        public static void Save() { }
     }
 
     public enum RuntimePlatform
@@ -64,7 +58,6 @@ namespace UnityEngine
         public static RuntimePlatform platform { get; internal set; } = RuntimePlatform.LinuxPlayer;
         public static bool isFocused { get; internal set; } = true;
         public static bool isPlaying => true;
-        public static bool isEditor => false;
         public static string version => "1.0";
         public static void Quit() => quitRequested = true;
         public static void OpenURL(string url) => openedUrls.Add(url);

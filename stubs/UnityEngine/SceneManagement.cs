@@ -15,7 +15,6 @@ namespace UnityEngine.SceneManagement
         public int buildIndex => h >= 0 && h < SceneManager.names.Count ? h : -1;
         public string name => h == SceneManager.DontDestroyOnLoadHandle ? "DontDestroyOnLoad" : buildIndex >= 0 ? SceneManager.names[h] : "";
         public string path => buildIndex >= 0 ? "Assets/Scenes/" + name + ".unity" : "";
-        public bool isLoaded => h == SceneManager.ActiveHandle || h == SceneManager.DontDestroyOnLoadHandle;
         public bool IsValid() => buildIndex >= 0 || h == SceneManager.DontDestroyOnLoadHandle;
         public GameObject[] GetRootGameObjects()
         {

@@ -10,7 +10,6 @@ namespace UnityEngine.AI
 
         public float speed { get; set; } = 3.5f;
         public float angularSpeed { get; set; } = 120f;
-        public float acceleration { get; set; } = 8f;
         public float stoppingDistance { get; set; }
         public bool updatePosition { get; set; } = true;
         public bool updateRotation { get; set; } = true;
@@ -18,7 +17,6 @@ namespace UnityEngine.AI
 
         public bool isOnNavMesh => isActiveAndEnabled;
         public bool pathPending => false;
-        public bool hasPath => target.HasValue && isOnNavMesh;
         public Vector3 destination { get => target ?? nextPosition; set => SetDestination(value); }
         public Vector3 steeringTarget => target ?? nextPosition;
         public float remainingDistance => target.HasValue ? Vector3.Distance(nextPosition, target.Value) : Mathf.Infinity;

@@ -44,8 +44,6 @@ namespace UnityEngine
         }
         public float normalizedTime { get; }
         public float length { get; }
-        public int shortNameHash => Animator.Hash(stateName);
-        public int fullPathHash => Animator.Hash("Base Layer." + stateName);
         public bool IsName(string name) => stateName != null && (name == stateName || name == "Base Layer." + stateName);
     }
 
@@ -81,7 +79,6 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => bools[name] = value;
         public bool GetBool(string name) => bools.TryGetValue(name, out var v) && v;
         public void SetTrigger(string name) => bools[name] = true;
-        public void ResetTrigger(string name) => bools[name] = false;
         public void SetInteger(string name, int value) => ints[name] = value;
         public int GetInteger(string name) => ints.TryGetValue(name, out var v) ? v : 0;
         public void SetFloat(string name, float value) => floats[name] = value;
@@ -165,12 +162,5 @@ namespace UnityEngine
             catch (Exception e) { Debug.LogException(e); }
         }
 
-        internal static int Hash(string s)
-        {
-            if (s == null) return 0;
-            uint h = 2166136261;
-            foreach (char ch in s) { h ^= ch; h *= 16777619; }
-            return (int)h;
-        }
     }
 }

@@ -74,5 +74,4 @@ public struct Bounds
         Encapsulate(bounds.max);
     }
 
-    public void Expand(float amount) => m_Extents += new Vector3(amount, amount, amount) * 0.5f;
 }

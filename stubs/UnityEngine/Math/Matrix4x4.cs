@@ -81,19 +81,8 @@ public struct Matrix4x4
         set => this[row + column * 4] = value;
     }
 
-    public Vector4 GetColumn(int index) =>
-        new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-
     public Vector4 GetRow(int index) =>
         new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-
-    public void SetColumn(int index, Vector4 column)
-    {
-        this[0, index] = column.x;
-        this[1, index] = column.y;
-        this[2, index] = column.z;
-        this[3, index] = column.w;
-    }
 
     public Matrix4x4 transpose => new Matrix4x4(GetRow(0), GetRow(1), GetRow(2), GetRow(3));
 

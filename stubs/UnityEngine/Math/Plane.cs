@@ -27,5 +27,4 @@ public struct Plane
 
     public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(normal, point) + distance;
 
-    public bool GetSide(Vector3 point) => GetDistanceToPoint(point) > 0f;
 }

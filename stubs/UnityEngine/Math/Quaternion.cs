@@ -184,8 +184,6 @@ public struct Quaternion : IEquatable<Quaternion>
             a.w + (b.w - a.w) * t).normalized;
     }
 
-    public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
-
     private static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
     {
         float cos = Dot(a, b);

@@ -35,27 +35,5 @@ public struct Rect
     }
 
     // Setting one edge keeps the opposite edge where it is.
-    public float xMin
-    {
-        get => x;
-        set { float right = xMax; x = value; width = right - value; }
-    }
 
-    public float yMin
-    {
-        get => y;
-        set { float top = yMax; y = value; height = top - value; }
-    }
-
-    public float xMax
-    {
-        get => x + width;
-        set => width = value - x;
-    }
-
-    public float yMax
-    {
-        get => y + height;
-        set => height = value - y;
-    }
 }

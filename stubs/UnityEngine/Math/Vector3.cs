@@ -99,37 +99,16 @@ public struct Vector3 : IEquatable<Vector3>
         return MathF.Acos(cos) * Mathf.Rad2Deg;
     }
 
-    public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis) =>
-        Angle(from, to) * Mathf.Sign(Dot(axis, Cross(from, to)));
-
     public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal) =>
         inDirection - 2f * Dot(inNormal, inDirection) * inNormal;
 
     public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-
-    public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-    {
-        float sqrMag = Dot(onNormal, onNormal);
-        if (sqrMag < Mathf.Epsilon)
-            return zero;
-        return onNormal * (Dot(vector, onNormal) / sqrMag);
-    }
-
-    public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal) =>
-        vector - Project(vector, planeNormal);
 
     public static Vector3 Min(Vector3 a, Vector3 b) =>
         new Vector3(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y), MathF.Min(a.z, b.z));
 
     public static Vector3 Max(Vector3 a, Vector3 b) =>
         new Vector3(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y), MathF.Max(a.z, b.z));
-
-    public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
-    {
-        if (vector.sqrMagnitude > maxLength * maxLength)
-            return vector.normalized * maxLength;
-        return vector;
-    }
 
     public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
     public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);

@@ -68,7 +68,6 @@ namespace UnityEngine
     {
         readonly Dictionary<int, Texture> textures = new Dictionary<int, Texture>();
 
-        public bool isEmpty => textures.Count == 0;
         public void Clear() => textures.Clear();
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) => textures[nameID] = value;

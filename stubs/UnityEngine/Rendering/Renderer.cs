@@ -13,12 +13,6 @@ namespace UnityEngine
 
         public bool enabled { get => isEnabled; set => isEnabled = value; }
 
-        public Material sharedMaterial
-        {
-            get => shared;
-            set { shared = value; instanced = false; }
-        }
-
         // The first access gives this renderer its own copy of the shared material.
         public Material material
         {
@@ -47,7 +41,6 @@ namespace UnityEngine
             }
         }
 
-        public bool HasPropertyBlock() => block != null && !block.isEmpty;
         public void GetPropertyBlock(MaterialPropertyBlock properties) => properties.CopyFrom(block);
         public void SetPropertyBlock(MaterialPropertyBlock properties)
         {
@@ -83,6 +76,5 @@ namespace UnityEngine
             if (shapeIndex < 0 || shapeIndex >= blendShapes.Count) throw new ArgumentOutOfRangeException(nameof(shapeIndex));
             return blendShapes[shapeIndex];
         }
-        public int GetBlendShapeIndex(string blendShapeName) => blendShapes.IndexOf(blendShapeName);
     }
 }

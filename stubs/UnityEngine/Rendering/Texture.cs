@@ -4,9 +4,9 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
+    public enum FilterMode { Point = 0, Bilinear = 1 }
     public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, DefaultHDR = 9 }
+    public enum RenderTextureFormat { ARGB32 = 0 }
 
     public class Texture : Object
     {
@@ -19,7 +19,7 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        static Texture2D black, white;
+        static Texture2D black;
 
         public Texture2D(int width, int height)
         {
@@ -28,7 +28,6 @@ namespace UnityEngine
         }
 
         public static Texture2D blackTexture => black ??= new Texture2D(4, 4) { name = "BlackTexture" };
-        public static Texture2D whiteTexture => white ??= new Texture2D(4, 4) { name = "WhiteTexture" };
     }
 
     public class RenderTexture : Texture
@@ -41,7 +40,6 @@ namespace UnityEngine
             this.desc = desc;
         }
 
-        public RenderTextureDescriptor descriptor { get => desc; set => desc = value; }
         public override int width { get => desc.width; set => desc.width = value; }
         public override int height { get => desc.height; set => desc.height = value; }
 
@@ -83,5 +81,5 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum TextureDimension { Unknown = -1, None = 0, Any = 1, Tex2D = 2, Tex3D = 3, Cube = 4, Tex2DArray = 5, CubeArray = 6 }
+    public enum TextureDimension { Tex2D = 2 }
 }

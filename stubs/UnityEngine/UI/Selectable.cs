@@ -11,7 +11,6 @@ namespace UnityEngine.UI
     public class Slider : Selectable
     {
         float min, max = 1f, current;
-        public float minValue { get => min; set { min = value; current = Clamp(current); } }
         public float maxValue { get => max; set { max = value; current = Clamp(current); } }
         public float value { get => current; set => current = Clamp(value); }
         float Clamp(float v) => Mathf.Clamp(v, Mathf.Min(min, max), Mathf.Max(min, max));
