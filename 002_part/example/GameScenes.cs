@@ -275,7 +275,7 @@ public static class GameScenes
             var camera = Chain(p.transform, "Camera Root", "Look Root", "Player Camera");
             camera.transform.localPosition = new Vector3(0, 1.7f, 0);
             foreach (var t in new[] { typeof(Camera), typeof(AudioListener), typeof(Animator), typeof(KCCCamera), typeof(InfoShower) }) camera.AddComponent(t);
-            camera.GetComponent<Animator>().runtimeAnimatorController = Controller("Intro", "End");
+            camera.GetComponent<Animator>().runtimeAnimatorController = Controller("Intro").State("End", ScriptableObject.CreateInstance<DisableAnimatorOnEnd>());
             camera.GetComponent<KCCCamera>().enabled = false;
             camera.GetComponent<InfoShower>()
                 .Set("myPlayer", p.GetComponent<Player>())
