@@ -77,7 +77,7 @@ public static class GameScenes
     }
 
     /// <summary>Loads the start-up scene, logs in and starts a one-player session in the named level.</summary>
-    public static Player StartLevel(string level, bool waitForTheStart = false)
+    public static Player StartLevel(string level, bool waitForTheStart = false, GameMode mode = GameMode.Single)
     {
         Host.LoadScene(0);
         LogIn();
@@ -85,7 +85,7 @@ public static class GameScenes
         int index = Array.IndexOf(Names, level);
         net.StartCoroutine(net.CheckUserInfoThenLoadLevel(index, new StartGameArgs
         {
-            GameMode = GameMode.Single,
+            GameMode = mode,
             SessionName = level,
             SceneManager = net.GetComponent<NetworkSceneManagerDefault>(),
             Scene = SceneRef.FromIndex(index),
@@ -94,6 +94,12 @@ public static class GameScenes
         if (waitForTheStart) Host.StepUntil(() => CommonVars.ourPlayer.gameStarted && !UIStuff.gameReadyText.activeSelf, 10);
         return CommonVars.ourPlayer;
     }
+
+    /// <summary>The notifications the UI shows now, oldest first.</summary>
+    public static TMP_Text[] Notifications() =>
+        UnityEngine.Object.FindObjectsOfType<TMP_Text>().Where(t => t.name == "Notification(Clone)").ToArray();
+
+    public static string LastNotification() => Notifications().LastOrDefault()?.text ?? "";
 
     // ----- Small builders -----
     public static GameObject Obj(string name, Transform parent = null, params Type[] components)

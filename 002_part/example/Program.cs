@@ -31,7 +31,7 @@ public static class Program
             for (int frame = 0; frame < 60; frame++)
             {
                 Host.Step();
-                foreach (var note in UnityEngine.Object.FindObjectsOfType<TMP_Text>().Where(t => t.name == "Notification(Clone)" && seen.Add(t)))
+                foreach (var note in GameScenes.Notifications().Where(seen.Add))
                     Console.WriteLine($"  [{Time.time:0.00}s] notification: {note.text}");
             }
             Console.WriteLine($"{second,2}s  scene: {UnityEngine.SceneManagement.SceneManager.GetActiveScene().name}; {UIStuff.playersListText.text}; " +

@@ -35,7 +35,7 @@ namespace UnityEngine
 
         internal static void Register(Component c)
         {
-            if (c is MonoBehaviour mb) behaviours.Add(mb);
+            if (c is MonoBehaviour mb) { behaviours.Add(mb); ordered = null; }
         }
 
         internal static IEnumerable<GameObject> SceneObjects() =>
@@ -102,7 +102,8 @@ namespace UnityEngine
         static readonly Dictionary<Type, int> executionOrder = new Dictionary<Type, int>();
         static int OrderOf(Type t) =>
             executionOrder.TryGetValue(t, out var o) ? o : executionOrder[t] = t.GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0;
-        static IEnumerable<MonoBehaviour> Ordered() => behaviours.ToArray().OrderBy(b => OrderOf(b.GetType()));
+        static MonoBehaviour[] ordered;
+        static MonoBehaviour[] Ordered() => ordered ??= behaviours.OrderBy(b => OrderOf(b.GetType())).ToArray();
 
         static void RunStarts()
         {
@@ -168,7 +169,7 @@ namespace UnityEngine
         static void ProcessDestroys()
         {
             foreach (var p in pendingDestroy.ToArray())
-                if (Time.timeAsDouble + 1e-6 >= p.due || p.due <= Time.timeAsDouble)
+                if (Time.timeAsDouble + 1e-6 >= p.due)
                 {
                     pendingDestroy.Remove(p);
                     if (p.obj) DestroyNow(p.obj);
@@ -208,6 +209,7 @@ namespace UnityEngine
                 if (mb.awoken) Send(mb, "OnDestroy");
                 foreach (var co in mb.coroutines.ToArray()) co.Stop();
                 behaviours.Remove(mb);
+                ordered = null;
                 invokes.RemoveAll(i => i.mb == mb);
             }
             c.destroyed = true;
@@ -276,6 +278,7 @@ namespace UnityEngine
                 if (!go.destroyed && go.transform.parent == null) DestroyNow(go);
             objects.Clear();
             behaviours.Clear();
+            ordered = null;
             coroutines.Clear();
             invokes.Clear();
             pendingDestroy.Clear();

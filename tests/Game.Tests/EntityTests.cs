@@ -20,22 +20,6 @@ public class EntityTests
     // With two wander points left, the Hound alternates between them.
     static readonly Action<string> TwoWanderPoints = s => { if (s == "Level 0") GameObject.Find("Point 0").transform.SetParent(null); };
 
-    // As GameScenes.StartLevel, but a Shared-mode session, where state authority can be released.
-    static Player StartShared(string level)
-    {
-        Host.LoadScene(0);
-        GameScenes.LogIn();
-        var net = Object.FindObjectOfType<NetManager>();
-        int index = Array.IndexOf(GameScenes.Names, level);
-        net.StartCoroutine(net.CheckUserInfoThenLoadLevel(index, new StartGameArgs
-        {
-            GameMode = GameMode.Shared, SessionName = level,
-            SceneManager = net.GetComponent<NetworkSceneManagerDefault>(), Scene = SceneRef.FromIndex(index),
-        }));
-        Host.StepUntil(() => CommonVars.ourPlayer && CommonVars.ourPlayer.gameStarted && !UIStuff.gameReadyText.activeSelf, 15);
-        return CommonVars.ourPlayer;
-    }
-
     // Starts Level 0, lets the Hound's Start run, and puts the player at (x, 0, z).
     static Player StartWithPlayerAt(float x, float z, string level = "Level 0")
     {
@@ -58,7 +42,7 @@ public class EntityTests
                 .Set("entities", new[] { GameScenes.EntityPrefab, bacteria }).Set("entitySpawnPoints", spawns);
         });
         bacteria = GameScenes.BuildEntity("Bacteria", EntityType.Bacteria, 7);
-        StartShared("Level 0");
+        GameScenes.StartLevel("Level 0", true, GameMode.Shared);
 
         var all = Object.FindObjectsOfType<Entity>();
         Assert.Equal(1, all.Count(e => e.entityName == EntityType.Hound)); // Hound max 1: drawn again
@@ -257,7 +241,7 @@ public class EntityTests
     public void Authority_WithoutItTheAgentIsOff_TheClosestPlayersPeerAsksForItAndPatrols()
     {
         Register(TwoWanderPoints);
-        var p = StartShared("Level 0");
+        var p = GameScenes.StartLevel("Level 0", true, GameMode.Shared);
         var e = TheEntity;
         var agent = e.GetComponent<NavMeshAgent>();
         Host.Step(1);
@@ -275,7 +259,7 @@ public class EntityTests
     public void Authority_IsNotAskedForWhenAnotherPeersPlayerIsCloser()
     {
         Register();
-        StartShared("Level 0");
+        GameScenes.StartLevel("Level 0", true, GameMode.Shared);
         var other = CommonVars.netRunner.Spawn(GameScenes.PlayerPrefab, new Vector3(-20, 0, -3), Quaternion.identity, PlayerRef.FromIndex(2));
         other.Object.Set("stateAuthority", PlayerRef.FromIndex(2));
         other.gameStarted = true;

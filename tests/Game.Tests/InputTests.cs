@@ -127,7 +127,7 @@ public class InputTests
         Host.Step();
         Assert.False(UIStuff.emotePanel.activeSelf);
         Assert.Equal(offline ? new[] { LangStrings.errorFeatureNotAvailableInOfflineModeTitle } : new string[0],
-            UIStuff.code.Get<Transform>("_notifications").GetComponentsInChildren<TMP_Text>().Select(t => t.text).ToArray());
+            GameScenes.Notifications().Select(t => t.text).ToArray());
     }
 
     static GameObject Idle(int seconds)

@@ -23,7 +23,6 @@ public class PlayerTests
     static Player Remote(Vector3 at, float hp = 100) => CommonVars.netRunner.Spawn(GameScenes.PlayerPrefab, at, Quaternion.identity, PlayerRef.FromIndex(2),
         (runner, obj) => { var p = obj.GetComponent<Player>(); p.username = "Bob"; p.rank = "VIP"; p.hp = hp; });
 
-    static string[] Notifications() => UIStuff.code.Get<Transform>("_notifications").Cast<Transform>().Select(t => t.GetComponent<TMP_Text>().text).ToArray();
     static GameObject Box(string name, int layer, Vector3 at)
     {
         var box = GameScenes.Obj(name, null, typeof(BoxCollider));
@@ -46,7 +45,7 @@ public class PlayerTests
         Assert.Equal(("Tester", rank, title), (Row(0, "Username"), Row(0, "Rank"), Row(0, "Special Rank")));
         var colour = UIStuff.leaderboard.GetChild(0).Find("Rank BG").GetComponent<Image>().color;
         Assert.Equal(rank == "A" ? Color.red : rank == "$" ? Color.green : Color.white, colour);
-        Assert.Contains("<color=yellow><b>Tester</color> joined the game!", Notifications());
+        Assert.Contains(GameScenes.Notifications(), t => t.text == "<color=yellow><b>Tester</color> joined the game!");
 
         var remote = Remote(new Vector3(0, 0, 5));
         Host.Step();
@@ -124,7 +123,7 @@ public class PlayerTests
         Assert.False(remote);
         Assert.True(p);
         Assert.Equal("Players: 1", UIStuff.playersListText.text);
-        Assert.Equal(announced, Notifications().Contains("<color=yellow><b>Bob</b></color> left the game."));
+        Assert.Equal(announced, GameScenes.Notifications().Any(t => t.text == "<color=yellow><b>Bob</b></color> left the game."));
         if (announced) Assert.Equal(1, UIStuff.leaderboard.childCount);
     }
 

@@ -13,12 +13,6 @@ public class SessionStartTests
     static StartGameArgs Args => Host.LastStartArgs(CommonVars.netRunner);
     static string Scene => SceneManager.GetActiveScene().name;
 
-    static string LastNotification()
-    {
-        var list = UIStuff.code.Get<Transform>("_notifications");
-        return list.childCount == 0 ? "" : list.GetChild(list.childCount - 1).GetComponent<TMP_Text>().text;
-    }
-
     static void StartInStartup(System.Action<string> extra = null)
     {
         GameScenes.Register(extra);
@@ -40,7 +34,7 @@ public class SessionStartTests
         var points = GameObject.FindWithTag("Respawn").transform.Cast<Transform>().Select(t => t.position);
         Assert.Contains(CommonVars.ourPlayer.transform.position, points);
         Assert.Equal("Tester", CommonVars.ourPlayer.username);
-        Assert.Contains("Tester</color> joined the game!", LastNotification());
+        Assert.Contains("Tester</color> joined the game!", GameScenes.LastNotification());
         Assert.Equal("Players: 1", UIStuff.playersListText.text);
     }
 
@@ -125,7 +119,7 @@ public class SessionStartTests
         Object.FindObjectOfType<InputField>().text = name;
         Object.FindObjectOfType<PrivateGame>().JoinOrCreatePrivateGame();
         Host.Step(5);
-        Assert.Equal(error, LastNotification());
+        Assert.Equal(error, GameScenes.LastNotification());
         Assert.Null(Args);
         Assert.Equal("Startup", Scene);
     }

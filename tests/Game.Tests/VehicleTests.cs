@@ -115,22 +115,16 @@ public class VehicleTests
 
         ui.CarLockUnlock();
         Host.StepSeconds(1.1f);
-        Assert.Equal(("Unlocked", "Locked", "Vehicle unlocked"), (OurCar.access, lockImage.sprite.name, LastNotification()));
+        Assert.Equal(("Unlocked", "Locked", "Vehicle unlocked"), (OurCar.access, lockImage.sprite.name, GameScenes.LastNotification()));
         ui.CarLockUnlock();
         Host.StepSeconds(1.1f);
-        Assert.Equal(("Tester", "Unlocked", "Vehicle locked"), (OurCar.access, lockImage.sprite.name, LastNotification()));
+        Assert.Equal(("Tester", "Unlocked", "Vehicle locked"), (OurCar.access, lockImage.sprite.name, GameScenes.LastNotification()));
 
         ui.CarRemove();
         Host.Step(2);
         Assert.All(keys, k => Assert.False(k.interactable));
         Assert.True(CommonVars.ourCar == null);
         Assert.Equal("", p.inAVehicle);
-    }
-
-    static string LastNotification()
-    {
-        var list = GameObject.Find("Notifications").transform;
-        return list.GetChild(list.childCount - 1).GetComponent<TMPro.TMP_Text>().text;
     }
 
     [Fact]

@@ -15,7 +15,7 @@ using Object = UnityEngine.Object;
 // Issue 10: the forms the scripts post reach the game-server stand-in through GAME_SERVER_URL.
 public class WebFormTests
 {
-    static string[] Notes() => Object.FindObjectsOfType<TMP_Text>().Where(t => t.name == "Notification(Clone)").Select(t => t.text).ToArray();
+    static string[] Notes() => GameScenes.Notifications().Select(t => t.text).ToArray();
     static string ErrorTitle => UIStuff.errorPanel.activeSelf ? UIStuff.code.Get<TMP_Text>("_errorTitle").text : null;
     static AddGemsAndRank Win => UIStuff.winPanel.GetComponent<AddGemsAndRank>();
 
