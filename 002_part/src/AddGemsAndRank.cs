@@ -113,7 +113,7 @@ public class AddGemsAndRank : MonoBehaviour
 
         animatedRank = AccountInfo.rankRaw;
 
-        int extraRankBoost = (int)Mathf.Floor(health) * collectedGems * (Mathf.Floor(AccountInfo.rankRaw / 1000) < 3 ? (int)Mathf.Floor(3 / Mathf.Floor(AccountInfo.rankRaw / 1000)) : 1);
+        int extraRankBoost = (int)Mathf.Floor(health) * collectedGems * (Mathf.Floor(AccountInfo.rankRaw / 1000) < 3 ? (int)Mathf.Floor(3 / Mathf.Max(1, Mathf.Floor(AccountInfo.rankRaw / 1000))) : 1);
 
 
         if (extraRankBoost > 100000)

@@ -129,7 +129,7 @@ public partial class Item : NetworkBehaviour, IDespawned
         }
         else if (randomPos)
         {
-            transform.GetChild(0).Translate(new Vector3(UnityEngine.Random.Range(0, 1), 0, UnityEngine.Random.Range(0, 1)));//so that the items don't end up on top of each other
+            transform.GetChild(0).Translate(new Vector3(UnityEngine.Random.Range(0f, 1f), 0, UnityEngine.Random.Range(0f, 1f)));//so that the items don't end up on top of each other
             transform.GetChild(0).Rotate(new Vector3(0, UnityEngine.Random.Range(0, 90), 0));//so that the items don't end up on top of each other
         }
 

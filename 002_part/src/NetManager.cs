@@ -20,14 +20,20 @@ public class NetManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Checks that someone is logged in, then loads the level. Index -1 with empty args is a public
-    /// game, whose level and args are filled in here; goingToMenu loads the menu without a session.
+    /// Checks that someone is logged in and not banned, then loads the level. Index -1 with empty args
+    /// is a public game, whose level and args are filled in here; goingToMenu loads the menu without a
+    /// session, where UICaller shows a ban.
     /// </summary>
     public IEnumerator CheckUserInfoThenLoadLevel(int sceneIndex, StartGameArgs args, bool publicGame = false, bool goingToMenu = false)
     {
         if (string.IsNullOrEmpty(AccountInfo.username) && !AccountInfo.offlineMode)
         {
             UIStuff.ShowError(LangStrings.errorLoggedOutTitle, LangStrings.errorLoggedOutMessage);
+            yield break;
+        }
+        if (!goingToMenu && !string.IsNullOrEmpty(AccountInfo.banned))
+        {
+            UIStuff.ShowError(LangStrings.errorBanTitle, LangStrings.errorBanMessage + AccountInfo.banned + "</color>");
             yield break;
         }
 
@@ -68,15 +74,21 @@ public class NetManager : MonoBehaviour
         }
 
         var start = CommonVars.netRunner.StartGame(args);
+        // Each peer spawns its own player as the level loads, before the level's Start calls. Added
+        // after StartGame, so the runner takes the loaded level first.
+        SceneManager.sceneLoaded += SpawnOurPlayer;
         yield return new WaitUntil(() => start.IsCompleted);
+        SceneManager.sceneLoaded -= SpawnOurPlayer;
+        UIStuff.loadingPanel.SetActive(false);
+    }
 
-        // Each peer spawns its own player once the level is loaded.
+    void SpawnOurPlayer(Scene scene, LoadSceneMode mode)
+    {
         ObjectSpawner spawner = FindObjectOfType<ObjectSpawner>();
         if (spawner)
         {
             spawner.SpawnAPlayer(CommonVars.netRunner.LocalPlayer);
         }
-        UIStuff.loadingPanel.SetActive(false);
     }
 
     public int GetLegacySceneIndex(string levelName)

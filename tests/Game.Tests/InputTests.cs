@@ -55,8 +55,8 @@ public class InputTests
     public void InputManager_ScreenInput_WaitsForTheStart_ThenJoystickAndButtonsDrive()
     {
         GameScenes.Register();
+        PlayerPrefs.SetInt("OnScreenInput", 1);
         var p = GameScenes.StartLevel("Level 0");
-        Im.StartCoroutine(Im.ScreenInput(true));
         Host.Step();
         Assert.False(Im.onScreenInput || Im.showWhenMobile[0].activeSelf);
         Host.StepUntil(() => p.gameStarted, 10);

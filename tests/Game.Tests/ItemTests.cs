@@ -67,6 +67,7 @@ public class ItemTests : System.IDisposable
         Assert.InRange(items.Length, 5, 6);                           // five picks, plus items[0] when no exit was picked
         Assert.Single(items, i => i.isExit);
         Assert.Equal(items.Length, items.Select(i => i.transform.position).Distinct().Count());
+        Assert.All(items, i => Assert.NotEqual(Vector3.zero, i.transform.GetChild(0).localPosition)); // spread off the point
         Assert.All(items.Where(i => i.onWall), i => Assert.Equal(new Vector3(0, 2, 30), i.transform.position));   // one wall point
         Assert.True(items.Count(i => i.onWall) <= 1 && items.Count(i => i.itemName == Items.SquirtGun) <= 1);      // squirt gun: maximum 1
         Assert.All(items.Where(i => i.itemName == Items.Chips), i => Assert.InRange(i.charge, 2, 9));

@@ -170,6 +170,7 @@ public class SessionStartTests
         UIStuff.errorPanel.SetActive(false);
         Caller.PlayPublicGame();
         Caller.PlaySocialSpace();
+        Caller.PlaySinglePlayerGame();
         Host.Step(5);
         Assert.Null(Args);
         Assert.Equal(scene, Scene);

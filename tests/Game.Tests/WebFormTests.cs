@@ -90,6 +90,7 @@ public class WebFormTests
     [InlineData(10, 50, "3", 3500, 110, "3750", "You got 10 chips (x1)\nRank: 3 (")]
     [InlineData(10, 80, "3", 3500, 120, "4300", "You got 20 chips (x2 for high HP)\nRank: 4 (")]
     [InlineData(10, 100, "1", 1500, 130, "6000", "You got 30 chips (x3 for full HP)\nRank: 6 (")]
+    [InlineData(4, 100, "0", 600, 112, "2400", "You got 12 chips (x3 for full HP)\nRank: 2 (")]
     [InlineData(1000, 100, "3", 3500, 2100, "103500", "You got 3000 chips (x3 for full HP)\nRank: 103 (")]
     [InlineData(10, 100, "VIP", 3500, 130, "VIP", "You got 30 chips (x3 for full HP)\nYour rank doesn't need rank points.")]
     public void Payout_HpMultipliesGemsChipsAreCappedStaffNeedNoRank(int score, float hp, string rank, int rankRaw, int chips, string sentRank, string text)

@@ -106,12 +106,14 @@ namespace RaldeNor.Model.Messages.Tests
         public static TheoryData<MessageBase, string> InvalidRequests => new TheoryData<MessageBase, string>
         {
             { new ClientChatMessage { ChannelName = "lobby", Content = "" }, "payload" },
-            { new ClientSetUsernameRequest { Username = "no spaces" }, "regular expression" },
-            { new ClientSubscribeEventRequest { EventTypes = EventType.UserStatusUpdated | EventType.ChannelMetadataUpdated, Subject = "ann" }, "users / channels" },
+            { new ClientSetUsernameRequest { Username = "no spaces" }, @"regular expression: ^([\p{L}\-\d]){3,25}$" },
+            { new ClientSubscribeEventRequest { EventTypes = EventType.UserStatusUpdated | EventType.ChannelMetadataUpdated, Subject = "ann" }, "UserStatusUpdated and ChannelMetadataUpdated do not deal with same target type (users / channels)" },
+            { new ClientUnsubscribeEventRequest { EventTypes = EventType.UsernameUpdated | EventType.ChannelMetadataUpdated, Subject = "ann" }, "UsernameUpdated and ChannelMetadataUpdated" },
             { new ClientUnsubscribeEventRequest { EventTypes = EventType.UsernameUpdated, Subject = "" }, "Target must not be empty" },
             { new ClientAddUsersToPersonalGroupRequest { GroupMoniker = "friends", OtherUserIds = Enumerable.Range(0, 513).Select(i => "u" + i).ToList() }, "must not exceed 512" },
             { new ClientChatMessageTranslationRequest(), "valid message id" },
-            { new ClientChatMessageTtsRequest(), "valid message id" },
+            { new ClientChatMessageTtsRequest(), "text-to-speech request without a valid message id" },
+            { new ClientChannelInfoRequest(), "Invalid channel name" },
         };
 
         [Theory, MemberData(nameof(InvalidRequests))]

@@ -39,7 +39,7 @@ namespace RaldeNor.Model.Messages.Client
         {
             if (string.IsNullOrEmpty(ChannelName))
             {
-                throw new ArgumentException("Invalid username. Username cannot be empty.");
+                throw new ArgumentException("Invalid channel name. Channel name cannot be empty.");
             }
             if (Page < 0)
             {

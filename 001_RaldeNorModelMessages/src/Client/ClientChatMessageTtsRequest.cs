@@ -31,7 +31,7 @@ namespace RaldeNor.Model.Messages.Client
         {
             if (TtsMessageId == Guid.Empty)
             {
-                throw new ArgumentException("Cannot send text translation request without a valid message id.");
+                throw new ArgumentException("Cannot send text-to-speech request without a valid message id.");
             }
             base.Validate();
         }

@@ -31,7 +31,7 @@ namespace RaldeNor.Model.Messages.Client
             if (!_validUsernameRegex.IsMatch(Username))
             {
                 throw new ArgumentException(
-                    @"Invalid username. Username must conform to regular expression: ^([\p{L}\-]){3,15}$");
+                    @"Invalid username. Username must conform to regular expression: ^([\p{L}\-\d]){3,25}$");
             }
 
             base.Validate();

@@ -38,9 +38,9 @@ namespace RaldeNor.Model.Messages.Client
 
             foreach (var et1 in EventTypes.GetFlags())
             {
-                if (EventTypes.GetFlags().Except(new[] { et1 }).Any(et2 => !et1.AreSameTargetType(et2)))
+                if (EventTypes.GetFlags().Except(new[] { et1 }).FirstOrDefault(et => !et1.AreSameTargetType(et)) is var et2 && et2 != EventType.None)
                 {
-                    throw new ArgumentException($"Event Types {et1} and {et1} do not deal with same target type (users / channels). " +
+                    throw new ArgumentException($"Event Types {et1} and {et2} do not deal with same target type (users / channels). " +
                         $"The Target must only point to a single entity or group (by name), which is only valid for a single Event Type");
                 }
             }
