@@ -22,6 +22,7 @@ public static class GameScenes
     public const string DefaultAvatar = "https://api.readyplayer.me/v1/avatars/629e38611e270d2d0bc17d3b.glb";
     public static readonly string[] Names = { "Startup", "Social Space", "Level 0", "Level 3", "Menu", "Level 1", "Level 69", "Entity Test", "Level 12" };
     public const int GroundLayer = 8, SafeEntityLayer = 12, HostileEntityLayer = 14;
+    public const int PlayerLayer = 9; // the player's own collider; its KCCCollider stays on Default, which the crosshair sees
 
     public static Player PlayerPrefab;
     public static Entity EntityPrefab;
@@ -269,6 +270,7 @@ public static class GameScenes
         {
             root = p;
             p.tag = "Player";
+            p.layer = PlayerLayer;
             foreach (var t in new[] { typeof(CapsuleCollider), typeof(Rigidbody), typeof(NetworkObject), typeof(Player), typeof(SimpleKCC), typeof(ControllerKCC),
                                       typeof(Eye), typeof(Inventory), typeof(InventoryUtil), typeof(CharacterCustomizationHandler), typeof(MouseLook), typeof(FollowButDontRotateLOL) })
                 p.AddComponent(t);
@@ -276,6 +278,7 @@ public static class GameScenes
             capsule.height = 1.85f;
             capsule.radius = 0.25f;
             capsule.center = new Vector3(0, 0.925f, 0);
+            p.GetComponent<SimpleKCC>().Set("shape", EKCCShape.Capsule).Set("radius", 0.25f).Set("height", 1.85f);
             Obj("Reflection Probe", p.transform, typeof(ReflectionProbe));
 
             var camera = Chain(p.transform, "Camera Root", "Look Root", "Player Camera");

@@ -28,6 +28,14 @@ namespace Fusion
         public virtual void CopyBackingFieldsToState(bool firstTime) { }
         public virtual void CopyStateToBackingFields() { }
 
+        public bool GetInput<T>(out T input) where T : unmanaged, INetworkInput
+        {
+            input = default;
+            if (!(Object != null && Object.HasInputAuthority && Runner.localInput is T data)) return false;
+            input = data;
+            return true;
+        }
+
         public ChangeDetector GetChangeDetector(ChangeDetector.Source source, bool copyInitial = true)
         {
             var detector = new ChangeDetector();

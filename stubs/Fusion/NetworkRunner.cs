@@ -1,4 +1,4 @@
-// Stand-in for Photon Fusion's NetworkRunner: one local peer that loads the game's scene, spawns, despawns and ticks (not available from a registry).
+// Stand-in for Photon Fusion's NetworkRunner: one local peer that loads the game's scene, spawns, despawns, and ticks with the local player's input (not available from a registry).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,6 +20,8 @@ namespace Fusion
         [NonSerialized] internal ShutdownReason? lastShutdown;
         [NonSerialized] readonly List<NetworkObject> attached = new List<NetworkObject>();
         [NonSerialized] readonly Dictionary<PlayerRef, NetworkObject> playerObjects = new Dictionary<PlayerRef, NetworkObject>();
+        [NonSerialized] readonly List<INetworkRunnerCallbacks> callbacks = new List<INetworkRunnerCallbacks>();
+        [NonSerialized] internal INetworkInput localInput;
 
         [field: NonSerialized] public bool IsRunning { get; private set; }
         [field: NonSerialized] public GameMode GameMode { get; private set; }
@@ -102,6 +104,9 @@ namespace Fusion
             Destroy(networkObject.gameObject);
         }
 
+        public void AddCallbacks(params INetworkRunnerCallbacks[] add) => callbacks.AddRange(add);
+        public void RemoveCallbacks(params INetworkRunnerCallbacks[] remove) => callbacks.RemoveAll(remove.Contains);
+
         public void SetPlayerObject(PlayerRef player, NetworkObject networkObject) => playerObjects[player] = networkObject;
 
         void AttachScene(Scene scene)
@@ -162,6 +167,9 @@ namespace Fusion
             {
                 if (!runner || !runner.IsRunning) continue;
                 runner.Tick++;
+                var input = new NetworkInput();
+                foreach (var c in runner.callbacks.ToArray()) Guard(() => c.OnInput(runner, input));
+                runner.localInput = input.data;
                 foreach (var nb in Engine.FindAll<NetworkBehaviour>(false).ToArray())
                     if (nb.isActiveAndEnabled && nb.Object != null && nb.Object.Runner == runner && nb.Object.IsInSimulation)
                         Guard(nb.FixedUpdateNetwork);

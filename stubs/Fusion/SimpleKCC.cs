@@ -1,4 +1,4 @@
-// Stand-in for Photon Fusion's SimpleKCC add-on: a kinematic character mover without collision (not available from a registry).
+// Stand-in for Photon Fusion's SimpleKCC add-on: a kinematic character mover with jumps and gravity onto the collider below, and no other collision (not available from a registry).
 using UnityEngine;
 
 namespace Fusion.Addons.SimpleKCC
@@ -7,16 +7,37 @@ namespace Fusion.Addons.SimpleKCC
 
     public class SimpleKCC : NetworkBehaviour
     {
-        float pitch, yaw;
+        const float Gravity = -9.81f, StepHeight = 0.5f;
 
-        public EKCCShape Shape { get; private set; } = EKCCShape.Capsule;
-        public float Radius { get; private set; }
-        public float Height { get; private set; }
+        // The collider's shape and layer (Default unless set) as set on the prefab; SetShape changes the shape.
+        [SerializeField] EKCCShape shape;
+        [SerializeField] float radius, height;
+        [SerializeField] int colliderLayer;
+        float pitch, yaw, verticalSpeed;
+        CapsuleCollider kccCollider;
 
+        public bool IsGrounded { get; private set; }
+
+        public override void Spawned()
+        {
+            if (shape != EKCCShape.None) SetShape(shape, radius, height);
+        }
+
+        // Moves at once; the feet rest on the first collider the ray meets from StepHeight above them down. The ray
+        // starts inside the KCC's own colliders, which casts skip.
         public void Move(Vector3 kinematicVelocity = default, float jumpImpulse = 0f)
         {
             float dt = Runner != null ? Runner.DeltaTime : Time.fixedDeltaTime;
-            transform.position += kinematicVelocity * dt;
+            verticalSpeed += jumpImpulse + Gravity * dt;
+            var position = transform.position + (kinematicVelocity + Vector3.up * verticalSpeed) * dt;
+            RaycastHit ground = default;
+            IsGrounded = verticalSpeed <= 0f && Physics.Raycast(position + Vector3.up * StepHeight, Vector3.down, out ground, StepHeight);
+            if (IsGrounded)
+            {
+                position.y = ground.point.y;
+                verticalSpeed = 0f;
+            }
+            transform.position = position;
         }
 
         public void SetPosition(Vector3 position) => transform.position = position;
@@ -38,11 +59,22 @@ namespace Fusion.Addons.SimpleKCC
 
         public Vector2 GetLookRotation(bool pitch = true, bool yaw = true) => new Vector2(pitch ? this.pitch : 0f, yaw ? this.yaw : 0f);
 
+        // The collider lives on a child named "KCCCollider", standing on the feet.
         public void SetShape(EKCCShape shape, float radius = 0f, float height = 0f)
         {
-            Shape = shape;
-            Radius = radius;
-            Height = height;
+            this.shape = shape;
+            this.radius = radius;
+            this.height = height;
+            if (!kccCollider)
+            {
+                var child = new GameObject("KCCCollider") { layer = colliderLayer };
+                child.transform.SetParent(transform, false);
+                kccCollider = child.AddComponent<CapsuleCollider>();
+            }
+            kccCollider.enabled = shape != EKCCShape.None;
+            kccCollider.radius = radius;
+            kccCollider.height = height;
+            kccCollider.center = new Vector3(0f, height * 0.5f, 0f);
         }
     }
 }

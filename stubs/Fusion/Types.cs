@@ -62,6 +62,15 @@ namespace Fusion
     public enum ShutdownReason { Ok, Error }
 
     public interface INetworkInput { }
+
+    // The tick's input the local peer gives in OnInput; GetInput hands it to the objects whose input authority is that player.
+    public sealed class NetworkInput
+    {
+        internal INetworkInput data;
+        public void Set<T>(T input) where T : unmanaged, INetworkInput { data = input; }
+    }
+
+    public interface INetworkRunnerCallbacks { void OnInput(NetworkRunner runner, NetworkInput input); }
     public interface INetworkSceneManager { }
     public interface IPlayerLeft { void PlayerLeft(PlayerRef player); }
     public interface IDespawned { void Despawned(NetworkRunner runner, bool hasState); }

@@ -104,7 +104,7 @@ public class PlayerTests
         p.hp = hp;
         p.transform.position = new Vector3(3, -20, 3);
         Host.Step(3);
-        Assert.Equal(started ? p.posToSpawnTo.position : new Vector3(3, -20, 3), p.transform.position);
+        Assert.True(Vector3.Distance(started ? p.posToSpawnTo.position : new Vector3(3, -20, 3), p.transform.position) < 0.02f); // then it stands on the floor, 0.01 below
         Assert.Equal(hpAfter, p.hp);
     }
 
@@ -167,12 +167,7 @@ public class PlayerTests
         var p = Start();
         Host.Step();
         Vector3 eye = p.myCamera.position, ahead = p.myCamera.forward;
-        if (target == "player")
-        {
-            var box = GameScenes.Obj("KCCCollider", Remote(eye + ahead * 4 - Vector3.up * 1.7f).transform, typeof(BoxCollider)).GetComponent<BoxCollider>();
-            box.center = Vector3.up;
-            box.size = new Vector3(1, 2, 1);
-        }
+        if (target == "player") Remote(eye + ahead * 4 - Vector3.up * 1.7f); // its SimpleKCC's KCCCollider, past our own
         else if (target == "hostile") Object.Instantiate(GameScenes.EntityPrefab, eye + ahead * 3 - Vector3.up, Quaternion.identity).enabled = false;
         else Box("Almond Guy", GameScenes.SafeEntityLayer, eye + ahead * 3);
         if (target == "wall") Box("Wall", GameScenes.GroundLayer, eye + ahead * 1.5f);
