@@ -135,6 +135,17 @@ namespace Stubs
             return controller;
         }
 
+        /// <summary>
+        /// Adds a transition from a state, or from "Any State", to another. With no conditions it is taken when the state
+        /// ends (exit time); else once every condition holds: a bool or trigger at the given value, an int equal to it.
+        /// The first declared that holds is taken, and it uses up the triggers it needs.
+        /// </summary>
+        public static RuntimeAnimatorController Transition(this RuntimeAnimatorController controller, string from, string to, params (string parameter, object value)[] when)
+        {
+            controller.transitions.Add(new RuntimeAnimatorController.Transition { from = from, to = to, when = when });
+            return controller;
+        }
+
         public static AudioClip Clip(string name, float length = 1f) => new AudioClip(name, length);
 
         // ----- Rendering -----

@@ -346,7 +346,7 @@ public static class GameScenes
             .Set("defaultCharacter", body)
             .Set("loadingBar", loading.GetComponent<Image>())
             .Set("overHeadUI", overhead)
-            .Set("playerAnimatorController", Controller("Standing", "Idle", "Walking"))
+            .Set("playerAnimatorController", PlayerAnimator())
             .Set("hitEffect", hitSounds)
             .Set("femaleOofSounds", new[] { Host.Clip("Female Oof") })
             .Set("menuMale", Controller("Idle", "Special"))
@@ -354,6 +354,25 @@ public static class GameScenes
             .Set("itemsParent", items)
             .Set("knife", Obj("Knife", items).transform)
             .Set("flashlight", Obj("Flashlight Model", items).transform);
+    }
+
+    // The player's body: it stands up until "skip", holds the items SkinLoader.ShowItem names, plays the emotes by
+    // number (the emote buttons' order) and back, and drops dead from any state on "dead".
+    static RuntimeAnimatorController PlayerAnimator()
+    {
+        var controller = Controller("Standing", "Idle")
+            .State("Dead", ScriptableObject.CreateInstance<DisableDeathBoolWhenEntered>())
+            .Transition("Any State", "Dead", ("dead", true))
+            .Transition("Standing", "Idle", ("skip", true));
+        foreach (var item in new[] { Items.Knife, Items.Flashlight })
+            controller.State(item.ToString(), ScriptableObject.CreateInstance<ShowItemInHand>().Set("whichItem", item))
+                .Transition("Idle", item.ToString(), (item.ToString(), true))
+                .Transition(item.ToString(), "Idle", (item.ToString(), false));
+        var resetEmote = ScriptableObject.CreateInstance<ResetEmote>();
+        string[] emotes = { "Wave", "Dance", "Sit" };
+        for (int i = 0; i < emotes.Length; i++)
+            controller.State(emotes[i], resetEmote).Transition("Idle", emotes[i], ("emote", i + 1)).Transition(emotes[i], "Idle");
+        return controller;
     }
 
     static GameObject BuildScoreboardRow() => Host.Prefab("Scoreboard Row", row =>
@@ -378,7 +397,19 @@ public static class GameScenes
             e.GetComponent<CapsuleCollider>().center = new Vector3(0, 1, 0);
             Obj("Sound", e.transform, typeof(AudioSource));
             var model = Obj("Model", e.transform, typeof(Animator));
-            model.GetComponent<Animator>().runtimeAnimatorController = Controller("Walking", "Running", "Attack", "Attack Cooldown", "Getting Hit", "Die");
+            model.GetComponent<Animator>().runtimeAnimatorController = Controller("Walking", "Idle", "Running", "Attack", "Attack Cooldown", "Getting Hit", "Die")
+                .Transition("Any State", "Die", ("Die", true))
+                .Transition("Any State", "Getting Hit", ("Getting Hit", true))
+                .Transition("Walking", "Running", ("Pursuing", true))
+                .Transition("Walking", "Idle", ("Walking", false))
+                .Transition("Idle", "Running", ("Pursuing", true))
+                .Transition("Idle", "Walking", ("Walking", true))
+                .Transition("Running", "Attack", ("Attack", true))
+                .Transition("Running", "Walking", ("Pursuing", false))
+                .Transition("Attack", "Attack Cooldown")
+                .Transition("Attack Cooldown", "Attack", ("Attack", true))
+                .Transition("Attack Cooldown", "Running")
+                .Transition("Getting Hit", "Running");
             var entity = e.GetComponent<Entity>();
             entity.hp = 100;
             entity.entityName = type;

@@ -117,9 +117,10 @@ public class Entity : NetworkBehaviour
 
     private void SetEntityState(EntityState toWhat)
     {
-        // Only the peer whose player is closest runs the full transition (agent, targets, eye UI).
-        // Other peers only mirror the animator parameters in the else branch.
-        if (ClosestPlayer().StateAuthority == CommonVars.ourPlayer.Object.StateAuthority)
+        // Only the peer whose player is closest runs the full transition (agent, targets, eye UI),
+        // or every peer while no player stands under playersParent (seated players ride under the
+        // seat). Other peers only mirror the animator parameters in the else branch.
+        if (ClosestPlayer() == null || ClosestPlayer().StateAuthority == CommonVars.ourPlayer.Object.StateAuthority)
         {
             myState = toWhat;
             fade = true;
@@ -802,6 +803,17 @@ public class Entity : NetworkBehaviour
                 myKCC.Move(Vector3.zero);
             }
         }
+    }
+
+    /// <summary>
+    /// An alert starts a pursuit as contact with the player does: the player in view and the grace
+    /// timer idle, so losing the player cools it down only after toCooldownTime.
+    /// </summary>
+    public void Alert(NetworkObject player)
+    {
+        inViewPlayer = player;
+        toCooldownTimer = -1;
+        SetEntityState(EntityState.Pursuiting);
     }
 
     private IEnumerator GiveMeStateAuth()

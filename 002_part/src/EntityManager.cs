@@ -21,8 +21,7 @@ public class EntityManager : MonoBehaviour
         {
             if (entity.entityName != EntityType.Smiler && entity.myState == Entity.EntityState.Patrolling && entity.Object.HasStateAuthority)
             {
-                entity.inViewPlayer = CommonVars.ourPlayer.Object;
-                entity.myState = Entity.EntityState.Pursuiting;
+                entity.Alert(CommonVars.ourPlayer.Object);
             }
         }
     }

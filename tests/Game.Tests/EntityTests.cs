@@ -125,9 +125,10 @@ public class EntityTests
         Host.Step(31);
         Assert.Equal(S.Attacking, e.myState); // waits for the animator
         Assert.False(p.damageCooldown);
-        Anim(e).Play("Attack Cooldown");
-        Host.Step(1);
-        Assert.Equal(S.Pursuiting, e.myState);
+        p.transform.position += new Vector3(0, 0, 4); // steps back out of reach
+        Assert.True(Host.StepUntil(() => e.myState == S.Pursuiting, 1));
+        Assert.True(Anim(e).GetCurrentAnimatorStateInfo(0).IsName("Attack Cooldown"));
+        Assert.True(Host.StepUntil(() => e.myState == S.Attacking, 2)); // after it again
     }
 
     [Fact]
@@ -164,9 +165,10 @@ public class EntityTests
         Assert.Equal(S.GettingHit, e.myState);
         Assert.True(Anim(e).GetBool("Getting Hit"));
         Assert.False(p.myFlashlight.Get<GameObject>("lightBeam").activeSelf); // the shooter's light flickers
-        Anim(e).Play("Running");
-        Host.Step(1);
-        Assert.Equal(S.Pursuiting, e.myState);
+        Host.StepSeconds(0.9f);
+        Assert.True(Anim(e).GetCurrentAnimatorStateInfo(0).IsName("Getting Hit"));
+        Assert.True(Host.StepUntil(() => e.myState == S.Pursuiting, 0.3f)); // the reaction ends in running
+        Assert.True(Anim(e).GetCurrentAnimatorStateInfo(0).IsName("Running"));
 
         e.RPC_Hit(0, p.Object);
         var fell = e.transform.position;
@@ -178,6 +180,36 @@ public class EntityTests
         Assert.True(e);
         Assert.True(Host.StepUntil(() => !e, 0.3f));
         Assert.Contains(Object.FindObjectsOfType<Item>(), i => i.itemName == Items.Chips && Vector3.Distance(i.transform.position, fell + Vector3.up) < 0.01f);
+    }
+
+    [Fact]
+    public void Alert_AHitOnThePlayerSendsThePatrollingHoundAfterThem_ItCoolsDownOnlyByItsOwnTimer()
+    {
+        Register();
+        var p = StartWithPlayerAt(10, 0);
+        var e = TheEntity;
+        p.RPC_Hit(10, new Vector3(10, 0, 5));
+        Host.Step(2);
+        Assert.Equal(S.Pursuiting, e.myState);
+        Assert.Equal(EyeState.Pursuit, p.GetComponent<Eye>().currentState);
+        p.transform.position = new Vector3(90, 0, 90); // out of its sight and hearing
+        Host.StepSeconds(2.5f);
+        Assert.Equal(S.Pursuiting, e.myState);
+        Assert.True(Host.StepUntil(() => e.myState == S.Cooldown, 1));
+    }
+
+    [Fact]
+    public void SeatedInACar_NoPlayerStands_TheHoundGivesUpWithoutThrowing()
+    {
+        var p = VehicleTests.Go("Level 3");
+        var e = TheEntity;
+        e.transform.position = p.transform.position + new Vector3(0, 0, -4); // behind the player, heard
+        Assert.True(Host.StepUntil(() => e.myState == S.Pursuiting, 1));
+        int from = Host.Logs.Count;
+        VehicleTests.Enter(p);
+        Assert.Equal("Seat 0", p.inAVehicle);
+        Assert.True(Host.StepUntil(() => e.myState == S.Patrolling, 10));
+        Assert.DoesNotContain(Host.Logs.Skip(from), l => l.StartsWith("Exception"));
     }
 
     [Fact]

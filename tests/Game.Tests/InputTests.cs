@@ -111,7 +111,8 @@ public class InputTests
         Object.FindObjectOfType<UICaller>().DoEmote(2);
         Host.Step(2);
         Assert.False(emotes.activeSelf || Im.horn);
-        Assert.Equal((2, CursorLockMode.Locked), (p.myAnimator.GetInteger("emote"), Cursor.lockState));
+        Assert.True(p.myAnimator.GetCurrentAnimatorStateInfo(0).IsName("Dance"));
+        Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
     }
 
     [Theory]

@@ -198,47 +198,62 @@ public class PlayerTests
     }
 
     [Fact]
-    public void AnimatorBehaviours_ShowTheItemClearDeadAndEndTheIntro()
+    public void OwnController_ShowsTheKnifeWhileItIsHeld()
     {
-        var p = Start();
+        var p = Start(true);
+        var skin = p.GetComponentInChildren<SkinLoader>(true);
+        var knife = p.GetComponent<CharacterCustomizationHandler>().knifeVisualFirstPerson;
+        skin.ShowItem("Knife");
         Host.Step();
-        var custom = p.GetComponent<CharacterCustomizationHandler>();
-        p.myAnimator.runtimeAnimatorController = Host.Controller().State("Idle")
-            .State("Knife", ScriptableObject.CreateInstance<ShowItemInHand>().Set("whichItem", Items.Knife))
-            .State("Dead", ScriptableObject.CreateInstance<DisableDeathBoolWhenEntered>());
-        p.myAnimator.Play("Knife");
-        Assert.True(custom.knifeVisualFirstPerson.activeSelf); // our own player sees the first-person knife
-        custom.knifeVisualFirstPerson.SetActive(false);
+        Assert.True(knife.activeSelf); // our own player sees the first-person knife
+        knife.SetActive(false);
         Host.Step();
-        Assert.True(custom.knifeVisualFirstPerson.activeSelf); // shown again while the state runs
-        p.myAnimator.SetBool("dead", true);
-        p.myAnimator.Play("Dead");
-        Assert.False(custom.knifeVisualFirstPerson.activeSelf);
-        p.myAnimator.Play("Idle");
-        Assert.False(p.myAnimator.GetBool("dead"));
-
-        var intro = p.myCamera.GetComponent<Animator>();
-        intro.enabled = true;
-        intro.runtimeAnimatorController = Host.Controller().State("End", ScriptableObject.CreateInstance<DisableAnimatorOnEnd>());
-        intro.Play("End");
-        Host.Step(20);
-        Assert.True(intro.enabled);
-        Host.Step(20);
-        Assert.False(intro.enabled);
-        Assert.Equal(Color.black.r, UIStuff.fade.color.r); // ControllerKCC.FadeIn starts from black
-        Assert.InRange(UIStuff.fade.color.a, 0.8f, 1f);
+        Assert.True(knife.activeSelf); // shown again while the state runs
+        skin.DontShowItem("Knife");
+        Host.Step();
+        Assert.False(knife.activeSelf);
+        Assert.True(p.myAnimator.GetCurrentAnimatorStateInfo(0).IsName("Idle"));
     }
 
     [Fact]
-    public void AnimatorBehaviours_IntroStaysOnWhileTheCameraShakes()
+    public void OwnController_AnEmotePlaysOnceAndResets()
+    {
+        var p = Start(true);
+        Object.FindObjectOfType<UICaller>().DoEmote(1);
+        Host.Step();
+        Assert.True(p.myAnimator.GetCurrentAnimatorStateInfo(0).IsName("Wave"));
+        Assert.Equal(0, p.myAnimator.GetInteger("emote"));
+        Assert.True(Host.StepUntil(() => p.myAnimator.GetCurrentAnimatorStateInfo(0).IsName("Idle"), 1.1f));
+    }
+
+    [Fact]
+    public void OwnController_DeadFromAnyState_PutsTheItemAwayAndClearsTheBool()
+    {
+        var p = Start(true);
+        p.GetComponentInChildren<SkinLoader>(true).ShowItem("Knife");
+        Host.Step();
+        p.myAnimator.SetBool("dead", true);
+        Host.Step(2);
+        Assert.True(p.myAnimator.GetCurrentAnimatorStateInfo(0).IsName("Dead"));
+        Assert.False(p.GetComponent<CharacterCustomizationHandler>().knifeVisualFirstPerson.activeSelf);
+        Assert.False(p.myAnimator.GetBool("dead"));
+    }
+
+    [Theory]
+    [InlineData(0f, false)]
+    [InlineData(1f, true)]
+    public void Intro_EndTurnsTheCameraAnimatorOffHalfway_UnlessItShakes(float shake, bool stillOn)
     {
         var p = Start();
         var intro = p.myCamera.GetComponent<Animator>();
-        intro.enabled = true;
-        intro.runtimeAnimatorController = Host.Controller().State("End", ScriptableObject.CreateInstance<DisableAnimatorOnEnd>());
-        intro.SetFloat("Shake", 1);
+        intro.SetFloat("Shake", shake);
         intro.Play("End");
-        Host.Step(60);
+        Host.Step(20);
         Assert.True(intro.enabled);
+        Host.Step(20);
+        Assert.Equal(stillOn, intro.enabled);
+        if (stillOn) return;
+        Assert.Equal(Color.black.r, UIStuff.fade.color.r); // ControllerKCC.FadeIn starts from black
+        Assert.InRange(UIStuff.fade.color.a, 0.8f, 1f);
     }
 }

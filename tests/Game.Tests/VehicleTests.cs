@@ -46,7 +46,7 @@ public class VehicleTests
     /// Starts a car level with the player on (40,0,0), vehicle points at z 3, 10 and 30 (height y) and
     /// the account's car; Level 3 and 0 run until the car the start spawns is there.
     /// </summary>
-    static Player Go(string level, string accountCar = "Citista", float y = 0, byte seat = 0, string model = null, bool sceneCar = false)
+    internal static Player Go(string level, string accountCar = "Citista", float y = 0, byte seat = 0, string model = null, bool sceneCar = false)
     {
         Host.EchoLogs = false;
         Register(s =>
@@ -81,7 +81,7 @@ public class VehicleTests
         return other;
     }
 
-    static void Enter(Player p, byte seat = 0)
+    internal static void Enter(Player p, byte seat = 0)
     {
         p.RPC_EnterOrExitVehicle(true, OurCar, seat, true);
         Host.StepSeconds(1.1f);

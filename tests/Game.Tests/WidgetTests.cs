@@ -248,18 +248,6 @@ public class WidgetTests
     }
 
     [Fact]
-    public void ResetEmote_ClearsTheEmoteWhenItsStateIsEntered()
-    {
-        Register();
-        var a = Animated(Host.Controller().State("Idle").State("Wave", ScriptableObject.CreateInstance<ResetEmote>()));
-        a.SetInteger("emote", 2);
-        Host.Step();
-        Assert.Equal(2, a.GetInteger("emote"));
-        a.Play("Wave");
-        Assert.Equal(0, a.GetInteger("emote"));
-    }
-
-    [Fact]
     public void DisableBoolOnEnd_ClearsItsBoolWhenItsStateExits()
     {
         Register();

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Animator, AnimatorStateInfo, RuntimeAnimatorController and StateMachineBehaviour: named states, no transition graph (Unity engine, not available from a registry).
+// Stand-in for Unity's Animator, AnimatorStateInfo, RuntimeAnimatorController and StateMachineBehaviour: named states and the transitions a controller declares (Unity engine, not available from a registry).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,7 +22,15 @@ namespace UnityEngine
             internal StateMachineBehaviour[] behaviours;
         }
 
+        // From a state (or "Any State") to another: with no conditions at the end of the state, else once all hold.
+        internal sealed class Transition
+        {
+            internal string from, to;
+            internal (string parameter, object value)[] when;
+        }
+
         internal readonly List<State> states = new List<State>();
+        internal readonly List<Transition> transitions = new List<Transition>();
 
         internal RuntimeAnimatorController() { }
 
@@ -53,6 +61,7 @@ namespace UnityEngine
         [NonSerialized] readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         [NonSerialized] readonly Dictionary<string, int> ints = new Dictionary<string, int>();
         [NonSerialized] readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+        [NonSerialized] readonly HashSet<string> triggers = new HashSet<string>();
         [NonSerialized] RuntimeAnimatorController bound;
         [NonSerialized] List<StateMachineBehaviour>[] stateBehaviours;
         [NonSerialized] int current = -1;
@@ -78,7 +87,11 @@ namespace UnityEngine
 
         public void SetBool(string name, bool value) => bools[name] = value;
         public bool GetBool(string name) => bools.TryGetValue(name, out var v) && v;
-        public void SetTrigger(string name) => bools[name] = true;
+        public void SetTrigger(string name)
+        {
+            bools[name] = true;
+            triggers.Add(name);
+        }
         public void SetInteger(string name, int value) => ints[name] = value;
         public int GetInteger(string name) => ints.TryGetValue(name, out var v) ? v : 0;
         public void SetFloat(string name, float value) => floats[name] = value;
@@ -115,6 +128,15 @@ namespace UnityEngine
             if (current < 0 || !controller) return;
             var state = controller.states[current];
             time += deltaTime * speed / (state.length > 0f ? state.length : 1f);
+            // The first declared transition out of this state that holds is taken; it uses up its triggers.
+            var next = controller.transitions.FirstOrDefault(t => (t.from == "Any State" || t.from == state.name)
+                && (t.when.Length == 0 ? time >= 1f : t.when.All(c => c.value is int i ? GetInteger(c.parameter) == i : GetBool(c.parameter) == (bool)c.value)));
+            if (next != null)
+            {
+                foreach (var c in next.when)
+                    if (triggers.Contains(c.parameter)) bools[c.parameter] = false;
+                Enter(controller.IndexOf(next.to), 0f);
+            }
             var info = Info();
             foreach (var b in stateBehaviours[current].ToArray())
                 Call(() => b.OnStateUpdate(this, info, 0));
