@@ -22,13 +22,19 @@ public static class GameScenes
     public const string DefaultAvatar = "https://api.readyplayer.me/v1/avatars/629e38611e270d2d0bc17d3b.glb";
     public static readonly string[] Names = { "Startup", "Social Space", "Level 0", "Level 3", "Menu", "Level 1", "Level 69", "Entity Test", "Level 12" };
     public const int GroundLayer = 8, SafeEntityLayer = 12, HostileEntityLayer = 14;
+    /// <summary>The one car the scripts name; the account's car is spawned by the name it holds.</summary>
+    public const string CarName = "Free Ehsan Motors Citista";
+    /// <summary>The game's name on the studio's server (its pages are under /lore/); player reports carry it.</summary>
+    public const string GameName = "lore";
 
     public static Player PlayerPrefab;
     public static Entity EntityPrefab;
-    public static Item ExitPrefab, ChipsPrefab;
+    public static Item ExitPrefab, ChipsPrefab, KnifeHitPrefab;
+    public static NetworkObject CarPrefab;
 
     /// <summary>Runs after a scene's own objects are built, so a run can add to it.</summary>
     public static Action<string> Extra;
+    static int logsAtRegister;
 
     /// <summary>Resets the engine and registers every scene, with fresh prefabs.</summary>
     public static void Register(Action<string> extra = null)
@@ -39,26 +45,31 @@ public static class GameScenes
         CommonVars.carSeatISleptIn = 0;
         CommonVars.carModelISleptIn = CommonVars.carOwnerISleptIn = null;
         Extra = extra;
+        logsAtRegister = Host.Logs.Count;
         Host.SetLocalizedString("Entities", "Hound", "Hound");
         Host.SetLocalizedString("Entities", "HoundHelp", "Run! Hounds are fast but give up when you hide.");
         PlayerPrefab = BuildPlayer();
         EntityPrefab = BuildEntity("Hound", EntityType.Hound, 1);
         ExitPrefab = BuildItem("Level Exit", Items.NoClipPoint, 1, isExit: true);
         ChipsPrefab = BuildItem("Chips", Items.Chips, 5);
+        KnifeHitPrefab = BuildItem("Knife Hit", Items.ParticleEffect, 1);
+        KnifeHitPrefab.gameObject.AddComponent<ParticleSystem>().Set("looping", false).Set("duration", 1f);
+        CarPrefab = BuildCar();
         foreach (string name in Names)
         {
             Host.RegisterScene(name, () =>
             {
                 if (name == "Startup") BuildNetManager();
-                if (name == "Startup" || name == "Menu") BuildUI();
-                else BuildLevel();
+                if (name == "Startup") BuildUI();
+                else if (name == "Menu") BuildMenu(BuildUI());
+                else BuildLevel(name);
                 Extra?.Invoke(name);
             });
         }
     }
 
-    /// <summary>A logged-in account with the default avatar and no car.</summary>
-    public static void LogIn(string username = "Tester")
+    /// <summary>A logged-in account with the default avatar and, unless a car is named, no car.</summary>
+    public static void LogIn(string username = "Tester", string car = "No Car Default")
     {
         AccountInfo.id = "7";
         AccountInfo.username = username;
@@ -67,7 +78,7 @@ public static class GameScenes
         AccountInfo.chips = 100;
         AccountInfo.banned = "";
         AccountInfo.emotes = "x&Wave,Dance";
-        AccountInfo.equipped_skins = new[] { DefaultAvatar, "", "", "No Car Default" };
+        AccountInfo.equipped_skins = new[] { DefaultAvatar, "", "", car };
         AccountInfo.inventory = "50&3&2&1&1&100";
         AccountInfo.profilePicture = 0;
         AccountInfo.offlineMode = false;
@@ -77,10 +88,10 @@ public static class GameScenes
     }
 
     /// <summary>Loads the start-up scene, logs in and starts a one-player session in the named level.</summary>
-    public static Player StartLevel(string level, bool waitForTheStart = false, GameMode mode = GameMode.Single)
+    public static Player StartLevel(string level, bool waitForTheStart = false, GameMode mode = GameMode.Single, string car = "No Car Default")
     {
         Host.LoadScene(0);
-        LogIn();
+        LogIn(car: car);
         var net = UnityEngine.Object.FindObjectOfType<NetManager>();
         int index = Array.IndexOf(Names, level);
         net.StartCoroutine(net.CheckUserInfoThenLoadLevel(index, new StartGameArgs
@@ -95,11 +106,24 @@ public static class GameScenes
         return CommonVars.ourPlayer;
     }
 
+    /// <summary>Loads the start-up scene, logs in and goes to the menu as the game does.</summary>
+    public static void ToMenu()
+    {
+        Host.LoadScene(0);
+        LogIn();
+        var net = UnityEngine.Object.FindObjectOfType<NetManager>();
+        net.StartCoroutine(net.CheckUserInfoThenLoadLevel(Array.IndexOf(Names, "Menu"), default, goingToMenu: true));
+        Host.Step(2);
+    }
+
     /// <summary>The notifications the UI shows now, oldest first.</summary>
     public static TMP_Text[] Notifications() =>
         UnityEngine.Object.FindObjectsOfType<TMP_Text>().Where(t => t.name == "Notification(Clone)").ToArray();
 
     public static string LastNotification() => Notifications().LastOrDefault()?.text ?? "";
+
+    /// <summary>The exceptions logged since Register.</summary>
+    public static string[] Exceptions() => Host.Logs.Skip(logsAtRegister).Where(l => l.StartsWith("Exception")).ToArray();
 
     // ----- Small builders -----
     public static GameObject Obj(string name, Transform parent = null, params Type[] components)
@@ -144,7 +168,7 @@ public static class GameScenes
         net.tag = "NetManager";
     }
 
-    static void BuildLevel()
+    static void BuildLevel(string name)
     {
         var floor = Obj("Floor", null, typeof(BoxCollider));
         floor.layer = GroundLayer;
@@ -174,7 +198,7 @@ public static class GameScenes
             .Set("maximumNumberOfItems", 2)
             .Set("items", new List<Item> { ExitPrefab, ChipsPrefab })
             .Set("entityChips", ChipsPrefab)
-            .Set("knifeHitEffect", ChipsPrefab)
+            .Set("knifeHitEffect", KnifeHitPrefab)
             .Set("itemSpawnPoints", itemPoints);
         Obj("Entity Manager", null, typeof(EntityManager));
         Obj("Spectator", null, typeof(PlayerCamera)).GetComponent<PlayerCamera>().Set("followPower", 6f);
@@ -184,9 +208,73 @@ public static class GameScenes
         vehicleCamera.GetComponent<AudioListener>().enabled = false;
         vehicleCamera.GetComponent<VehicleCamera>().enabled = false;
         BuildUI();
+        if (name == "Level 3" || name == "Level 69") BuildCarPlaces(name, manager);
+        if (name == "Level 1") BuildTerminal();
     }
 
-    static void BuildUI()
+    /// <summary>A level where cars go: the car and its points; in Level 3 each point is a car room with a door, and sleepers wake at the sleep position.</summary>
+    static void BuildCarPlaces(string level, GameObject manager)
+    {
+        var points = new[] { new Vector3(-15, 0, -15), new Vector3(30, 0, -15) }.Select(p => { var t = Obj("Vehicle Point").transform; t.position = p; return t; }).ToArray();
+        var spawner = manager.GetComponent<ObjectSpawner>().Set("vehicles", new[] { CarPrefab }).Set("vehicleSpawnPoints", points);
+        if (level == "Level 69") spawner.Set("maximumNumberOfEntities", 0);   // a drive: every player wakes in a car
+        if (level != "Level 3") return;
+        var rooms = points.Select((p, i) => { var room = Obj("Car Room " + i).transform; room.position = p.position; p.SetParent(room, true); return room; }).ToArray();
+        spawner.Set("level3CarRoomDoors", rooms.Select(r => SceneItem("Door", Items.Door, r, new Vector3(0, 0, 5))).ToArray());
+        var sleep = Obj("Sleep Position").transform;
+        sleep.position = new Vector3(0, 0, -40);
+        manager.GetComponent<GameManager>().Set("sleepPos", sleep);
+    }
+
+    /// <summary>An office terminal: opening it switches to its own camera.</summary>
+    static void BuildTerminal()
+    {
+        var terminal = SceneItem("Terminal", Items.OfficeTerminal, null, new Vector3(-10, 0, 20));
+        terminal.gameObject.AddComponent<BoxCollider>();
+        terminal.cinematicCamera = Inactive(Obj("Cinematic Camera", terminal.transform, typeof(Camera)));
+    }
+
+    /// <summary>An item the scene places (door, terminal): it keeps its place and stands on the ground.</summary>
+    static Item SceneItem(string name, Items kind, Transform parent, Vector3 localPosition)
+    {
+        var item = Obj(name, parent, typeof(NetworkObject), typeof(Item)).GetComponent<Item>();
+        item.transform.localPosition = localPosition;
+        item.itemName = kind;
+        item.randomPos = false;
+        return item.Set("possibleGrounds", (LayerMask)(1 << GroundLayer));
+    }
+
+    /// <summary>The menu's panels, and its avatar waiting at the hidden place for the camera.</summary>
+    static void BuildMenu(Transform canvas)
+    {
+        Inactive(UiObj("Appeal", canvas, typeof(Appeal)));
+        var privateGame = UiObj("Private Game", canvas, typeof(PrivateGame));
+        privateGame.GetComponent<PrivateGame>().Set("roomName", Ui<InputField>("Room Name", privateGame.transform));
+        var showcase = UiObj("Avatar Showcase", canvas, typeof(AvatarShowcase)).GetComponent<AvatarShowcase>();
+        showcase.commentaryTitleShowcase = Ui<TextMeshProUGUI>("Commentary Title", showcase.transform);
+        showcase.commentaryShowcase = Ui<TextMeshProUGUI>("Commentary", showcase.transform);
+        var commentary = Inactive(UiObj("Admin Commentary", showcase.transform, typeof(AdminCommentary)));
+        commentary.GetComponent<AdminCommentary>()
+            .Set("comment", Ui<TMP_InputField>("Comment", commentary.transform))
+            .Set("characterCount", Ui<TextMeshProUGUI>("Character Count", commentary.transform));
+
+        Obj("Menu Camera", null, typeof(Camera)).tag = "MainCamera";
+        var avatar = Obj("Avatar", null, typeof(SkinLoader), typeof(MenuSkin));
+        avatar.transform.position = new Vector3(0, 5, 0);
+        var loading = Chain(avatar.transform, "Canvas", "Panel", "Frame", "Fill");
+        loading.AddComponent<Image>();
+        loading.transform.parent.parent.parent.gameObject.SetActive(false);
+        var loadingCharacter = Inactive(Obj("Loading Character", avatar.transform, typeof(Animator)));
+        loadingCharacter.GetComponent<Animator>().runtimeAnimatorController = Controller("Loading", "Special");
+        avatar.GetComponent<SkinLoader>()
+            .Set("loadingCharacter", loadingCharacter)
+            .Set("defaultCharacter", Obj("Default", avatar.transform, typeof(Animator)))
+            .Set("loadingBar", loading.GetComponent<Image>())
+            .Set("menuMale", Controller("Idle", "Special"))
+            .Set("menuFemale", Controller("Idle", "Special"));
+    }
+
+    static Transform BuildUI()
     {
         var canvas = UiObj("Canvas", null, typeof(InputManager), typeof(UIStuff), typeof(UICaller)).transform;
         var ui = canvas.GetComponent<UIStuff>();
@@ -259,6 +347,7 @@ public static class GameScenes
              .Set("carInput", carInput)
              .Set("walkInput", UiObj("Walk Input", canvas))
              .Set("sleepInput", Inactive(UiObj("Sleep Input", canvas)));
+        return canvas;
     }
 
     // ----- Prefabs -----
@@ -349,8 +438,6 @@ public static class GameScenes
             .Set("playerAnimatorController", Controller("Standing", "Idle", "Walking"))
             .Set("hitEffect", hitSounds)
             .Set("femaleOofSounds", new[] { Host.Clip("Female Oof") })
-            .Set("menuMale", Controller("Idle", "Special"))
-            .Set("menuFemale", Controller("Idle", "Special"))
             .Set("itemsParent", items)
             .Set("knife", Obj("Knife", items).transform)
             .Set("flashlight", Obj("Flashlight Model", items).transform);
@@ -363,7 +450,7 @@ public static class GameScenes
         UiObj("Profile Picture", row.transform, typeof(Image), typeof(Text));
         UiObj("Platform Icon", row.transform, typeof(Image));
         UiObj("Report Button", row.transform, typeof(Button));
-        Inactive(UiObj("Report", row.transform, typeof(ReportPlayer)));
+        Inactive(UiObj("Report", row.transform, typeof(ReportPlayer))).GetComponent<ReportPlayer>().Set("gameName", GameName);
     });
 
     /// <summary>An entity that patrols the wander points and hunts players it sees or hears.</summary>
@@ -416,13 +503,50 @@ public static class GameScenes
             item.maximumNumber = maximum;
             item.isExit = isExit;
             item.onWall = onWall;
-            item.Set("possibleGrounds", (LayerMask)(1 << GroundLayer))
-                .Set("levelsToLoadWhenInLevel0", new[] { "Level 1" })
-                .Set("levelsToLoadWhenInLevel1", new[] { "Level 0" });
+            item.Set("possibleGrounds", (LayerMask)(1 << GroundLayer));
+            if (isExit)
+                item.Set("levelsToLoadWhenInLevel0", new[] { "Level 1" })
+                    .Set("levelsToLoadWhenInLevel1", new[] { "Level 0" })
+                    .Set("levelsToLoadWhenInLevel3", new[] { "Level 69" })
+                    .Set("levelsToLoadWhenInLevel12", new[] { "Level 3" })
+                    .Set("levelsToLoadWhenInLevel69", new[] { "Level 12" })
+                    .Set("levelsToLoadWhenInEntityTest", new[] { "Level 0" });
             if (kind == Items.Chips)
                 item.Set("chipsVisual", Enumerable.Range(0, 9).Select(n => Obj("Bite " + n, model.transform)).ToArray())
                     .Set("chipsVisualBG", Enumerable.Range(0, 9).Select(n => Obj("Bite BG " + n, model.transform)).ToArray());
         });
         return root.GetComponent<Item>();
     }
+
+    /// <summary>The car: its body with the engine, the vehicle item with two seats (two visuals each) and doors, and the lights its keys flash.</summary>
+    static NetworkObject BuildCar() => Host.Prefab(CarName, c =>
+    {
+        foreach (var t in new[] { typeof(NetworkObject), typeof(Rigidbody), typeof(NetworkTransform), typeof(BuggyControl), typeof(AudioSource), typeof(CarStuffSyncer), typeof(SpawnedCarPhysicsLogger) }) c.AddComponent(t);
+        var engine = c.GetComponent<AudioSource>();
+        engine.clip = Host.Clip("Engine");
+        engine.playOnAwake = false;
+        engine.loop = true;
+        c.GetComponent<CarStuffSyncer>().Set("engineSound", engine);
+        var body = Obj("Body", c.transform, typeof(BoxCollider), typeof(NetworkObject), typeof(AudioSource), typeof(Item));
+        body.GetComponent<BoxCollider>().size = new Vector3(2, 1.5f, 4);
+        body.GetComponent<AudioSource>().clip = Host.Clip("Door");
+        body.GetComponent<AudioSource>().playOnAwake = false;
+        var item = body.GetComponent<Item>();
+        item.itemName = Items.Vehicle;
+        item.randomPos = false;
+        item.seats = new[] { -0.4f, 0.4f }.Select((x, i) =>
+        {
+            var seat = Obj("Seat " + i, body.transform, typeof(FindMyCar)).transform;
+            seat.localPosition = new Vector3(x, 0.5f, 0);
+            Obj("Legs", seat);
+            Obj("Torso", seat);
+            return seat;
+        }).ToArray();
+        item.doors = new[] { Obj("Door 0", body.transform, typeof(Animation)).transform, Obj("Door 1", body.transform, typeof(Animation)).transform };
+        item.cinematicCamera = Inactive(Obj("Cinematic Camera", body.transform, typeof(Camera)));
+        var lights = Obj("Lights", c.transform, typeof(Animation), typeof(AudioSource), typeof(RPCPlayMyAnimation));
+        lights.GetComponent<AudioSource>().clip = Host.Clip("Beep");
+        lights.GetComponent<AudioSource>().playOnAwake = false;
+        lights.GetComponent<RPCPlayMyAnimation>().Set("playAudioToo", true);
+    }).GetComponent<NetworkObject>();
 }

@@ -2,7 +2,6 @@ using System.Linq;
 using Stubs;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 // Issue 12: the avatar's SkinLoader (menu and level), RandomRandomness and IdleAnimation.
@@ -11,37 +10,11 @@ public class AvatarTests
     const string OtherUrl = "https://models.example/v1/avatars/abc.glb";
     static readonly Vector3 HidePos = new Vector3(0, 5, 0);
 
-    // The menu's avatar as the menu scene holds it: waiting in the hidden place, with its loading
-    // bar, loading character and default body, and the menu camera.
-    static void MenuAvatar(string scene, RuntimeAnimatorController male)
+    // The menu's avatar, waiting at the hidden place.
+    static SkinLoader ToMenu()
     {
-        if (scene != "Menu") return;
-        GameScenes.Obj("Menu Camera", null, typeof(Camera)).tag = "MainCamera";
-        var avatar = GameScenes.Obj("Avatar", null, typeof(SkinLoader), typeof(MenuSkin));
-        avatar.transform.position = HidePos;
-        Transform bar = avatar.transform;
-        foreach (string n in new[] { "Canvas", "Panel", "Frame", "Fill" }) bar = GameScenes.Obj(n, bar).transform;
-        avatar.transform.GetChild(0).gameObject.SetActive(false);
-        var loading = GameScenes.Obj("Loading Character", avatar.transform, typeof(Animator));
-        loading.SetActive(false);
-        loading.GetComponent<Animator>().runtimeAnimatorController = GameScenes.Controller("Loading", "Special");
-        avatar.GetComponent<SkinLoader>()
-            .Set("loadingCharacter", loading)
-            .Set("defaultCharacter", GameScenes.Obj("Default", avatar.transform, typeof(Animator)))
-            .Set("loadingBar", bar.gameObject.AddComponent<Image>())
-            .Set("menuMale", male)
-            .Set("menuFemale", GameScenes.Controller("Idle", "Special"));
-    }
-
-    // Logs in at start-up and goes to the menu the way the game does.
-    static SkinLoader ToMenu(RuntimeAnimatorController male = null)
-    {
-        GameScenes.Register(scene => MenuAvatar(scene, male ?? GameScenes.Controller("Idle", "Special")));
-        Host.LoadScene(0);
-        GameScenes.LogIn();
-        var net = Object.FindObjectOfType<NetManager>();
-        net.StartCoroutine(net.CheckUserInfoThenLoadLevel(4, default, goingToMenu: true));
-        Host.Step(2);
+        GameScenes.Register();
+        GameScenes.ToMenu();
         return Object.FindObjectOfType<SkinLoader>();
     }
 
@@ -80,6 +53,7 @@ public class AvatarTests
         skin.LoadMyFuckingAvatar();
         Assert.True(UIStuff.errorPanel.activeSelf);
         Assert.Equal("Failed Loading Avatar", UIStuff.code.Get<TMP_Text>("_errorTitle").text);
+        Assert.Empty(GameScenes.Exceptions());
     }
 
     [Fact]
@@ -162,8 +136,8 @@ public class AvatarTests
     public void RandomRandomness_SetsRandomnessAndRootMotionOnEnter_AndStraightensOnExit()
     {
         var rr = ScriptableObject.CreateInstance<RandomRandomness>().Set("parentIsSkinLoader", true).Set("enableRootMotion", true);
+        var skin = ToMenu().Set("menuMale", Host.Controller().State("Idle").State("Special", rr));
         Random.InitState(5);
-        var skin = ToMenu(Host.Controller().State("Idle").State("Special", rr));
         skin.ShowAvatar(false);                       // plays "Special"
         var animator = skin.myAnimator;
         float r = animator.GetFloat("Randomness");

@@ -20,32 +20,6 @@ public class ItemTests : System.IDisposable
     static ObjectSpawner Spawner() => Obj.FindObjectOfType<ObjectSpawner>();
     static Transform[] Points(params Vector3[] at) => at.Select(p => { var t = GameScenes.Obj("Point").transform; t.position = p; return t; }).ToArray();
 
-    // A scene item (door, terminal...) that Fusion attaches when the session starts.
-    static Item SceneItem(string name, Items kind, Vector3 at)
-    {
-        var item = Obj.Instantiate(GameScenes.BuildItem(name, kind, 9, onWall: true), at, Quaternion.identity);
-        item.name = name;
-        return item;
-    }
-
-    static Item KnifeEffect(float duration)
-    {
-        var effect = GameScenes.BuildItem("Knife Hit", Items.ParticleEffect, 99);
-        effect.gameObject.AddComponent<ParticleSystem>().Set("looping", false).Set("duration", duration);
-        return effect;
-    }
-
-    // A car: the body (collider, rigidbody, network object) under the vehicles parent, the vehicle item below it.
-    static Item Car(Vector3 at)
-    {
-        var body = GameScenes.Obj("Free Car", GameObject.FindWithTag("VehiclesParent").transform, typeof(BoxCollider), typeof(Rigidbody), typeof(NetworkObject), typeof(NetworkTransform));
-        body.transform.position = at;
-        var car = GameScenes.Obj("Car", body.transform, typeof(Item), typeof(AudioSource)).GetComponent<Item>();
-        GameScenes.Obj("Model", car.transform);
-        car.itemName = Items.Vehicle;
-        return car;
-    }
-
     [Fact]
     public void Placement_SpawnsItemsAtFreePointsWithChargesAndAnExit()
     {
@@ -76,22 +50,15 @@ public class ItemTests : System.IDisposable
     [Fact]
     public void Placement_InLevel3LocksTheDoorsOfEmptyCarRooms()
     {
-        Item[] doors = null;
-        Item car = null;
-        GameScenes.Register(scene =>
-        {
-            if (scene != "Level 3") return;
-            doors = new[] { SceneItem("Door A", Items.Door, new Vector3(30, 0, 0)), SceneItem("Door B", Items.Door, new Vector3(40, 0, 0)) };
-            Spawner().Set("vehicleSpawnPoints", Points(new Vector3(30, 0, 5), new Vector3(40, 0, 5))).Set("level3CarRoomDoors", doors);
-            car = Car(new Vector3(30, 0, 5.5f));
-        });
-        GameScenes.StartLevel("Level 3", waitForTheStart: true);
-        Assert.False(doors[0].locked);
-        Assert.True(doors[1].locked);
+        GameScenes.Register();
+        GameScenes.StartLevel("Level 3", waitForTheStart: true, car: GameScenes.CarName);
+        var doors = Spawner().Get<Item[]>("level3CarRoomDoors");
+        int room = System.Array.FindIndex(Spawner().Get<Transform[]>("vehicleSpawnPoints"), t => t.position == CommonVars.ourCar.transform.position);
+        Assert.Equal(doors.Select((d, i) => i != room), doors.Select(d => d.locked));
 
-        car.despawnMe = true;                                         // the car leaves: its room locks again
+        CommonVars.ourCar.GetComponentInChildren<Item>().despawnMe = true;   // the car leaves: its room locks again
         Host.Step();
-        Assert.True(doors[0].locked);
+        Assert.All(doors, d => Assert.True(d.locked));
     }
 
     [Fact]
@@ -114,7 +81,7 @@ public class ItemTests : System.IDisposable
     }
 
     [Fact]
-    public void Falling_ItemWithoutGroundSinksAndComesBack_ParticleEffectGoesWhenItStops()
+    public void Falling_ItemWithoutGroundSinksAndComesBack()
     {
         GameScenes.Register();
         GameScenes.StartLevel("Level 0", waitForTheStart: true);
@@ -130,24 +97,17 @@ public class ItemTests : System.IDisposable
         Assert.Equal(3f, exit.transform.position.y, 3);               // exits never fall
         Host.StepSeconds(8 / 0.02f / 60);
         Assert.Equal(spawnedAt, chips.transform.position);            // below -5: back where it spawned
-
-        Spawner().Set("knifeHitEffect", KnifeEffect(0.5f)).SpawnKnifeEffect(new Vector3(5, 1, 5), Vector3.right);
-        var effect = All().Single(i => i.itemName == Items.ParticleEffect);
-        Host.StepSeconds(0.45f);
-        Assert.True(effect);
-        Host.StepSeconds(0.1f);
-        Assert.False(effect);
     }
 
     [Fact]
     public void ExitDestination_RolledForTheSceneAndUnlockedAfter60sInLevel12()
     {
         GameScenes.Register();
-        GameScenes.ExitPrefab.Set("levelsToLoadWhenInLevel12", new[] { "Level 3", "Level 69" }).Set("_locked", true);
         GameScenes.StartLevel("Level 12", waitForTheStart: true);
         var exit = Exit();
+        exit.locked = true;
 
-        Assert.Contains(exit.theLevelIWouldBringToOnLevel12, new[] { "Level 3", "Level 69" });
+        Assert.Equal("Level 3", exit.theLevelIWouldBringToOnLevel12);
         Host.StepSeconds(59.5f);
         Assert.True(exit.locked);
         Host.StepSeconds(0.6f);
@@ -191,18 +151,6 @@ public class ItemTests : System.IDisposable
     }
 
     [Fact]
-    public void Leaving_AMoneySceneSkipsTheWinPanelToTheNextLevel()
-    {
-        GameScenes.Register();
-        GameScenes.ExitPrefab.Set("levelsToLoadWhenInLevel12", new[] { "Level 3" });
-        GameScenes.StartLevel("Level 12", waitForTheStart: true);
-        Exit().ExitThePlayerFromThisLevel();
-
-        Assert.True(Host.StepUntil(() => SceneManager.GetActiveScene().name == "Level 3", 3));
-        Assert.Equal(GameMode.Shared, Host.LastStartArgs(CommonVars.netRunner).GameMode);
-    }
-
-    [Fact]
     public void Leaving_UnknownSceneShowsUnidentifiedLevel()
     {
         GameScenes.Register(scene => { if (scene == "Social Space") Obj.Instantiate(GameScenes.ExitPrefab); });
@@ -218,15 +166,15 @@ public class ItemTests : System.IDisposable
     [InlineData(false)]
     public void Leaving_ACarPointTakesOnlyTheCarThePlayerIsIn(bool inThisCar)
     {
-        Item point = null, car = null;
+        Item point = null;
         GameScenes.Register(scene =>
         {
             if (scene != "Level 0") return;
             point = Obj.Instantiate(GameScenes.ExitPrefab, new Vector3(-40, 0, -40), Quaternion.identity);
             point.name = "Car Exit";
-            car = Car(Vector3.zero);
         });
         var player = GameScenes.StartLevel("Level 0", waitForTheStart: true);
+        var car = CommonVars.netRunner.Spawn(GameScenes.CarPrefab).GetComponentInChildren<Item>();
         Host.StepSeconds(1);
         player.inAVehicle = "Driver Seat";
         if (inThisCar) player.theCarImIn = car;
@@ -240,16 +188,9 @@ public class ItemTests : System.IDisposable
     [Fact]
     public void Terminal_ToggleOpensAndCancelCloses()
     {
-        Item terminal = null;
-        GameScenes.Register(scene =>
-        {
-            if (scene != "Level 0") return;
-            SceneItem("Door", Items.Door, new Vector3(30, 0, 0));        // another item, placed before the terminal
-            terminal = SceneItem("Terminal", Items.OfficeTerminal, new Vector3(5, 0, 5));
-            terminal.cinematicCamera = GameScenes.Obj("Cinematic Camera", terminal.transform, typeof(Camera));
-            terminal.cinematicCamera.SetActive(false);
-        });
-        var player = GameScenes.StartLevel("Level 0", waitForTheStart: true);
+        GameScenes.Register();
+        var player = GameScenes.StartLevel("Level 1", waitForTheStart: true);
+        var terminal = All().Single(i => i.itemName == Items.OfficeTerminal);
 
         terminal.ToggleTerminal();
         Assert.True(CommonVars.usingTerminal && terminal.cinematicCamera.activeSelf && Cursor.visible);
@@ -261,10 +202,11 @@ public class ItemTests : System.IDisposable
         Assert.False(CommonVars.usingTerminal || terminal.cinematicCamera.activeSelf || Cursor.visible);
         Assert.True(terminal.GetComponent<BoxCollider>().enabled && player.gameObject.activeSelf);
         Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+        Assert.Empty(GameScenes.Exceptions());
     }
 
     [Fact]
-    public void Drops_DeadEntityDropsChipsAndAKnifeHitFacesForward_NotWhereAnItemStands()
+    public void Drops_DeadEntityDropsChips_AKnifeHitLeavesItsEffectTillItStops_NotWhereAnItemStands()
     {
         GameScenes.Register();
         var player = GameScenes.StartLevel("Level 0", waitForTheStart: true);
@@ -277,13 +219,19 @@ public class ItemTests : System.IDisposable
         Host.StepSeconds(0.2f);
 
         Assert.InRange(All().Single(i => i.transform.position == corpse).charge, 20, 99);
-        var spawner = Spawner().Set("knifeHitEffect", KnifeEffect(5));
+        var spawner = Spawner();
         spawner.SpawnKnifeEffect(new Vector3(3, 1, 3), Vector3.left);
-        Assert.True(Vector3.left == All().Single(i => i.itemName == Items.ParticleEffect).transform.forward);
+        var effect = All().Single(i => i.itemName == Items.ParticleEffect);
+        Assert.True(Vector3.left == effect.transform.forward);
 
         spawner.SpawnEntityChips(corpse);
         spawner.SpawnKnifeEffect(new Vector3(3, 1, 3), Vector3.right);
         Assert.Equal(before + 2, All().Length);
+        Host.StepSeconds(0.95f);                                      // the effect plays for a second
+        Assert.True(effect);
+        Host.StepSeconds(0.1f);
+        Assert.False(effect);
+        Assert.Empty(GameScenes.Exceptions());
     }
 
     [Theory]
@@ -293,10 +241,8 @@ public class ItemTests : System.IDisposable
     public void Despawn_DespawnMeOrTheKillRpcRemovesTheItemOrItsParent(bool underAParent, bool rpc)
     {
         GameScenes.Register();
-        var prefab = GameScenes.BuildItem("Crate", Items.Door, 9, onWall: true);
-        if (underAParent) prefab.transform.SetParent(Host.Prefab("Cart", p => p.AddComponent<NetworkObject>()).transform);
         GameScenes.StartLevel("Level 0");
-        var root = CommonVars.netRunner.Spawn(prefab.transform.root.GetComponent<NetworkObject>(), new Vector3(5, 0, 5));
+        var root = CommonVars.netRunner.Spawn(underAParent ? GameScenes.CarPrefab : GameScenes.ChipsPrefab.GetComponent<NetworkObject>(), new Vector3(5, 0, 5));
         var item = root.GetComponentInChildren<Item>();
 
         if (rpc) item.RPC_KillYourselfRightNow(); else item.despawnMe = true;

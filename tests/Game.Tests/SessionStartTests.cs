@@ -102,12 +102,14 @@ public class SessionStartTests
         Assert.StartsWith("Level 0#", Args.SessionName);
     }
 
-    static void AddPrivateGameWidget(string scene)
+    // The menu's private game panel with the room name typed in.
+    static PrivateGame PrivatePanel(string roomName)
     {
-        if (scene != "Startup") return;
-        var field = GameScenes.Ui<InputField>("Room Name", null);
-        GameScenes.Obj("Private Game", null, typeof(PrivateGame)).GetComponent<PrivateGame>().Set("roomName", field);
-        GameScenes.Obj("Level 1#123", null, typeof(JoinSessionOfMyName));
+        GameScenes.Register();
+        GameScenes.ToMenu();
+        var privateGame = Object.FindObjectOfType<PrivateGame>();
+        privateGame.Get<InputField>("roomName").text = roomName;
+        return privateGame;
     }
 
     [Theory]
@@ -115,29 +117,26 @@ public class SessionStartTests
     [InlineData("my#room", "Room names can't contain '#'!")]
     public void PrivateGameRefusesBadNames(string name, string error)
     {
-        StartInStartup(AddPrivateGameWidget);
-        Object.FindObjectOfType<InputField>().text = name;
-        Object.FindObjectOfType<PrivateGame>().JoinOrCreatePrivateGame();
+        PrivatePanel(name).JoinOrCreatePrivateGame();
         Host.Step(5);
         Assert.Equal(error, GameScenes.LastNotification());
         Assert.Null(Args);
-        Assert.Equal("Startup", Scene);
+        Assert.Equal("Menu", Scene);
     }
 
     [Fact]
     public void PrivateGameStartsSceneTwoUnderItsName()
     {
-        StartInStartup(AddPrivateGameWidget);
-        Object.FindObjectOfType<InputField>().text = "friends";
-        Object.FindObjectOfType<PrivateGame>().JoinOrCreatePrivateGame();
+        PrivatePanel("friends").JoinOrCreatePrivateGame();
         Host.StepUntil(() => CommonVars.ourPlayer, 3);
         Assert.Equal(("friends", GameMode.Shared, "Level 0"), (Args.SessionName, Args.GameMode, Scene));
+        Assert.Empty(GameScenes.Exceptions());
     }
 
     [Fact]
     public void JoinSessionOfMyNameJoinsTheLevelInItsName()
     {
-        StartInStartup(AddPrivateGameWidget);
+        StartInStartup(s => { if (s == "Startup") GameScenes.Obj("Level 1#123", null, typeof(JoinSessionOfMyName)); });
         Object.FindObjectOfType<JoinSessionOfMyName>().JoinSession();
         Host.StepUntil(() => CommonVars.ourPlayer, 3);
         Assert.Equal(("Level 1#123", 5, "Level 1"), (Args.SessionName, ((SceneRef)Args.Scene).AsIndex, Scene));
@@ -159,7 +158,7 @@ public class SessionStartTests
     [InlineData("Menu", "Bad Username", true)]
     public void BannedAccountStartsNothing(string scene, string reason, bool appeal)
     {
-        GameScenes.Register(s => { if (s == "Menu") GameScenes.Obj("Appeal", null, typeof(Appeal)).SetActive(false); });
+        GameScenes.Register();
         GameScenes.LogIn();
         AccountInfo.banned = reason;
         Host.LoadScene(0);
@@ -174,6 +173,7 @@ public class SessionStartTests
         Assert.Null(Args);
         Assert.Equal(scene, Scene);
         if (!appeal) Assert.Contains(reason, UIStuff.code.Get<TMP_Text>("_errorMessage").text);
+        Assert.Empty(GameScenes.Exceptions());
     }
 
     [Fact]

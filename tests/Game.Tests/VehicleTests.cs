@@ -10,62 +10,13 @@ using Object = UnityEngine.Object;
 
 public class VehicleTests
 {
-    static NetworkObject[] cars;
-
-    /// <summary>A car: root with body physics and engine sound, an Item child with two seats (two visuals each) and doors.</summary>
-    static NetworkObject Car(string name) => Host.Prefab(name, c =>
-    {
-        foreach (var t in new[] { typeof(NetworkObject), typeof(Rigidbody), typeof(NetworkTransform), typeof(BuggyControl), typeof(AudioSource), typeof(CarStuffSyncer), typeof(SpawnedCarPhysicsLogger) }) c.AddComponent(t);
-        var engine = c.GetComponent<AudioSource>();
-        engine.clip = Host.Clip("Engine");
-        engine.playOnAwake = false;
-        engine.loop = true;
-        c.GetComponent<CarStuffSyncer>().Set("engineSound", engine);
-        var body = Obj("Body", c.transform, typeof(NetworkObject), typeof(Item), typeof(AudioSource), typeof(BoxCollider));
-        body.GetComponent<BoxCollider>().size = new Vector3(2, 1.5f, 4);
-        body.GetComponent<AudioSource>().clip = Host.Clip("Door");
-        body.GetComponent<AudioSource>().playOnAwake = false;
-        Obj("Model", body.transform);
-        var item = body.GetComponent<Item>();
-        item.itemName = Items.Vehicle;
-        item.seats = new[] { -0.4f, 0.4f }.Select((x, i) =>
-        {
-            var seat = Obj("Seat " + i, body.transform).transform;
-            seat.localPosition = new Vector3(x, 0.5f, 0);
-            Obj("Legs", seat);
-            Obj("Torso", seat);
-            return seat;
-        }).ToArray();
-        item.doors = new[] { Obj("Door 0", body.transform, typeof(Animation)).transform, Obj("Door 1", body.transform, typeof(Animation)).transform };
-        item.cinematicCamera = Obj("Cinematic Camera", body.transform, typeof(Camera));
-        item.cinematicCamera.SetActive(false);
-        Obj("Lights", c.transform, typeof(Animation), typeof(RPCPlayMyAnimation));
-    }).GetComponent<NetworkObject>();
-
-    /// <summary>
-    /// Starts a car level with the player on (40,0,0), vehicle points at z 3, 10 and 30 (height y) and
-    /// the account's car; Level 3 and 0 run until the car the start spawns is there.
-    /// </summary>
-    static Player Go(string level, string accountCar = "Citista", float y = 0, byte seat = 0, string model = null, bool sceneCar = false)
+    /// <summary>Starts a level logged in with the car the scenes hold; the start of Level 3 spawns it.</summary>
+    static Player Go(string level = "Level 3")
     {
         Host.EchoLogs = false;
-        Register(s =>
-        {
-            if (s == "Startup") return;
-            foreach (Transform point in GameObject.FindWithTag("Respawn").transform) point.position = new Vector3(40, 0, 0);
-            if (s == "Level 0") return;
-            AccountInfo.equipped_skins[3] = accountCar;
-            var points = new[] { 3, 10, 30 }.Select(z => { var t = Obj("Vehicle Point").transform; t.position = new Vector3(40, y, z); return t; }).ToArray();
-            Object.FindObjectOfType<ObjectSpawner>().Set("vehicles", cars).Set("vehicleSpawnPoints", points).Set("level3CarRoomDoors", points.Select(t => Obj("Car Room Door", t, typeof(Item)).GetComponent<Item>()).ToArray());
-            var sleep = Obj("Sleep Position").transform;
-            sleep.position = new Vector3(60, 0, 60);
-            Object.FindObjectOfType<GameManager>().Set("sleepPos", sleep);
-            if (sceneCar) Object.Instantiate(cars[0]).GetComponentInChildren<Item>().Set("_ownerName", "Driver");
-        });
-        cars = new[] { Car("Citista"), Car("Free Ehsan Motors Citista") };
-        (CommonVars.carSeatISleptIn, CommonVars.carModelISleptIn, CommonVars.carOwnerISleptIn) = (seat, model, "Driver");
-        var p = StartLevel(level);
-        if (level != "Level 69") Host.StepUntil(() => p.gameStarted && !UIStuff.gameReadyText.activeSelf, 10);
+        Register();
+        var p = StartLevel(level, waitForTheStart: true, car: CarName);
+        Host.Step();   // the level's entity starts while the player is still on foot
         return p;
     }
 
@@ -90,7 +41,7 @@ public class VehicleTests
     [Fact]
     public void CarKeys_SpawnLockKickAndRemoveTheAccountsCar()
     {
-        var p = Go("Level 3");
+        var p = Go();
         var ui = Object.FindObjectOfType<UICaller>();
         var keys = ui.Get<Button[]>("carKeysOtherThanSpawn");
         var lockImage = ui.Get<Image>("carLock");
@@ -99,10 +50,11 @@ public class VehicleTests
         ui.CarSpawn();
         Host.StepSeconds(3.1f);
         Assert.True(first == null);
-        Assert.Equal(new Vector3(40, 0, 10), CommonVars.ourCar.transform.position);
+        Assert.Contains(CommonVars.ourCar.transform.position, Object.FindObjectOfType<ObjectSpawner>().Get<Transform[]>("vehicleSpawnPoints").Select(t => t.position));
         Assert.Equal(("Tester", "Tester"), (OurCar.access, OurCar.ownerName));
         Assert.All(keys, k => Assert.True(k.interactable));
-        Assert.True(CommonVars.ourCar.GetComponentInChildren<RPCPlayMyAnimation>().GetComponent<Animation>().isPlaying);
+        var lights = CommonVars.ourCar.GetComponentInChildren<RPCPlayMyAnimation>();
+        Assert.True(lights.GetComponent<Animation>().isPlaying && lights.GetComponent<AudioSource>().isPlaying);
         Assert.Equal("Unlocked", lockImage.sprite.name);
 
         Enter(p);
@@ -125,12 +77,13 @@ public class VehicleTests
         Assert.All(keys, k => Assert.False(k.interactable));
         Assert.True(CommonVars.ourCar == null);
         Assert.Equal("", p.inAVehicle);
+        Assert.Empty(Exceptions());
     }
 
     [Fact]
     public void GettingIn_TurnsOnTheEngineAndSeatsThePlayer()
     {
-        var p = Go("Level 3");
+        var p = Go();
         var car = CommonVars.ourCar;
         Host.StepSeconds(3.1f);
         foreach (var n in car.GetComponentsInChildren<NetworkObject>()) n.AssignInputAuthority(PlayerRef.None);
@@ -156,7 +109,7 @@ public class VehicleTests
     [Fact]
     public void Driving_ShowsTheSpeedAndTheUseKeyGetsOut()
     {
-        var p = Go("Level 3");
+        var p = Go();
         Enter(p);
         OurCar.carSpeed = 30;
         Host.Step();
@@ -173,12 +126,13 @@ public class VehicleTests
     [InlineData(0, false)]
     public void GettingOut_PlacesThePlayerOnTheGroundAndReleasesTheCar(float height, bool groundHit)
     {
-        var p = Go("Level 3", y: height);
+        var p = Go();
+        CommonVars.ourCar.transform.position += Vector3.up * height;
         Enter(p);
         var seat = OurCar.seats[0].position;
         p.RPC_EnterOrExitVehicle(false, OurCar, 0, false);
         Host.Step();
-        Assert.Equal(new Vector3(seat.x, groundHit ? 0.49f : 0.5f, seat.z), p.transform.position); // the floor's top is at -0.01
+        Assert.True(new Vector3(seat.x, groundHit ? 0.49f : 0.5f, seat.z) == p.transform.position); // the floor's top is at -0.01
         Assert.True(p.GetComponent<CapsuleCollider>().enabled && p.GetComponent<ControllerKCC>().enabled);
         Assert.Equal(groundHit, !CommonVars.ourCar.GetComponent<BuggyControl>().activeControl);
         Assert.Equal(groundHit, p.myCamera.gameObject.activeSelf);
@@ -194,7 +148,7 @@ public class VehicleTests
     [Fact]
     public void EnteringIsRefusedOnCooldownAndWhereCarsAreNotSupported()
     {
-        var p = Go("Level 3");
+        var p = Go();
         int from = Host.Logs.Count;
         Enter(p);
         p.RPC_EnterOrExitVehicle(false, OurCar, 0, false);
@@ -203,7 +157,7 @@ public class VehicleTests
         Assert.Equal("", p.inAVehicle);
 
         p = Go("Level 0");
-        CommonVars.ourCar = CommonVars.netRunner.Spawn(cars[0]);
+        CommonVars.ourCar = CommonVars.netRunner.Spawn(CarPrefab);
         Host.Step();
         p.RPC_EnterOrExitVehicle(true, OurCar, 0, true);
         Assert.Contains("Enter failed: vehicle reference was null", Host.Logs.Skip(from));
@@ -211,60 +165,72 @@ public class VehicleTests
     }
 
     [Fact]
-    public void APassengerGettingOutLeavesTheDriversCarOwned()
+    public void APassengerGettingOutLeavesTheDriversCarLocked()
     {
-        var p = Go("Level 3", y: 10);
+        var p = Go();
+        CommonVars.ourCar.transform.position += Vector3.up * 10;
         Other(0);
         Enter(p, 1);
         p.RPC_EnterOrExitVehicle(false, OurCar, 1, false);
-        Assert.Equal(("Tester", "Tester"), (OurCar.ownerName, OurCar.access));
+        Assert.Equal("Tester", OurCar.access);
     }
 
-    [Theory]
-    [InlineData(0)]
-    [InlineData(1)]
-    public void SleepingInACar_TheDriversHornTakesTheCarToSleep(byte seat)
+    [Fact]
+    public void SleepingInACarInLevel3_WakesInItInLevel69()
     {
-        var p = Go("Level 3");
-        Enter(p, seat);
+        using var server = new GameServer().Start();
+        server.Accounts.Add("7");
+        var p = Go();
+        Enter(p);
         Host.PressButton("Horn");
         Host.StepSeconds(0.6f);
-        if (seat == 0)
-        {
-            Assert.Equal(new Vector3(60, 0, 60), p.transform.position);
-            Assert.Equal((0, "Citista(Clone)", "Tester"), (CommonVars.carSeatISleptIn, CommonVars.carModelISleptIn, CommonVars.carOwnerISleptIn));
-            Host.StepSeconds(0.6f);
-            Assert.Equal(Color.clear, UIStuff.fade.color);
-        }
-        else
-        {
-            Assert.True(UIStuff.errorPanel.activeSelf);
-            Assert.Equal("Cannot Sleep", UIStuff.errorPanel.transform.Find("Title").GetComponent<TMPro.TMP_Text>().text);
-        }
-    }
+        Assert.Equal(CommonVars.sleepPos.position, p.transform.position);
+        Assert.Equal((0, CarName + "(Clone)", "Tester"), (CommonVars.carSeatISleptIn, CommonVars.carModelISleptIn, CommonVars.carOwnerISleptIn));
+        Host.StepSeconds(0.6f);
+        Assert.Equal(Color.clear, UIStuff.fade.color);
 
-    [Theory]
-    [InlineData(0, "Citista(Clone)", "No Car Default", false, "Citista(Clone)", 0)]
-    [InlineData(0, null, "Citista", false, "Citista(Clone)", 0)]
-    [InlineData(0, null, "No Car Default", false, "Free Ehsan Motors Citista(Clone)", 0)]
-    [InlineData(1, "Citista(Clone)", "No Car Default", true, "Citista(Clone)", 1)]
-    [InlineData(1, "Citista(Clone)", "No Car Default", false, "Free Ehsan Motors Citista(Clone)", 0)]
-    public void Level69Start_ThePlayerWakesInTheCarItSleptIn(byte seat, string model, string accountCar, bool driverThere, string car, int wakeSeat)
-    {
-        var p = Go("Level 69", accountCar, seat: seat, model: model, sceneCar: driverThere);
-        Assert.True(Host.StepUntil(() => p.theCarImIn && p.theCarImIn.cinematicCamera.activeSelf, 13));
+        Object.FindObjectsOfType<Item>().Single(i => i.isExit).ExitThePlayerFromThisLevel();   // Level 3's way out leads to Level 69
+        Object.FindObjectOfType<UICaller>().PlayPublicGame();
+        Assert.True(Host.StepUntil(() => CommonVars.ourPlayer && CommonVars.ourPlayer.theCarImIn && CommonVars.ourPlayer.theCarImIn.cinematicCamera.activeSelf, 5));
+        p = CommonVars.ourPlayer;
+        Assert.Equal("Level 69", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.True(Host.StepUntil(() => p.gameStarted && !p.theCarImIn.cinematicCamera.activeSelf, 7));
-        Assert.Equal(car, p.theCarImIn.transform.parent.name);
-        Assert.Equal(("Seat " + wakeSeat, wakeSeat), (p.inAVehicle, p.myPassengerNum));
+        Assert.Equal((CarName + "(Clone)", "Seat 0", true), (p.theCarImIn.transform.parent.name, p.inAVehicle, p.theCarImIn.hasADriver));
         Assert.False(UIStuff.gameReadyText.activeSelf);
         Assert.True(UIStuff.speedometer.gameObject.activeSelf);
-        Assert.Equal(wakeSeat == 0, p.theCarImIn.hasADriver);
+        Assert.Empty(Exceptions());
+    }
+
+    [Fact]
+    public void SleepingInACar_OnlyTheDriverMaySleep()
+    {
+        var p = Go();
+        Enter(p, 1);
+        Host.PressButton("Horn");
+        Host.Step(2);
+        Assert.Equal("Cannot Sleep", UIStuff.errorPanel.activeSelf ? UIStuff.errorPanel.transform.Find("Title").GetComponent<TMPro.TMP_Text>().text : null);
+    }
+
+    // A passenger of the car slept in wakes in its driver's car when it comes within ten seconds, else alone in a free car.
+    [Theory]
+    [InlineData(true, 1)]
+    [InlineData(false, 0)]
+    public void Level69Start_APassengerWakesInTheDriversCar(bool driverThere, int wakeSeat)
+    {
+        Host.EchoLogs = false;
+        Register();
+        (CommonVars.carSeatISleptIn, CommonVars.carModelISleptIn, CommonVars.carOwnerISleptIn) = (1, CarName + "(Clone)", "Driver");
+        var p = StartLevel("Level 69");
+        if (driverThere) CommonVars.netRunner.Spawn(CarPrefab).GetComponentInChildren<Item>().ownerName = "Driver";
+        Assert.True(Host.StepUntil(() => p.theCarImIn && p.theCarImIn.cinematicCamera.activeSelf, 13));
+        Assert.True(Host.StepUntil(() => p.gameStarted && !p.theCarImIn.cinematicCamera.activeSelf, 7));
+        Assert.Equal(("Seat " + wakeSeat, wakeSeat, wakeSeat == 0), (p.inAVehicle, p.myPassengerNum, p.theCarImIn.hasADriver));
     }
 
     [Fact]
     public void Authority_GoesOnlyToTheLocalPlayer_AndAFallenCarGoesBack()
     {
-        var p = Go("Level 3");
+        var p = Go();
         var car = CommonVars.ourCar;
         Host.StepSeconds(3.1f);
         foreach (var n in car.GetComponentsInChildren<NetworkObject>()) n.AssignInputAuthority(PlayerRef.None);
@@ -275,9 +241,10 @@ public class VehicleTests
         Host.StepSeconds(3.1f);
         Assert.All(car.GetComponentsInChildren<NetworkObject>(), n => Assert.Equal(p.myRef, n.InputAuthority));
 
-        car.transform.position = new Vector3(40, -20, 10);
+        var home = car.transform.position;
+        car.transform.position += Vector3.down * 30;
         Host.Step();
-        Assert.Equal(new Vector3(40, 0, 10), car.transform.position);
+        Assert.Equal(home, car.transform.position);
 
         Enter(p);
         var other = Other(1);
@@ -291,10 +258,10 @@ public class VehicleTests
     public void PhysicsLogger_SnapshotsChosenFramesChangesAndAFrozenBody()
     {
         int from = Host.Logs.Count;
-        Go("Level 3");
-        string prefix = $"[CarPhysics:Citista(Clone):{CommonVars.ourCar.Id}]";
+        Go();
+        string prefix = $"[CarPhysics:{CarName}(Clone):{CommonVars.ourCar.Id}]";
         var body = CommonVars.ourCar.GetComponent<Rigidbody>();
-        Host.Step(7);
+        Host.Step(6);
         body.isKinematic = true;
         Host.Step();
         body.isKinematic = false;

@@ -73,16 +73,16 @@ public class WebFormTests
     {
         using var server = Server("up");
         GameScenes.Register();
-        GameScenes.ExitPrefab.Set("levelsToLoadWhenInLevel12", new[] { "Level 1" });
         WalkIntoTheExit(StartLevel("Level 12", 10));
 
         var form = server.LastForm(GameServer.ProgressPage);
-        Assert.Equal(new[] { "7", "130", "5000", "Level 1", "50&3&2&1&1&100", "YOUR_APP_TOKEN" },
+        Assert.Equal(new[] { "7", "130", "5000", "Level 3", "50&3&2&1&1&100", "YOUR_APP_TOKEN" },
             new[] { "id", "chips", "rank", "level", "inventory", "token" }.Select(k => form[k]));
         Assert.Equal(new[] { LangStrings.notifProgressUploadedSuccessfully }, Notes());
         // The win panel was skipped, so the upload starts a public (shared) game in the next level.
-        Assert.True(Host.StepUntil(() => SceneManager.GetActiveScene().name == "Level 1", 5));
+        Assert.True(Host.StepUntil(() => SceneManager.GetActiveScene().name == "Level 3", 5));
         Assert.Equal(GameMode.Shared, Host.LastStartArgs(CommonVars.netRunner).GameMode);
+        Assert.Empty(GameScenes.Exceptions());
     }
 
     [Theory]
@@ -127,17 +127,16 @@ public class WebFormTests
         finally { Environment.SetEnvironmentVariable(UnityWebRequest.ServerUrlVariable, null); }
     }
 
-    // A leaderboard row as ReportPlayer reads it: child 2 the username, child 6 the report button, the report panel beside them.
+    // Another player joins; its scoreboard row's report button opens the report panel, which reports cheating.
     static ReportPlayer ReportRow(string suspect)
     {
         GameScenes.Register();
-        Host.LoadScene(0);
-        GameScenes.LogIn();
-        var row = GameScenes.UiObj("Row", UIStuff.leaderboard).transform;
-        foreach (string name in new[] { "Profile Picture", "Rank", "Username", "Rank BG", "Special Rank", "Platform Icon" }) GameScenes.Ui<Text>(name, row);
-        row.GetChild(2).GetComponent<Text>().text = suspect;
-        GameScenes.Ui<Button>("Report Button", row);
-        var report = GameScenes.Ui<ReportPlayer>("Report Panel", row).Set("gameName", "Level 0");
+        GameScenes.StartLevel("Level 0");
+        CommonVars.netRunner.Spawn(GameScenes.PlayerPrefab, new Vector3(3, 0, 3), Quaternion.identity, PlayerRef.FromIndex(2),
+            (r, o) => (o.GetComponent<Player>().username, o.GetComponent<Player>().rank, o.GetComponent<Player>().avatar) = (suspect, "2", GameScenes.DefaultAvatar));
+        Host.StepSeconds(5); // the join notices go
+        var report = UIStuff.leaderboard.GetChild(1).GetComponentInChildren<ReportPlayer>(true);
+        report.gameObject.SetActive(true);
         report.ForWhat("Cheating");
         Host.Step();
         return report;
@@ -152,9 +151,10 @@ public class WebFormTests
         Assert.True(Host.StepUntil(() => !report.gameObject.activeSelf, 5));
 
         var form = server.LastForm(GameServer.ReportPage);
-        Assert.Equal(new[] { "Tester", "Bob", "Cheating", "Level 0", "YOUR_REPORT_TOKEN" },
+        Assert.Equal(new[] { "Tester", "Bob", "Cheating", GameScenes.GameName, "YOUR_REPORT_TOKEN" },
             new[] { "reporter_username", "suspect_username", "for_what", "game_name", "token" }.Select(k => form[k]));
         Assert.Equal(new[] { LangStrings.notifReportSent }, Notes());
+        Assert.Empty(GameScenes.Exceptions());
     }
 
     [Theory]
@@ -182,17 +182,14 @@ public class WebFormTests
         finally { Environment.SetEnvironmentVariable(UnityWebRequest.ServerUrlVariable, null); }
     }
 
+    // An admin in the menu opens the commentary panel on the avatar showcase.
     static AdminCommentary CommentaryPanel(string text, string rank)
     {
         GameScenes.Register();
-        Host.LoadScene(0);
-        GameScenes.LogIn();
+        GameScenes.ToMenu();
         AccountInfo.rank = rank;
-        var showcase = GameScenes.Obj("Showcase", null, typeof(AvatarShowcase)).GetComponent<AvatarShowcase>();
-        showcase.commentaryTitleShowcase = GameScenes.Ui<TextMeshProUGUI>("Title", showcase.transform);
-        showcase.commentaryShowcase = GameScenes.Ui<TextMeshProUGUI>("Commentary", showcase.transform);
-        var panel = GameScenes.Ui<AdminCommentary>("Commentary Panel", UIStuff.code.transform);
-        panel.Set("comment", GameScenes.Ui<TMP_InputField>("Comment", panel.transform)).Set("characterCount", GameScenes.Ui<TextMeshProUGUI>("Count", panel.transform));
+        var panel = Object.FindObjectOfType<AdminCommentary>(true);
+        panel.gameObject.SetActive(true);
         (panel.commentee, panel.commenteeID, panel.avatarURL) = ("Bob", "8", GameScenes.DefaultAvatar);
         panel.Get<TMP_InputField>("comment").text = text;
         Host.Step();
@@ -216,6 +213,7 @@ public class WebFormTests
         var showcase = Object.FindObjectOfType<AvatarShowcase>();
         Assert.Equal((written, "Great avatar, 10/10!"), (showcase.commentaryTitleShowcase.text, showcase.commentaryShowcase.text));
         Assert.Equal(new[] { "Success! Check the Discord Server for confirmation." }, Notes());
+        Assert.Empty(GameScenes.Exceptions());
     }
 
     [Theory]

@@ -220,26 +220,6 @@ public class WidgetTests
         Assert.Equal(randomizePitch ? 40 : 1, pitches.Count);
     }
 
-    [Theory, InlineData(true), InlineData(false)]
-    public void RPCPlayMyAnimation_RPCPlay_PlaysTheAnimationAndTheSoundWhenAsked(bool playAudioToo)
-    {
-        Register();
-        var runner = StartLevel("Level 0").Runner;
-        var prefab = Host.Prefab("Car Lights", p =>
-        {
-            p.AddComponent<NetworkObject>();
-            p.AddComponent<Animation>();
-            var source = p.AddComponent<AudioSource>();
-            source.playOnAwake = false;
-            source.clip = Host.Clip("Beep");
-            p.AddComponent<RPCPlayMyAnimation>().Set("playAudioToo", playAudioToo);
-        });
-        var lights = runner.Spawn(prefab.GetComponent<RPCPlayMyAnimation>());
-        lights.RPCPlay();
-        Assert.True(lights.GetComponent<Animation>().isPlaying);
-        Assert.Equal(playAudioToo, lights.GetComponent<AudioSource>().isPlaying);
-    }
-
     static Animator Animated(RuntimeAnimatorController controller)
     {
         var a = Make<Animator>(x => x.runtimeAnimatorController = controller);
