@@ -1,7 +1,5 @@
 public enum EntityType
 {
     Smiler,
-    Hound,
-    Bacteria,
-    Partygoer
+    Hound
 }

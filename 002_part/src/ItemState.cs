@@ -36,7 +36,13 @@ public partial class Item
     /// The name of the player in the driver's seat (seat 0, whose third child is a seated player);
     /// null when nobody sits there.
     /// </summary>
-    public string driverID => seats.Length > 0 && seats[0].childCount > 2 ? seats[0].GetChild(2).GetComponent<Player>().username : null;
+    public string driverID
+    {
+        get
+        {
+            return seats.Length > 0 && seats[0].childCount > 2 ? seats[0].GetChild(2).GetComponent<Player>().username : null;
+        }
+    }
 
     /// <summary>
     /// What another peer sees when a player gets in or out: the door opens with its sound and the

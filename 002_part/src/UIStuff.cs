@@ -27,24 +27,24 @@ public class UIStuff : MonoBehaviour
     [SerializeField] Animator _eyeAnimator;
     [SerializeField] TMP_FontAsset englishFont, persianFont;
 
-    public static GameObject loadingPanel => code._loadingPanel;
-    public static TMP_Text loadingState => code._loadingState;
-    public static TMP_Text actionText => code._actionText;
-    public static GameObject backpackPanel => code._backpackPanel;
-    public static GameObject emotePanel => code._emotePanel;
-    public static Transform leaderboard => code._leaderboard;
-    public static RTLTextMeshPro playersListText => code._playersListText;
-    public static TMP_Text speedometer => code._speedometer;
-    public static GameObject errorPanel => code._errorPanel;
-    public static GameObject winPanel => code._winPanel;
-    public static GameObject gameReadyText => code._gameReadyText;
-    public static GameObject chat => code._chat;
-    public static Image fade => code._fade;
-    public static AudioSource heartBeat => code._heartBeat;
-    public static Vignette vignette => code._vignette;
-    public static LensDistortion lensDistortion => code._lensDistortion;
-    public static LiftGammaGain colorGrading => code._colorGrading;
-    public static Animator eyeAnimator => code._eyeAnimator;
+    public static GameObject loadingPanel { get { return code._loadingPanel; } }
+    public static TMP_Text loadingState { get { return code._loadingState; } }
+    public static TMP_Text actionText { get { return code._actionText; } }
+    public static GameObject backpackPanel { get { return code._backpackPanel; } }
+    public static GameObject emotePanel { get { return code._emotePanel; } }
+    public static Transform leaderboard { get { return code._leaderboard; } }
+    public static RTLTextMeshPro playersListText { get { return code._playersListText; } }
+    public static TMP_Text speedometer { get { return code._speedometer; } }
+    public static GameObject errorPanel { get { return code._errorPanel; } }
+    public static GameObject winPanel { get { return code._winPanel; } }
+    public static GameObject gameReadyText { get { return code._gameReadyText; } }
+    public static GameObject chat { get { return code._chat; } }
+    public static Image fade { get { return code._fade; } }
+    public static AudioSource heartBeat { get { return code._heartBeat; } }
+    public static Vignette vignette { get { return code._vignette; } }
+    public static LensDistortion lensDistortion { get { return code._lensDistortion; } }
+    public static LiftGammaGain colorGrading { get { return code._colorGrading; } }
+    public static Animator eyeAnimator { get { return code._eyeAnimator; } }
 
     Action onYes;
 

@@ -17,7 +17,6 @@ namespace Fusion
         internal static PlayerRef LocalPeer => PlayerRef.FromIndex(1);
 
         [NonSerialized] internal StartGameArgs startArgs;
-        [NonSerialized] internal ShutdownReason? lastShutdown;
         [NonSerialized] readonly List<NetworkObject> attached = new List<NetworkObject>();
         [NonSerialized] readonly Dictionary<PlayerRef, NetworkObject> playerObjects = new Dictionary<PlayerRef, NetworkObject>();
         [NonSerialized] readonly List<INetworkRunnerCallbacks> callbacks = new List<INetworkRunnerCallbacks>();
@@ -34,7 +33,6 @@ namespace Fusion
             if (IsRunning) return Task.FromResult(Failed("StartGame called on a runner that is already running"));
             args ??= new StartGameArgs();
             startArgs = args;
-            lastShutdown = null;
             GameMode = args.GameMode;
             LocalPlayer = LocalPeer;
             Tick = 0;
@@ -71,12 +69,11 @@ namespace Fusion
         static StartGameResult Failed(string message)
         {
             Debug.LogError(message);
-            return new StartGameResult { Ok = false, ShutdownReason = ShutdownReason.Error, ErrorMessage = message };
+            return new StartGameResult { Ok = false, ShutdownReason = ShutdownReason.Error };
         }
 
         public Task Shutdown(bool destroyGameObject = true, ShutdownReason shutdownReason = ShutdownReason.Ok, bool forceShutdownProcedure = false)
         {
-            lastShutdown = shutdownReason;
             if (!IsRunning) return Task.CompletedTask;
             IsRunning = false;
             Detach(attached.Where(o => o && o.IsValid).ToList());

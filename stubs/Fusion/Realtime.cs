@@ -11,7 +11,6 @@ namespace Fusion.Photon.Realtime
     public class AuthenticationValues
     {
         public AuthenticationValues() { }
-        public AuthenticationValues(string userId) { UserId = userId; }
 
         public string UserId { get; set; }
         public string AuthGetParameters { get; set; }

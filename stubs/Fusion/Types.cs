@@ -91,7 +91,6 @@ namespace Fusion
     {
         public bool Ok { get; internal set; }
         public ShutdownReason ShutdownReason { get; internal set; }
-        public string ErrorMessage { get; internal set; }
     }
 
     [AttributeUsage(AttributeTargets.Property)]

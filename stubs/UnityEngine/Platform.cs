@@ -58,7 +58,6 @@ namespace UnityEngine
         public static RuntimePlatform platform { get; internal set; } = RuntimePlatform.LinuxPlayer;
         public static bool isFocused { get; internal set; } = true;
         public static bool isPlaying => true;
-        public static string version => "1.0";
         public static void Quit() => quitRequested = true;
         public static void OpenURL(string url) => openedUrls.Add(url);
         internal static void ResetApplication()
@@ -81,8 +80,6 @@ namespace UnityEngine
     {
         static int level = 5;
         public static int GetQualityLevel() => level;
-        public static void SetQualityLevel(int index) => level = index;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = index;
         public static ColorSpace activeColorSpace => ColorSpace.Linear;
     }
 

@@ -32,21 +32,21 @@ public class EntityTests
     [Fact]
     public void Spawning_FillsTheMaximumAtSpawnPoints_RedrawsFullKinds_ReleasesAuthority()
     {
-        Entity bacteria = null;
+        Entity smiler = null;
         Vector3[] points = { new Vector3(-20, 0, 0), new Vector3(-30, 0, 20) };
         Register(s =>
         {
             if (s != "Level 0") return;
             var spawns = points.Select(v => { var t = GameScenes.Obj("Spawn").transform; t.position = v; return t; }).ToArray();
             Object.FindObjectOfType<ObjectSpawner>().Set("maximumNumberOfEntities", 8)
-                .Set("entities", new[] { GameScenes.EntityPrefab, bacteria }).Set("entitySpawnPoints", spawns);
+                .Set("entities", new[] { GameScenes.EntityPrefab, smiler }).Set("entitySpawnPoints", spawns);
         });
-        bacteria = GameScenes.BuildEntity("Bacteria", EntityType.Bacteria, 7);
+        smiler = GameScenes.BuildEntity("Smiler", EntityType.Smiler, 7);
         GameScenes.StartLevel("Level 0", true, GameMode.Shared);
 
         var all = Object.FindObjectsOfType<Entity>();
         Assert.Equal(1, all.Count(e => e.entityName == EntityType.Hound)); // Hound max 1: drawn again
-        Assert.Equal(7, all.Count(e => e.entityName == EntityType.Bacteria));
+        Assert.Equal(7, all.Count(e => e.entityName == EntityType.Smiler));
         Assert.All(all, e =>
         {
             Assert.Contains(e.transform.position, points);

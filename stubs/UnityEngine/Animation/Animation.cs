@@ -1,4 +1,4 @@
-// Stand-in for Unity's legacy Animation component: records what was played (Unity engine, not available from a registry).
+// Stand-in for Unity's legacy Animation component: keeps whether it plays (Unity engine, not available from a registry).
 using System;
 
 namespace UnityEngine
@@ -8,8 +8,6 @@ namespace UnityEngine
     public class Animation : Behaviour
     {
         [NonSerialized] bool playing;
-        [NonSerialized] string lastPlayed;
-        [NonSerialized] int playCount;
 
         public bool isPlaying => playing;
 
@@ -18,8 +16,6 @@ namespace UnityEngine
         public bool Play(string animation)
         {
             playing = true;
-            lastPlayed = animation;
-            playCount++;
             return true;
         }
         public void Stop() => playing = false;

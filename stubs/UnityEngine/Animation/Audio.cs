@@ -41,7 +41,6 @@ namespace UnityEngine
             since = Time.timeAsDouble;
         }
         public void Stop() => playing = false;
-        public void Pause() => playing = false;
     }
 
     public class AudioListener : Behaviour { }

@@ -7,7 +7,6 @@ public static class Mathf
 {
     public const float PI = MathF.PI;
     public const float Infinity = float.PositiveInfinity;
-    public const float NegativeInfinity = float.NegativeInfinity;
     public const float Epsilon = float.Epsilon;
     public const float Deg2Rad = PI / 180f;
     public const float Rad2Deg = 180f / PI;
@@ -47,14 +46,6 @@ public static class Mathf
     public static float Clamp01(float value) => Clamp(value, 0f, 1f);
 
     public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-    public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
-
-    public static float MoveTowards(float current, float target, float maxDelta)
-    {
-        if (Abs(target - current) <= maxDelta)
-            return target;
-        return current + Sign(target - current) * maxDelta;
-    }
 
     public static float SmoothStep(float from, float to, float t)
     {
@@ -69,18 +60,6 @@ public static class Mathf
     public static int FloorToInt(float f) => (int)MathF.Floor(f);
     public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
     public static int RoundToInt(float f) => (int)MathF.Round(f);
-
-    public static float Sqrt(float f) => MathF.Sqrt(f);
-    public static float Pow(float f, float p) => MathF.Pow(f, p);
-    public static float Sin(float f) => MathF.Sin(f);
-    public static float Cos(float f) => MathF.Cos(f);
-    public static float Tan(float f) => MathF.Tan(f);
-    public static float Asin(float f) => MathF.Asin(f);
-    public static float Acos(float f) => MathF.Acos(f);
-    public static float Atan2(float y, float x) => MathF.Atan2(y, x);
-
-    // 1 for zero and positive numbers, like Unity.
-    public static float Sign(float f) => f >= 0f ? 1f : -1f;
 
     public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
 
@@ -111,7 +90,7 @@ public static class Mathf
 
         float u = Fade(fx);
         float v = Fade(fy);
-        float n = LerpUnclamped(LerpUnclamped(n00, n10, u), LerpUnclamped(n01, n11, u), v);
+        float n = Lerp(Lerp(n00, n10, u), Lerp(n01, n11, u), v);
 
         // With unit gradients n lies in [-sqrt(1/2), sqrt(1/2)].
         return Clamp01(0.5f + n * 0.70710678f);

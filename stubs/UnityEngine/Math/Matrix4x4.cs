@@ -84,8 +84,6 @@ public struct Matrix4x4
     public Vector4 GetRow(int index) =>
         new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
 
-    public Matrix4x4 transpose => new Matrix4x4(GetRow(0), GetRow(1), GetRow(2), GetRow(3));
-
     public Matrix4x4 inverse => Inverse(this);
 
     // A matrix that cannot be inverted gives the zero matrix.

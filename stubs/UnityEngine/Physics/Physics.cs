@@ -9,11 +9,8 @@ namespace UnityEngine
     {
         internal Collider hitCollider;
         public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
         public float distance { get; internal set; }
         public Collider collider => hitCollider;
-        public Rigidbody rigidbody => hitCollider != null ? hitCollider.GetComponentInParent<Rigidbody>() : null;
-        public Transform transform => rigidbody is Rigidbody rb && rb ? rb.transform : hitCollider != null ? hitCollider.transform : null;
     }
 
     public struct PhysicsScene : IEquatable<PhysicsScene>
@@ -67,15 +64,13 @@ namespace UnityEngine
                 var grown = new Bounds(box.center, box.size + half * 2f);
                 if (!RayBox(origin, dir, grown, out float t, out int axis)) continue;
                 if (t > maxDistance || found && t >= hit.distance) continue;
-                var normal = Vector3.zero;
-                normal[axis] = dir[axis] > 0 ? -1f : 1f;
                 var p = origin + dir * t;
                 for (int i = 0; i < 3; i++)
                 {
-                    if (i == axis) p[i] = normal[i] > 0 ? box.max[i] : box.min[i];
+                    if (i == axis) p[i] = dir[axis] > 0 ? box.min[i] : box.max[i];
                     else p[i] = (Math.Max(p[i] - half[i], box.min[i]) + Math.Min(p[i] + half[i], box.max[i])) * 0.5f;
                 }
-                hit = new RaycastHit { hitCollider = c, point = p, normal = normal, distance = t };
+                hit = new RaycastHit { hitCollider = c, point = p, distance = t };
                 found = true;
             }
             return found;

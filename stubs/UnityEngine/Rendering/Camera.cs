@@ -18,8 +18,6 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
         public bool useOcclusionCulling { get; set; } = true;
@@ -42,8 +40,7 @@ namespace UnityEngine
 
         public Matrix4x4 projectionMatrix
         {
-            get => projection ?? (orthographic ? Ortho(orthographicSize * aspect, orthographicSize, nearClipPlane, farClipPlane)
-                                               : Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane));
+            get => projection ?? Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
             set => projection = value;
         }
         public void ResetProjectionMatrix() => projection = null;
@@ -55,20 +52,11 @@ namespace UnityEngine
         }
         public void ResetCullingMatrix() => culling = null;
 
-        static Matrix4x4 Ortho(float halfWidth, float halfHeight, float near, float far) => new Matrix4x4
-        {
-            m00 = 1f / halfWidth,
-            m11 = 1f / halfHeight,
-            m22 = -2f / (far - near),
-            m23 = -(far + near) / (far - near),
-            m33 = 1f,
-        };
-
         // Copies the settings and the world pose; matrix overrides stay as they are.
         public void CopyFrom(Camera other)
         {
             fieldOfView = other.fieldOfView; nearClipPlane = other.nearClipPlane; farClipPlane = other.farClipPlane;
-            orthographic = other.orthographic; orthographicSize = other.orthographicSize; depth = other.depth;
+            depth = other.depth;
             cullingMask = other.cullingMask; useOcclusionCulling = other.useOcclusionCulling;
             clearFlags = other.clearFlags; backgroundColor = other.backgroundColor; cameraType = other.cameraType;
             pixelW = other.pixelW; pixelH = other.pixelH;

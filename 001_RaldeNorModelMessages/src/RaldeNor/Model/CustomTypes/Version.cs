@@ -105,9 +105,15 @@ namespace RaldeNor.Model.CustomTypes
             return self >= other;
         }
 
-        public static bool operator <=( Version self, Version other ) => !(self > other);
+        public static bool operator <=( Version self, Version other )
+        {
+            return !(self > other);
+        }
 
-        public static bool operator <=( Version self, string otherStr ) => self <= new Version(otherStr);
+        public static bool operator <=( Version self, string otherStr )
+        {
+            return self <= new Version(otherStr);
+        }
 
         /// <summary>
         /// Only Major and Minor appear in the suffix, so 1.2.7 yields "_1_2" and builds within one
