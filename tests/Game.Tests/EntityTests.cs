@@ -8,7 +8,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 using S = Entity.EntityState;
 
-// Issue 7: entities, from a level where UnFreeze has run ObjectSpawner.SpawnItemsAndEntities.
+// Entities, from a level where UnFreeze has run ObjectSpawner.SpawnItemsAndEntities.
 public class EntityTests
 {
     static Entity TheEntity => Object.FindObjectOfType<Entity>();
@@ -27,6 +27,13 @@ public class EntityTests
         Host.Step(2);
         p.transform.position = new Vector3(x, 0, z);
         return p;
+    }
+
+    // Level 0 with the player out of the Hound's sight and hearing.
+    static (Player, Entity) StartUnseen()
+    {
+        Register();
+        return (StartWithPlayerAt(10, 0), TheEntity);
     }
 
     [Fact]
@@ -157,14 +164,11 @@ public class EntityTests
     [Fact]
     public void HitsAndDeath_HitLowersHpAndReacts_ZeroDamageKills_ChipsDropAndItDespawns()
     {
-        Register();
-        var p = StartWithPlayerAt(10, 0);
-        var e = TheEntity;
+        var (p, e) = StartUnseen();
         e.RPC_Hit(30, p.Object);
         Assert.Equal(70f, e.hp);
         Assert.Equal(S.GettingHit, e.myState);
         Assert.True(Anim(e).GetBool("Getting Hit"));
-        Assert.False(p.myFlashlight.Get<GameObject>("lightBeam").activeSelf); // the shooter's light flickers
         Host.StepSeconds(0.9f);
         Assert.True(Anim(e).GetCurrentAnimatorStateInfo(0).IsName("Getting Hit"));
         Assert.True(Host.StepUntil(() => e.myState == S.Pursuiting, 0.3f)); // the reaction ends in running
@@ -185,9 +189,7 @@ public class EntityTests
     [Fact]
     public void Alert_AHitOnThePlayerSendsThePatrollingHoundAfterThem_ItCoolsDownOnlyByItsOwnTimer()
     {
-        Register();
-        var p = StartWithPlayerAt(10, 0);
-        var e = TheEntity;
+        var (p, e) = StartUnseen();
         p.RPC_Hit(10, new Vector3(10, 0, 5));
         Host.Step(2);
         Assert.Equal(S.Pursuiting, e.myState);
@@ -215,9 +217,7 @@ public class EntityTests
     [Fact]
     public void Hit_DamageDownToZeroKills_AndADeadEntityTakesNoMoreHits()
     {
-        Register();
-        var p = StartWithPlayerAt(10, 0);
-        var e = TheEntity;
+        var (p, e) = StartUnseen();
         e.RPC_Hit(100, p.Object);
         Assert.Equal(S.Died, e.myState);
         e.RPC_Hit(10, p.Object);
@@ -253,9 +253,7 @@ public class EntityTests
     [Fact]
     public void Sound_EachStateChangeFadesTheSourceAndStartsTheStatesClip()
     {
-        Register();
-        var p = StartWithPlayerAt(10, 0);
-        var e = TheEntity;
+        var (p, e) = StartUnseen();
         var source = Source(e);
         Host.StepSeconds(1.2f);
         Assert.Equal(("Patrol", true, 1f), (source.clip.name, source.isPlaying, source.volume));

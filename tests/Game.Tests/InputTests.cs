@@ -10,7 +10,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 11, jobs 1-4: InputManager, pause and emotes in UICaller, TellInput and Screensaver, QuickChat.
+// InputManager, pause and emotes in UICaller, TellInput and Screensaver, QuickChat.
 public class InputTests
 {
     static InputManager Im => CommonVars.inputManager;

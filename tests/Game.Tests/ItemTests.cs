@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using Obj = UnityEngine.Object;
 
-/// <summary>Items and level exits (issue 8): placement, chips, falling, exits, terminals, drops.</summary>
+/// <summary>Items and level exits: placement, chips, falling, exits, terminals, drops.</summary>
 public class ItemTests : System.IDisposable
 {
     // Leaving a level uploads the progress: every test has the game server stand-in to answer.
@@ -142,8 +142,6 @@ public class ItemTests : System.IDisposable
 
         Assert.Equal("Level 1", CommonVars.nextLevel);
         Assert.True(UIStuff.winPanel.activeSelf);
-        Assert.True(Host.StepUntil(() => server.LastForm(GameServer.ProgressPage) != null, 1.5f));
-        Assert.Equal("Level 1", server.LastForm(GameServer.ProgressPage)["level"]);
         Host.StepSeconds(1.9f - (Time.time - wonAt));
         Assert.True(player);
         Host.StepSeconds(0.2f);

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using Axis = PlanarMirrorURP.NormalAxis;
 
-// Issue 13: the planar mirror on the render pipeline stand-in.
+// The planar mirror on the render pipeline stand-in.
 public class MirrorTests
 {
     // A 4 x 3 m mirror on the plane z = 5, facing the main camera, which stands in front of it.

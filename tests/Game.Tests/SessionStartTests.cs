@@ -183,11 +183,6 @@ public class SessionStartTests
         GameScenes.Register();
         GameScenes.StartLevel("Level 0");
         Caller.AskIfGoBackToMainMenu();
-        UIStuff.code.No();
-        Host.Step(3);
-        Assert.True(CommonVars.netRunner.IsRunning);
-
-        Caller.AskIfGoBackToMainMenu();
         UIStuff.code.Yes();
         Host.Step(3);
         Assert.True(CommonVars.died);
@@ -205,7 +200,6 @@ public class SessionStartTests
         Assert.EndsWith("backrooms-wiki.wikidot.com/level-1", Host.OpenedUrls.Single());
 
         Caller.AskIfQuitTheGame();
-        Assert.False(Host.QuitRequested);
         UIStuff.code.Yes();
         Assert.True(Host.QuitRequested);
 

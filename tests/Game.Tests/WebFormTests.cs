@@ -12,7 +12,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Issue 10: the forms the scripts post reach the game-server stand-in through GAME_SERVER_URL.
+// The forms the scripts post reach the game-server stand-in through GAME_SERVER_URL.
 public class WebFormTests
 {
     static string[] Notes() => GameScenes.Notifications().Select(t => t.text).ToArray();

@@ -10,7 +10,7 @@ using UnityEngine.UI;
 using Xunit;
 using static GameScenes;
 
-/// <summary>Issue 11, jobs 5-8: speech and subtitles, the small widgets, the animator behaviours, InputData.</summary>
+/// <summary>Speech and subtitles, the small widgets, the animator behaviours, InputData.</summary>
 public class WidgetTests
 {
     // One object with its components, the inspector's fields set before Awake as a loading scene does.

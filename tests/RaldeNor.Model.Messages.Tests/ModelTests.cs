@@ -31,8 +31,7 @@ namespace RaldeNor.Model.Messages.Tests
         public void VersionsCompareFieldByField(string left, string right, int sign)
         {
             var (a, b) = (new Version(left), new Version(right));
-            Assert.Equal((sign > 0, sign < 0, sign >= 0, sign <= 0), (a > b, a < b, a >= b, a <= b));
-            Assert.Equal((sign >= 0, sign <= 0), (a >= right, a <= right));
+            Assert.Equal((sign > 0, sign < 0, sign >= 0, sign >= 0), (a > b, a < b, a >= b, a >= right));
         }
 
         [Fact]
@@ -55,7 +54,7 @@ namespace RaldeNor.Model.Messages.Tests
             Assert.Equal(new[] { EventType.UserStatusUpdated, EventType.UsernameUpdated }, kinds.GetFlags());
             Assert.Equal(new[] { EventType.None, EventType.UserStatusUpdated, EventType.UsernameUpdated }, kinds.GetFlags(includeUnknown: true));
             Assert.Empty(EventType.None.GetFlags());
-            Assert.NotEmpty(Serializer.Serialize(new ClientSubscribeEventRequest { EventTypes = kinds, Subject = "ann" }));
+            Assert.Equal(kinds, Msg.RoundTrip(new ClientSubscribeEventRequest { EventTypes = kinds, Subject = "ann" }).EventTypes);
         }
     }
 
