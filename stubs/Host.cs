@@ -148,6 +148,34 @@ namespace Stubs
 
         public static AudioClip Clip(string name, float length = 1f) => new AudioClip(name, length);
 
+        /// <summary>
+        /// A humanoid avatar: an Animator over Armature/Hips. Hips holds the spine up to Spine2 first, then a leg, as a
+        /// full body has; Spine2 holds Neck/Head (with the eyes) first, then the right arm down to RightHand.
+        /// </summary>
+        public static GameObject AvatarRig(string name)
+        {
+            var avatar = new GameObject(name, typeof(Animator));
+            Transform hips = Chain(avatar.transform, "Armature", "Hips");
+            Transform spine2 = Chain(hips, "Spine", "Spine1", "Spine2");
+            Transform head = Chain(spine2, "Neck", "Head");
+            Chain(head, "LeftEye");
+            Chain(head, "RightEye");
+            Chain(spine2, "RightShoulder", "RightArm", "RightForeArm", "RightHand");
+            Chain(hips, "LeftUpLeg");
+            return avatar;
+        }
+
+        static Transform Chain(Transform parent, params string[] names)
+        {
+            foreach (string n in names)
+            {
+                var t = new GameObject(n).transform;
+                t.SetParent(parent, false);
+                parent = t;
+            }
+            return parent;
+        }
+
         // ----- Rendering -----
         public static IReadOnlyList<RenderRequest> RenderRequests => RenderPipeline.requests;
 

@@ -427,10 +427,8 @@ public static class GameScenes
         loading.AddComponent<Image>();
         loading.transform.parent.parent.parent.gameObject.SetActive(false);
         var loadingCharacter = Inactive(Obj("Loading Character", avatar.transform, typeof(Animator)));
-        var body = Obj("Default", avatar.transform, typeof(Animator));
-        var spine2 = Chain(body.transform, "Armature", "Hips", "Spine", "Spine1", "Spine2").transform;
-        Chain(spine2, "Neck", "Head");
-        var hand = Chain(spine2, "RightShoulder", "RightArm", "RightForeArm", "RightHand");
+        var body = Host.AvatarRig("Default");
+        body.transform.SetParent(avatar.transform, false);
         var items = Obj("Items", avatar.transform).transform;
         avatar.GetComponent<SkinLoader>()
             .Set("loadingCharacter", loadingCharacter)

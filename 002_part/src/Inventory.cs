@@ -40,6 +40,7 @@ public class Inventory : NetworkBehaviour
     void ShowPockets()
     {
         InventoryUtil inventory = GetComponent<InventoryUtil>();
+        inventory.Load();
         almondWaterPocket.SetActive(inventory.items.Get(Items.AlmondWater) > 0);
         flashlightPocket.SetActive(inventory.items.Get(Items.Flashlight) > 0);
     }

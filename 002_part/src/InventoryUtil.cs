@@ -19,9 +19,23 @@ public class InventoryUtil : MonoBehaviour
     public float flashlightBattery;
     public readonly Counts weapons = new Counts();
     public readonly Counts items = new Counts();
+    bool loaded;
 
     void Start()
     {
+        Load();
+    }
+
+    /// <summary>
+    /// Loads the saved counts once: at Start, or earlier when the pockets are first shown.
+    /// </summary>
+    public void Load()
+    {
+        if (loaded)
+        {
+            return;
+        }
+        loaded = true;
         // The saved inventory reads "battery&squirt&water&marshmallows&kits&hp"; Player takes the hp.
         string[] saved = AccountInfo.inventory.Split('&');
         if (GetComponent<NetworkObject>().HasInputAuthority && saved.Length > 4)

@@ -116,8 +116,8 @@ public class SkinLoader : MonoBehaviour
         if (avatarUrl != "https://api.readyplayer.me/v1/avatars/629e38611e270d2d0bc17d3b.glb")
         {
             defaultCharacter.SetActive(false);
-            // Here the method only records the URL in downloading and returns. FinalizeSkin, not
-            // this method, sets doneDownloading and clears downloading back to "no".
+            // The loader downloads the URL recorded in downloading, filling the loading bar, and hands
+            // the avatar to FinalizeSkin, which sets doneDownloading and clears downloading to "no".
             if (!doneDownloading && !avatarAlreadyLoaded)
             {
                 if (!menu)
@@ -145,6 +145,7 @@ public class SkinLoader : MonoBehaviour
                     tries = 0;
                 }
                 downloading = avatarUrl;
+                StartCoroutine(AvatarLoader.Load(avatarUrl, progress => loadingBar.fillAmount = progress, FinalizeSkin));
                 return;
             }
         }
@@ -218,10 +219,10 @@ public class SkinLoader : MonoBehaviour
                 }
                 else
                 {
-                    // In the menu only the default character passes this check. Any other skin
-                    // reports a half-body error and returns before the animator, position and
+                    // In the menu a skin other than the default character must be a full body, with
+                    // legs. A half body reports an error and returns before the animator, position and
                     // loading placeholder are set up.
-                    if (skin != defaultCharacter)
+                    if (skin != defaultCharacter && !skin.transform.Find("Armature/Hips/LeftUpLeg"))
                     {
                         UIStuff.ShowError("Wrong Type of Avatar!", "Type of the avatar you chose is half body. Only full-body avatars can be used in non-VR games!");
                         return;

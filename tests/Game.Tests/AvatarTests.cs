@@ -22,7 +22,7 @@ public class AvatarTests
     static GameObject Child(Component c, string name) => c.transform.Find(name).gameObject;
 
     [Fact]
-    public void MenuSkinLoader_ShowsDefaultOrLoading_AndMovesBetweenShownAndHidden()
+    public void MenuSkinLoader_ShowsDefault_MovesBetweenShownAndHidden_AndRefusesAnEmptyUrl()
     {
         var skin = ToMenu();
         var body = skin.Get<GameObject>("defaultCharacter");
@@ -39,16 +39,6 @@ public class AvatarTests
         Assert.Equal(HidePos, skin.transform.position);
         Assert.False(body.activeSelf || skin.myAnimator.enabled);
 
-        AccountInfo.equipped_skins[0] = OtherUrl;
-        skin.ShowAvatar(false);
-        Assert.False(body.activeSelf);
-        Assert.True(Child(skin, "Loading Character").activeSelf && Child(skin, "Canvas").activeSelf);
-        Assert.Equal(OtherUrl, skin.Get<string>("downloading"));
-        skin.HideAvatar();
-        Assert.Equal(HidePos, skin.transform.position);
-        Assert.True(skin.doneDownloading);
-        Assert.Contains(Object.FindObjectsOfType<TMP_Text>(), t => t.text == "Avatar download is canceled");
-
         AccountInfo.equipped_skins[0] = "";
         skin.LoadMyFuckingAvatar();
         Assert.True(UIStuff.errorPanel.activeSelf);
@@ -57,21 +47,71 @@ public class AvatarTests
     }
 
     [Fact]
-    public void LevelSkinLoader_MakesTheSkinThePlayersFirstPersonAnimator()
+    public void MenuSkinLoader_CustomUrl_ShowsThatAvatarInPlaceOfTheLoadingCharacter()
     {
-        GameScenes.Register();
-        var player = GameScenes.StartLevel("Level 0");
-        var skin = player.GetComponentInChildren<SkinLoader>(true);
-        var body = skin.Get<GameObject>("defaultCharacter").transform;
-        Assert.Same(body.GetComponent<Animator>(), player.myAnimator);
-        Assert.Same(skin.Get<RuntimeAnimatorController>("playerAnimatorController"), player.myAnimator.runtimeAnimatorController);
-        Assert.Equal("Hips", player.GetComponent<Inventory>().almondWaterPocket.transform.parent.name);
-        Assert.False(player.myAnimator.GetBool("skip"));  // the game has not started yet
-        Assert.Equal("Player Camera", body.parent.name);
-        Assert.Equal(0.45f, body.localScale.x, 3);
-        Assert.Equal(0.0001f, body.Find("Armature/Hips").localScale.x, 6);
-        Assert.Equal(Vector3.zero, body.Find("Armature/Hips/Spine/Spine1/Spine2/Neck").localScale);
-        Assert.False(skin.Get<GameObject>("overHeadUI").activeSelf);
+        var skin = ToMenu();
+        AccountInfo.equipped_skins[0] = OtherUrl;
+        skin.ShowAvatar(false);
+        var loading = Child(skin, "Loading Character");
+        Assert.True(loading.activeSelf && Child(skin, "Canvas").activeSelf);
+        Assert.False(Child(skin, "Default").activeSelf);
+        Host.Step(5);
+        Assert.InRange(skin.Get<UnityEngine.UI.Image>("loadingBar").fillAmount, 0.1f, 0.9f);
+
+        Assert.True(Host.StepUntil(() => skin.doneDownloading, 2));
+        var avatar = Child(skin, "abc");
+        Assert.Same(avatar.GetComponent<Animator>(), skin.myAnimator);
+        Assert.Same(skin.Get<RuntimeAnimatorController>("menuFemale"), skin.myAnimator.runtimeAnimatorController);
+        Assert.True(avatar.activeInHierarchy && skin.myAnimator.enabled);
+        Assert.False(loading.activeSelf || Child(skin, "Canvas").activeSelf || UIStuff.errorPanel.activeSelf);
+        Assert.Equal("no", skin.Get<string>("downloading"));
+        Assert.Empty(GameScenes.Exceptions());
+    }
+
+    [Fact]
+    public void MenuSkinLoader_DownloadCancelledByHideAvatar_ShowsItsNotice_AndNeverFinalises()
+    {
+        var skin = ToMenu();
+        AccountInfo.equipped_skins[0] = OtherUrl;
+        skin.ShowAvatar(false);
+        var loading = Child(skin, "Loading Character").GetComponent<Animator>();
+        skin.HideAvatar();
+        Assert.Equal(HidePos, skin.transform.position);
+        Assert.Equal("Avatar download is canceled", GameScenes.LastNotification());
+        Host.StepSeconds(2);
+        Assert.Null(skin.transform.Find("abc"));
+        Assert.Same(loading, skin.myAnimator);
+        Assert.Equal(OtherUrl, skin.Get<string>("downloading"));
+    }
+
+    [Fact]
+    public void LevelSkinLoader_CustomUrl_BecomesThePlayersAnimator_AndTheCountdownEndsWithNoException()
+    {
+        GameScenes.Register(scene => { if (scene == "Level 0") AccountInfo.equipped_skins[0] = OtherUrl; });
+        var player = GameScenes.StartLevel("Level 0", waitForTheStart: true);
+        Assert.True(player.gameStarted);
+        Assert.Equal("abc", player.myAnimator.name);
+        Assert.Equal("Player Camera", player.myAnimator.transform.parent.name);   // first person
+        Assert.True(player.myAnimator.GetBool("female"));
+        Assert.True(player.myAnimator.GetCurrentAnimatorStateInfo(0).IsName("Idle"));   // "skip" ended the standing
+        Assert.Empty(GameScenes.Exceptions());
+    }
+
+    [Fact]
+    public void Pockets_ShowTheAccountsAlmondWater_FromTheFirstCall()
+    {
+        bool shownAsTheLevelLoads = false;   // FinalizeSkin's call, before the new player's Start
+        GameScenes.Register(scene =>
+        {
+            if (scene != "Level 0") return;
+            AccountInfo.inventory = "75&0&4&2&0&90";
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += (s, m) =>
+                shownAsTheLevelLoads = CommonVars.ourPlayer.GetComponent<Inventory>().almondWaterPocket.activeSelf;
+        });
+        var inventory = GameScenes.StartLevel("Level 0").GetComponent<Inventory>();
+        Assert.True(shownAsTheLevelLoads);
+        Assert.True(inventory.almondWaterPocket.activeSelf);
+        Assert.False(inventory.flashlightPocket.activeSelf);
     }
 
     [Fact]
