@@ -12,7 +12,13 @@ public class CharacterCustomizationHandler : MonoBehaviour
     public GameObject greasyMarshmallowsVisual, greasyMarshmallowsVisualF, greasyMarshmallowsVisualFirstPerson;
     public GameObject squirtGunVisual, squirtGunVisualF, squirtGunVisualFirstPerson;
 
-    SkinLoader skinLoader => GetComponentInChildren<SkinLoader>(true);
+    SkinLoader skinLoader
+    {
+        get
+        {
+            return GetComponentInChildren<SkinLoader>(true);
+        }
+    }
 
     public void SetFirstPerson()
     {
@@ -53,12 +59,18 @@ public class CharacterCustomizationHandler : MonoBehaviour
     {
         switch (item)
         {
-            case Items.Knife: return new[] { knifeVisual, knifeVisualF, knifeVisualFirstPerson };
-            case Items.Flashlight: return new[] { flashlightVisual, flashlightVisualF, flashlightVisualFirstPerson };
-            case Items.AlmondWater: return new[] { almondWaterVisual, almondWaterVisualF, almondWaterVisualFirstPerson };
-            case Items.GreasyMarshmallows: return new[] { greasyMarshmallowsVisual, greasyMarshmallowsVisualF, greasyMarshmallowsVisualFirstPerson };
-            case Items.SquirtGun: return new[] { squirtGunVisual, squirtGunVisualF, squirtGunVisualFirstPerson };
-            default: return null;
+            case Items.Knife:
+                return new[] { knifeVisual, knifeVisualF, knifeVisualFirstPerson };
+            case Items.Flashlight:
+                return new[] { flashlightVisual, flashlightVisualF, flashlightVisualFirstPerson };
+            case Items.AlmondWater:
+                return new[] { almondWaterVisual, almondWaterVisualF, almondWaterVisualFirstPerson };
+            case Items.GreasyMarshmallows:
+                return new[] { greasyMarshmallowsVisual, greasyMarshmallowsVisualF, greasyMarshmallowsVisualFirstPerson };
+            case Items.SquirtGun:
+                return new[] { squirtGunVisual, squirtGunVisualF, squirtGunVisualFirstPerson };
+            default:
+                return null;
         }
     }
 }

@@ -8,7 +8,6 @@ public class Inventory : NetworkBehaviour
 {
     public GameObject almondWaterPocket;
     public GameObject flashlightPocket;
-    [HideInInspector] public string[] equippedSkins;
 
     /// <summary>
     /// Announces a freshly spawned player with its equipped skins, and shows its pockets.
@@ -16,7 +15,6 @@ public class Inventory : NetworkBehaviour
     [Rpc]
     public void RPC_ImSpawned(string[] skins)
     {
-        equippedSkins = skins;
         ShowPockets();
     }
 

@@ -11,9 +11,20 @@ public class InventoryUtil : MonoBehaviour
     {
         readonly Dictionary<Items, int> counts = new Dictionary<Items, int>();
 
-        public int Get(Items item) => TryGet(item, out int count) ? count : 0;
-        public bool TryGet(Items item, out int count) => counts.TryGetValue(item, out count);
-        internal void Set(Items item, int count) => counts[item] = count;
+        public int Get(Items item)
+        {
+            return TryGet(item, out int count) ? count : 0;
+        }
+
+        public bool TryGet(Items item, out int count)
+        {
+            return counts.TryGetValue(item, out count);
+        }
+
+        internal void Set(Items item, int count)
+        {
+            counts[item] = count;
+        }
     }
 
     public float flashlightBattery;

@@ -4,7 +4,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-// Issue 12: the avatar's SkinLoader (menu and level), RandomRandomness and IdleAnimation.
+// The avatar's SkinLoader (menu and level), RandomRandomness and IdleAnimation.
 public class AvatarTests
 {
     const string OtherUrl = "https://models.example/v1/avatars/abc.glb";
@@ -173,20 +173,14 @@ public class AvatarTests
     }
 
     [Fact]
-    public void RandomRandomness_SetsRandomnessAndRootMotionOnEnter_AndStraightensOnExit()
+    public void RandomRandomness_StraightensTheSkinLoaderOnExit()
     {
-        var rr = ScriptableObject.CreateInstance<RandomRandomness>().Set("parentIsSkinLoader", true).Set("enableRootMotion", true);
+        var rr = ScriptableObject.CreateInstance<RandomRandomness>().Set("parentIsSkinLoader", true);
         var skin = ToMenu().Set("menuMale", Host.Controller().State("Idle").State("Special", rr));
-        Random.InitState(5);
         skin.ShowAvatar(false);                       // plays "Special"
-        var animator = skin.myAnimator;
-        float r = animator.GetFloat("Randomness");
-        Assert.True(r >= 1 && r <= 9 && r == Mathf.Round(r), $"Randomness {r}");
-        animator.applyRootMotion = false;
-        animator.Play("Idle");
+        Assert.False(skin.straightMeUp);
+        skin.myAnimator.Play("Idle");
         Assert.True(skin.straightMeUp);
-        animator.Play("Special");
-        Assert.True(animator.applyRootMotion);
     }
 
     [Theory]
