@@ -165,7 +165,8 @@ namespace Stubs
             return avatar;
         }
 
-        static Transform Chain(Transform parent, params string[] names)
+        /// <summary>A chain of new objects, each the child of the one before, under parent; gives back the last.</summary>
+        public static Transform Chain(Transform parent, params string[] names)
         {
             foreach (string n in names)
             {

@@ -146,13 +146,6 @@ public static class GameScenes
 
     static GameObject Inactive(GameObject go) { go.SetActive(false); return go; }
 
-    static GameObject Chain(Transform parent, params string[] names)
-    {
-        Transform t = parent;
-        foreach (string n in names) t = Obj(n, t).transform;
-        return t.gameObject;
-    }
-
     public static RuntimeAnimatorController Controller(params string[] states)
     {
         var controller = Host.Controller();
@@ -259,18 +252,10 @@ public static class GameScenes
             .Set("characterCount", Ui<TextMeshProUGUI>("Character Count", commentary.transform));
 
         Obj("Menu Camera", null, typeof(Camera)).tag = "MainCamera";
-        var avatar = Obj("Avatar", null, typeof(SkinLoader), typeof(MenuSkin));
+        var avatar = Avatar(null, typeof(MenuSkin));
         avatar.transform.position = new Vector3(0, 5, 0);
-        var loading = Chain(avatar.transform, "Canvas", "Panel", "Frame", "Fill");
-        loading.AddComponent<Image>();
-        loading.transform.parent.parent.parent.gameObject.SetActive(false);
-        var loadingCharacter = Inactive(Obj("Loading Character", avatar.transform, typeof(Animator)));
-        loadingCharacter.GetComponent<Animator>().runtimeAnimatorController = Controller("Loading", "Special");
-        avatar.GetComponent<SkinLoader>()
-            .Set("loadingCharacter", loadingCharacter)
-            .Set("defaultCharacter", Obj("Default", avatar.transform, typeof(Animator)))
-            .Set("loadingBar", loading.GetComponent<Image>())
-            .Set("menuMale", Controller("Idle", "Special"))
+        avatar.Get<GameObject>("loadingCharacter").GetComponent<Animator>().runtimeAnimatorController = Controller("Loading", "Special");
+        avatar.Set("menuMale", Controller("Idle", "Special"))
             .Set("menuFemale", Controller("Idle", "Special"));
     }
 
@@ -369,7 +354,7 @@ public static class GameScenes
             p.GetComponent<SimpleKCC>().Set("shape", EKCCShape.Capsule).Set("radius", 0.25f).Set("height", 1.85f);
             Obj("Reflection Probe", p.transform, typeof(ReflectionProbe));
 
-            var camera = Chain(p.transform, "Camera Root", "Look Root", "Player Camera");
+            var camera = Host.Chain(p.transform, "Camera Root", "Look Root", "Player Camera").gameObject;
             camera.transform.localPosition = new Vector3(0, 1.7f, 0);
             foreach (var t in new[] { typeof(Camera), typeof(AudioListener), typeof(Animator), typeof(KCCCamera), typeof(InfoShower) }) camera.AddComponent(t);
             camera.GetComponent<Animator>().runtimeAnimatorController = Controller("Intro").State("End", ScriptableObject.CreateInstance<DisableAnimatorOnEnd>());
@@ -420,21 +405,26 @@ public static class GameScenes
         return root.GetComponent<Player>();
     }
 
-    static void BuildAvatar(Transform player, RandomSoundPlayer2000 hitSounds, GameObject overhead)
+    /// <summary>An avatar's SkinLoader with the children its code looks up: the hidden loading bar, the loading character and the default body.</summary>
+    static SkinLoader Avatar(Transform parent, params Type[] components)
     {
-        var avatar = Obj("Avatar", player, typeof(SkinLoader));
-        var loading = Chain(avatar.transform, "Canvas", "Panel", "Frame", "Fill");
-        loading.AddComponent<Image>();
-        loading.transform.parent.parent.parent.gameObject.SetActive(false);
-        var loadingCharacter = Inactive(Obj("Loading Character", avatar.transform, typeof(Animator)));
+        var avatar = Obj("Avatar", parent, components.Prepend(typeof(SkinLoader)).ToArray()).transform;
+        var loading = Host.Chain(avatar, "Canvas", "Panel", "Frame", "Fill");
+        loading.parent.parent.parent.gameObject.SetActive(false);
+        var loadingCharacter = Inactive(Obj("Loading Character", avatar, typeof(Animator)));
         var body = Host.AvatarRig("Default");
-        body.transform.SetParent(avatar.transform, false);
-        var items = Obj("Items", avatar.transform).transform;
-        avatar.GetComponent<SkinLoader>()
+        body.transform.SetParent(avatar, false);
+        return avatar.GetComponent<SkinLoader>()
             .Set("loadingCharacter", loadingCharacter)
             .Set("defaultCharacter", body)
-            .Set("loadingBar", loading.GetComponent<Image>())
-            .Set("overHeadUI", overhead)
+            .Set("loadingBar", loading.gameObject.AddComponent<Image>());
+    }
+
+    static void BuildAvatar(Transform player, RandomSoundPlayer2000 hitSounds, GameObject overhead)
+    {
+        var avatar = Avatar(player);
+        var items = Obj("Items", avatar.transform).transform;
+        avatar.Set("overHeadUI", overhead)
             .Set("playerAnimatorController", PlayerAnimator())
             .Set("hitEffect", hitSounds)
             .Set("femaleOofSounds", new[] { Host.Clip("Female Oof") })

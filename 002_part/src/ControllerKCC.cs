@@ -14,10 +14,12 @@ public class ControllerKCC : NetworkBehaviour, INetworkRunnerCallbacks
     [SerializeField] float jumpImpulse = 5f;
 
     private SimpleKCC _simpleKCC;
+    private MouseLook _mouseLook;
 
     public override void Spawned()
     {
         _simpleKCC = GetComponent<SimpleKCC>();
+        _mouseLook = GetComponent<MouseLook>();
         if (Object.HasInputAuthority)
         {
             Runner.AddCallbacks(this);
@@ -61,7 +63,7 @@ public class ControllerKCC : NetworkBehaviour, INetworkRunnerCallbacks
 
     private void Update()
     {
-        if (Object.HasInputAuthority && GetComponent<MouseLook>().enabled)
+        if (Object.HasInputAuthority && _mouseLook.enabled)
         {
             _simpleKCC.SetLookRotation(_simpleKCC.GetLookRotation() + new Vector2(-Input.GetAxis("Mouse Y"), Input.GetAxis("Mouse X")));
         }
