@@ -48,7 +48,7 @@ public static class GameScenes
         Extra = extra;
         logsAtRegister = Host.Logs.Count;
         Host.SetLocalizedString("Entities", "Hound", "Hound");
-        Host.SetLocalizedString("Entities", "HoundHelp", "Run! Hounds are fast but give up when you hide.");
+        Host.SetLocalizedString("Entities", "HoundHelp", "Hide behind the pillars!");
         PlayerPrefab = BuildPlayer();
         EntityPrefab = BuildEntity("Hound", EntityType.Hound, 1);
         ExitPrefab = BuildItem("Level Exit", Items.NoClipPoint, 1, isExit: true);
@@ -497,7 +497,7 @@ public static class GameScenes
                   .Set("damage", 20f)
                   .Set("ignoreLinecast", (LayerMask)(1 << GroundLayer))
                   .Set("smilerAttackCooldownTime", 1f)
-                  .Set("pursuitEyesightDistance", 30f).Set("pursuitEyesightRadius", 60f).Set("pursuitHearingRange", 10f)
+                  .Set("pursuitEyesightDistance", 25f).Set("pursuitEyesightRadius", 60f).Set("pursuitHearingRange", 10f)
                   .Set("eyesightDistance", 20f).Set("eyesightRadius", 45f).Set("hearingRange", 5f)
                   .Set("wanderSpeed", 2f).Set("pursuitSpeed", 4f)
                   .Set("toCooldownTime", 3f).Set("cooldownTime", 4f)

@@ -20,12 +20,13 @@ public class EntityTests
     // With two wander points left, the Hound alternates between them.
     static readonly Action<string> TwoWanderPoints = s => { if (s == "Level 0") GameObject.Find("Point 0").transform.SetParent(null); };
 
-    // Starts Level 0, lets the Hound's Start run, and puts the player at (x, 0, z).
+    // Starts Level 0, lets the Hound's Start run and the player settle on the floor, and moves the player to x, z.
     static Player StartWithPlayerAt(float x, float z, string level = "Level 0")
     {
         var p = GameScenes.StartLevel(level, waitForTheStart: true);
-        Host.Step(2);
-        p.transform.position = new Vector3(x, 0, z);
+        Host.Step(3);
+        Assert.True(p.GetComponent<Fusion.Addons.SimpleKCC.SimpleKCC>().IsGrounded);
+        p.transform.position = new Vector3(x, p.transform.position.y, z);
         return p;
     }
 
@@ -91,7 +92,7 @@ public class EntityTests
         var agent = e.GetComponent<NavMeshAgent>();
         Assert.Equal(S.Pursuiting, e.myState);
         Assert.Equal(EyeState.Pursuit, p.GetComponent<Eye>().currentState);
-        Assert.Equal("Run! Hounds are fast but give up when you hide.", UIStuff.actionText.text);
+        Assert.Equal("Hide behind the pillars!", UIStuff.actionText.text);
         Assert.Equal(4f + 0.25f * agent.remainingDistance, agent.speed, 0.1f);
         Assert.True(agent.speed > 7f);
     }
@@ -147,13 +148,14 @@ public class EntityTests
         var eye = p.GetComponent<Eye>();
         Assert.True(Host.StepUntil(() => e.myState == S.Pursuiting, 2));
         Host.Step(1); // seen while pursuing (a first pursuit tick without contact cools down at once)
-        p.transform.position = new Vector3(90, 0, 90);
+        p.transform.position = e.transform.position + new Vector3(80, 0, 0);
         Host.StepSeconds(2.5f);
         Assert.Equal(S.Pursuiting, e.myState);
         Host.StepSeconds(1f);
         Assert.Equal(S.Cooldown, e.myState);
         Assert.Equal(EyeState.Cooldown, eye.currentState);
         Assert.Equal("", UIStuff.actionText.text);
+        p.transform.position += new Vector3(80, 0, 0); // and keeps away while it walks to where it lost them
         Host.StepSeconds(4f);
         Assert.Equal(S.Cooldown, e.myState);
         Host.StepSeconds(1f);

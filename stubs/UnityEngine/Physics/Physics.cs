@@ -50,7 +50,8 @@ namespace UnityEngine
             Cast(center, direction, new Vector3(Math.Abs(halfExtents.x), Math.Abs(halfExtents.y), Math.Abs(halfExtents.z)), maxDistance, layerMask, out hitInfo);
 
         // Ray (or box swept along a ray) against each collider's AABB grown by the box's half extents; the nearest hit wins.
-        // Colliders that already contain the start are not hit, as with Unity's casts.
+        // Colliders that already contain the start are not hit, as with Unity's casts, nor one met only at the very end
+        // (within rounding): a line to a point resting on a surface is not blocked by that surface.
         static bool Cast(Vector3 origin, Vector3 direction, Vector3 half, float maxDistance, int layerMask, out RaycastHit hit)
         {
             hit = default;
@@ -63,7 +64,7 @@ namespace UnityEngine
                 var box = c.bounds;
                 var grown = new Bounds(box.center, box.size + half * 2f);
                 if (!RayBox(origin, dir, grown, out float t, out int axis)) continue;
-                if (t > maxDistance || found && t >= hit.distance) continue;
+                if (t >= maxDistance - 1e-4f || found && t >= hit.distance) continue;
                 var p = origin + dir * t;
                 for (int i = 0; i < 3; i++)
                 {
