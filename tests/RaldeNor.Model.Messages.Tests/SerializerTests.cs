@@ -49,6 +49,13 @@ namespace RaldeNor.Model.Messages.Tests
         }
 
         [Fact]
+        public void AFailedTicketReplyWithoutAnIdIsFramed()
+        {
+            var got = Msg.RoundTrip(new ServerCreateSupportTicketResponse { Success = false, FailureReason = "Too many open tickets" });
+            Assert.Equal((false, "", "Too many open tickets"), (got.Success, got.SupportTicketId, got.FailureReason));
+        }
+
+        [Fact]
         public void UnknownTypeNameIsRefused()
         {
             var ms = new MemoryStream();

@@ -118,6 +118,11 @@ namespace RaldeNor.Model.Messages.Client
                         throw new ArgumentException("Invalid payload. Metadata key cannot be longer than 128 characters");
                     }
 
+                    if (metadataEntry.Value == null)
+                    {
+                        throw new ArgumentException("Invalid payload. Metadata value cannot be null");
+                    }
+
                     if (metadataEntry.Value.Length > 1024)
                     {
                         throw new ArgumentException("Invalid payload. Metadata value cannot be longer than 1024 characters");

@@ -64,6 +64,7 @@ namespace RaldeNor.Model.Messages.Server {
 
             if (ApiVersion >= new Version(1, 1)) {
                 // Read metadata
+                Metadata.Clear();
                 var metadataCount = reader.ReadInt32();
                 for (var i = 0; i < metadataCount; i++) {
                     Metadata.Add(new MetadataEntry() {

@@ -13,8 +13,8 @@ namespace RaldeNor.Model.Messages.Server {
 
         protected override void SerializeInternal(BinaryWriter writer) {
             writer.Write(Success);
-            // Unlike FailureReason, the ticket id gets no null fallback.
-            writer.Write(SupportTicketId, Encoding.UTF8);
+            // A failed request has no ticket id; like FailureReason, null is written as empty.
+            writer.Write(SupportTicketId ?? "", Encoding.UTF8);
             writer.Write(FailureReason ?? "", Encoding.UTF8);
             base.SerializeInternal(writer);
         }

@@ -77,6 +77,7 @@ namespace RaldeNor.Model {
 
             if (ApiVersion >= new Version(1, 1)) {
                 // Read metadata
+                Metadata.Clear();
                 var metadataCount = reader.ReadInt32();
                 for (var i = 0; i < metadataCount; i++) {
                     Metadata.Add(new MetadataEntry() {
