@@ -456,7 +456,7 @@ public static class GameScenes
     {
         foreach (string text in new[] { "Rank", "Special Rank", "Username" }) UiObj(text, row.transform, typeof(Text));
         UiObj("Rank BG", row.transform, typeof(Image));
-        UiObj("Profile Picture", row.transform, typeof(Image), typeof(Text));
+        UiObj("Profile Picture", row.transform, typeof(Image));
         UiObj("Platform Icon", row.transform, typeof(Image));
         UiObj("Report Button", row.transform, typeof(Button));
         Inactive(UiObj("Report", row.transform, typeof(ReportPlayer))).GetComponent<ReportPlayer>().Set("gameName", GameName);

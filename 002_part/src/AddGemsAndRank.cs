@@ -116,7 +116,7 @@ public class AddGemsAndRank : MonoBehaviour
         int extraRankBoost = (int)Mathf.Floor(health) * collectedGems * (Mathf.Floor(AccountInfo.rankRaw / 1000) < 3 ? (int)Mathf.Floor(3 / Mathf.Max(1, Mathf.Floor(AccountInfo.rankRaw / 1000))) : 1);
 
 
-        if (extraRankBoost > 100000)
+        if (extraRankBoost / 2 > 100000)
         {
             AccountInfo.rankRaw += 100000;
         }
@@ -215,6 +215,7 @@ public class AddGemsAndRank : MonoBehaviour
                     UIStuff.loadingPanel.SetActive(false);
                     UIStuff.ShowNotification(LangStrings.errorFailedNetworkOperationAfterTenTries);
                     UIStuff.ReportUWRError(currentWebRequest);
+                    retries = 0;
                 }
                 else
                 {

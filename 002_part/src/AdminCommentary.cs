@@ -207,6 +207,7 @@ public class AdminCommentary : MonoBehaviour
                     UIStuff.loadingPanel.SetActive(false);
                     UIStuff.ShowNotification("<color=red>ERROR</color>: Failed to send comment after 10 tries!");
                     UIStuff.ReportUWRError(currentWebRequest);
+                    retries = 0;
                 }
                 else
                 {

@@ -302,7 +302,9 @@ public class Entity : NetworkBehaviour
         }
 
         // Sound switch: the current clip fades at 1 volume per second, then the clip for the
-        // current state starts at full volume. A fade from 1 to 0 takes about one second.
+        // current state starts at full volume. A fade from 1 to 0 takes about one second. A new
+        // state's RPC_SetEntitySound starts its clip at once and ends the fade, so the fade
+        // replays the clip when a state is set again.
         if (fade && entityName != EntityType.Smiler)
         {
             if (mySource.volume > 0)
@@ -389,11 +391,12 @@ public class Entity : NetworkBehaviour
 
         if (entityName != EntityType.Smiler)
         {
-            // hp of exactly -1 is the sentinel set by a zero-damage hit in RPC_Hit; it starts the
-            // death sequence rather than just freezing movement.
+            // hp of exactly -1 is the sentinel set by a killing hit in RPC_Hit; it starts the death
+            // sequence once, and hp 0 then keeps the body still until it is despawned.
             if (hp == -1)
             {
                 RPC_Die();
+                hp = 0;
                 return;
             }
             else if (hp <= 0)
@@ -935,7 +938,7 @@ public class Entity : NetworkBehaviour
         // The audio source is looked up again here because this RPC can arrive before Start has
         // cached it, and on the Smiler, whose Start never sets it.
         mySource = transform.GetChild(0).GetComponent<AudioSource>();
-        fade = true;
+        fade = false;
         switch (toWhat)
         {
             case EntityState.Patrolling:
@@ -991,10 +994,10 @@ public class Entity : NetworkBehaviour
 
         if (hp > 0)
         {
-            // A passedDamage of 0 means an instant kill: hp is set to the -1 sentinel instead of
-            // being reduced. For example, hp 30 hit for 10 becomes 20, while hp 30 hit for 0
-            // becomes -1.
-            hp = passedDamage == 0 ? -1 : hp - passedDamage;
+            // A passedDamage of 0 means an instant kill, and damage that takes hp to 0 or below
+            // kills too: hp is set to the -1 sentinel instead of being reduced. For example, hp 30
+            // hit for 10 becomes 20, while hp 30 hit for 0 or for 30 becomes -1.
+            hp = passedDamage == 0 || passedDamage >= hp ? -1 : hp - passedDamage;
             if (hp <= 0f)
             {
                 SetEntityState(EntityState.Died);

@@ -104,13 +104,20 @@ public class IdleAnimation : MonoBehaviour
         CacheBaseRotations();
         _gazeYawPitch = Vector2.zero; // start straight
 
-        if (enableBlink) _blinkRoutine = StartCoroutine(BlinkLoop());
+        if (enableBlink && _blinkRoutine == null) _blinkRoutine = StartCoroutine(BlinkLoop());
 
         if (logWarnings && enableEyeMicrosaccadeAfterBlink)
         {
             if (!leftEyeBone || !rightEyeBone)
                 Debug.LogWarning("IdleAnimation: Assign leftEyeBone & rightEyeBone (or adjust name tokens) or eyes won't move.");
         }
+    }
+
+    void OnEnable()
+    {
+        // Start runs only once, so enabling the component again restarts here the blink that
+        // OnDisable stopped.
+        if (enableBlink && _blinkRoutine == null) _blinkRoutine = StartCoroutine(BlinkLoop());
     }
 
     void OnDisable()
@@ -569,7 +576,7 @@ public class IdleAnimation : MonoBehaviour
             int end = idx + cand.Length;
             bool rightBoundary = (end >= bs.Length) || (!char.IsLetterOrDigit(bs[end]));
 
-            if (leftBoundary || rightBoundary) return true;
+            if (leftBoundary && rightBoundary) return true;
         }
 
         return false;

@@ -237,14 +237,14 @@ public class InputManager : MonoBehaviour
 
     /// <summary>
     /// Rebinding reads Event.current.keyCode inside OnGUI, because Event.current is only set during
-    /// GUI callbacks. OnGUI can run several times per frame, and the first call clears
+    /// GUI callbacks. OnGUI can run several times per frame, and the first key event clears
     /// waitingForInput, so one key press is saved only once.
     /// </summary>
     private void OnGUI()
     {
         if (waitingForInput)
         {
-            if (Input.anyKeyDown)
+            if (Input.anyKeyDown && Event.current.type == EventType.KeyDown)
             {
                 SetThisCustomInput(Event.current.keyCode);
             }

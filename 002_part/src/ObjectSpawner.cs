@@ -1,6 +1,7 @@
 using Fusion;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.SceneManagement;
@@ -48,12 +49,13 @@ public class ObjectSpawner : NetworkBehaviour
         // depend on a player having been spawned first.
         carsParent = GameObject.FindWithTag("VehiclesParent").transform;
 
-        // Draws respawn points until one has no player within 2 units.
+        // Draws respawn points until one has no player within 2 units; when every point has one,
+        // the drawn point is shared.
         do
         {
             randomPosIndex = UnityEngine.Random.Range(0, respawnPoints.childCount);
         }
-        while (TheresAnotherPlayerNearby(respawnPoints.GetChild(randomPosIndex).position));
+        while (TheresAnotherPlayerNearby(respawnPoints.GetChild(randomPosIndex).position) && respawnPoints.Cast<Transform>().Any(point => !TheresAnotherPlayerNearby(point.position)));
 
         var spawnedPlayer = CommonVars.netRunner.Spawn(_playerPrefab, respawnPoints.GetChild(randomPosIndex).position,
             respawnPoints.GetChild(randomPosIndex).rotation, player);
@@ -157,6 +159,7 @@ public class ObjectSpawner : NetworkBehaviour
         }
 
         UIStuff.loadingPanel.SetActive(false);
+        CommonVars.carSeatISleptIn = 0; // the passenger now drives, so the engine is turned on at the end
         SpawnThePlayerCar(CommonVars.ourPlayer.myRef, "Free Ehsan Motors Citista", CommonVars.ourPlayer);
         CommonVars.ourPlayer.RPC_EnterOrExitVehicle(true, CommonVars.ourCar.GetComponentInChildren<Item>(), 0, true, true);
         StartCoroutine(Level69StartProcess());
@@ -202,12 +205,13 @@ public class ObjectSpawner : NetworkBehaviour
 
         if (FindObjectsOfType<Entity>().Length < maximumNumberOfEntities)
         {
-            // Although the check above compares against the existing count, the loop always spawns
-            // the full maximum again.
-            for (int i = 0; i < maximumNumberOfEntities; ++i)
+            // The loop spawns only what the existing entities leave of the maximum.
+            for (int i = FindObjectsOfType<Entity>().Length; i < maximumNumberOfEntities; ++i)
             {
                 randomIndex = UnityEngine.Random.Range(0, entities.Length);
-                // Types whose live count equals their maximumNumber are skipped by drawing again.
+                // Types whose live count equals their maximumNumber are skipped by drawing again;
+                // once every type is full, no more are spawned.
+                if (entities.All(MaximumNumberOfEntityReached)) break;
                 while (MaximumNumberOfEntityReached(entities[randomIndex]))
                     randomIndex = UnityEngine.Random.Range(0, entities.Length);
 
@@ -229,7 +233,8 @@ public class ObjectSpawner : NetworkBehaviour
         }
 
         // Only top-level items are counted, so items parented under another object do not use up
-        // the item limit. The count adds onto the value from earlier calls.
+        // the item limit. The count starts again on each call.
+        spawnedItems = 0;
         foreach (var item in FindObjectsOfType<Item>())
         {
             if (!item.transform.parent)
@@ -240,15 +245,16 @@ public class ObjectSpawner : NetworkBehaviour
 
         if (spawnedItems < maximumNumberOfItems)
         {
-            for (int i = 0; i < maximumNumberOfItems; i++)
+            for (int i = spawnedItems; i < maximumNumberOfItems; i++)
             {
                 if (items.Count > 0)
                 {
                     // Once every wall point has been used, only non-wall items are picked. The
                     // counter is compared with Length - 1, so with 3 wall points the fourth wall
-                    // item is the first one refused.
+                    // item is the first one refused. With only wall items left, spawning stops.
                     if (spawnedWallItems > itemWallSpawnPoints.Length - 1)
                     {
+                        if (items.All(item => item.onWall)) break;
                         randomIndex = UnityEngine.Random.Range(0, items.Count);
                         while (items[randomIndex].onWall)
                             randomIndex = UnityEngine.Random.Range(0, items.Count);
@@ -266,7 +272,7 @@ public class ObjectSpawner : NetworkBehaviour
                         {
                             randomPosIndex = UnityEngine.Random.Range(0, itemWallSpawnPoints.Length);
                         }
-                        while (TheresAnotherItemNearby(itemWallSpawnPoints[randomPosIndex].position));
+                        while (TheresAnotherItemNearby(itemWallSpawnPoints[randomPosIndex].position) && itemWallSpawnPoints.Any(point => !TheresAnotherItemNearby(point.position)));
 
 
                         tempItem = CommonVars.netRunner.Spawn(items[randomIndex], itemWallSpawnPoints[randomPosIndex].position,
@@ -276,11 +282,13 @@ public class ObjectSpawner : NetworkBehaviour
                     }
                     else
                     {
+                        // When every point is taken, the drawn one is shared; the item's own spread
+                        // keeps them apart.
                         do
                         {
                             randomPosIndex = UnityEngine.Random.Range(0, itemSpawnPoints.Length);
                         }
-                        while (TheresAnotherItemNearby(itemSpawnPoints[randomPosIndex].position));
+                        while (TheresAnotherItemNearby(itemSpawnPoints[randomPosIndex].position) && itemSpawnPoints.Any(point => !TheresAnotherItemNearby(point.position)));
                         
                         
                         tempItem = CommonVars.netRunner.Spawn(items[randomIndex], itemSpawnPoints[randomPosIndex].position,
@@ -321,7 +329,7 @@ public class ObjectSpawner : NetworkBehaviour
                     {
                         randomPosIndex = UnityEngine.Random.Range(0, itemWallSpawnPoints.Length);
                     }
-                    while (TheresAnotherItemNearby(itemWallSpawnPoints[randomPosIndex].position));
+                    while (TheresAnotherItemNearby(itemWallSpawnPoints[randomPosIndex].position) && itemWallSpawnPoints.Any(point => !TheresAnotherItemNearby(point.position)));
 
 
                     tempItem = CommonVars.netRunner.Spawn(items[0], itemWallSpawnPoints[randomPosIndex].position,
@@ -334,7 +342,7 @@ public class ObjectSpawner : NetworkBehaviour
                     {
                         randomPosIndex = UnityEngine.Random.Range(0, itemSpawnPoints.Length);
                     }
-                    while (TheresAnotherItemNearby(itemSpawnPoints[randomPosIndex].position));
+                    while (TheresAnotherItemNearby(itemSpawnPoints[randomPosIndex].position) && itemSpawnPoints.Any(point => !TheresAnotherItemNearby(point.position)));
 
                     tempItem = CommonVars.netRunner.Spawn(items[0], itemSpawnPoints[randomPosIndex].position,
                     itemSpawnPoints[randomPosIndex].rotation);

@@ -253,7 +253,7 @@ public class Player : NetworkBehaviour, IPlayerLeft
             }
             else
             {
-                scoreboardName.transform.Find("Profile Picture").GetComponent<Text>().text = "<color=red>E</color>"; //leaderboard profile pic name
+                scoreboardName.transform.Find("Rank").GetComponent<Text>().text = "<color=red>E</color>"; //rank for the scoreboard
             }
         }
         else

@@ -63,8 +63,9 @@ public class PopJiggle : MonoBehaviour
         }
 
         // Shrinking stops 0.2 below the growth limit, so the pulse swings in a narrow band around
-        // that limit rather than back to the starting size.
-        if (transform.localScale.magnitude > startingScale * 2 - 0.2f && shrink)
+        // that limit rather than back to the starting size. Below a starting scale of 0.2 it stops
+        // at the starting scale, so a small object never shrinks through zero.
+        if (transform.localScale.magnitude > Mathf.Max(startingScale * 2 - 0.2f, startingScale) && shrink)
         {
             tempScale.x -= Time.deltaTime * speed;
             tempScale.y -= Time.deltaTime * speed;

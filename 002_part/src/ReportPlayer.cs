@@ -107,6 +107,7 @@ public class ReportPlayer : MonoBehaviour
                     UIStuff.loadingPanel.SetActive(false);
                     UIStuff.ShowNotification(LangStrings.errorFailedNetworkOperationAfterTenTries);
                     UIStuff.ReportUWRError(currentWebRequest);
+                    retries = 0;
                 }
                 else
                 {

@@ -361,6 +361,7 @@ public class SkinLoader : MonoBehaviour
         {
             UIStuff.ShowNotification("Avatar download is canceled");
             doneDownloading = true;
+            downloading = "no";
         }
         hidden = true;
         if (transform.position == showPos)

@@ -86,15 +86,14 @@ public class SlideShow : MonoBehaviour
                 currentSlide.color = currentSlideColor;
                 nextSlideColor.a = 1f;
                 nextSlide.color = nextSlideColor;
-                // Start doubles as the wait timer. Unity also runs it once on its own when the
-                // component starts, which sets fade again after waitTime.
-                StartCoroutine(Start());
+                // The wait timer sets fade again after waitTime.
+                StartCoroutine(WaitThenFade());
                 fade = false;
             }
         }
     }
 
-    IEnumerator Start()
+    IEnumerator WaitThenFade()
     {
         yield return new WaitForSeconds(waitTime);
         fade = true;

@@ -21,7 +21,7 @@ public class SubtitleManager : MonoBehaviour
     int index = 0;
     private void OnEnable()
     {
-        if (PlayerPrefs.GetInt("SubOFF") == 1) CanShowSubtitle = false;
+        CanShowSubtitle = PlayerPrefs.GetInt("SubOFF") != 1;
         // Seeds currentSubs with a coroutine that finishes at once, so the first ShowSub can call
         // StopCoroutine without a null handle.
         currentSubs = StartCoroutine(DummyCo());

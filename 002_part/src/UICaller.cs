@@ -320,7 +320,7 @@ public class UICaller : MonoBehaviour
     private void OpenTheLink()
     {
         StartCoroutine(EnableLoadingPanelForASec());
-        if (Application.platform != RuntimePlatform.WebGLPlayer)
+        if (Application.platform == RuntimePlatform.WebGLPlayer)
             Application.OpenURL(linkToOpen);
         else
             System.Diagnostics.Process.Start(linkToOpen);

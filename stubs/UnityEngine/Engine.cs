@@ -255,7 +255,7 @@ namespace UnityEngine
             CallAll("LateUpdate");
             NetworkRender();
             RenderStep();
-            foreach (var e in Input.TakeEvents())
+            foreach (var e in Input.TakeEvents().Prepend(new Event { type = EventType.Layout })) // the layout pass comes first, as in Unity
             {
                 Event.current = e;
                 CallAll("OnGUI");

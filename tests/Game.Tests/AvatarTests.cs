@@ -81,7 +81,7 @@ public class AvatarTests
         Host.StepSeconds(2);
         Assert.Null(skin.transform.Find("abc"));
         Assert.Same(loading, skin.myAnimator);
-        Assert.Equal(OtherUrl, skin.Get<string>("downloading"));
+        Assert.Equal("no", skin.Get<string>("downloading")); // nothing is left downloading
     }
 
     [Fact]
@@ -249,6 +249,8 @@ public class AvatarTests
         idle.enabled = false;
         Assert.All(new[] { idle.headBone, idle.leftEyeBone, idle.spineBones[2] }, b => Assert.True(Turn(b) < 0.001f));
         Assert.Equal(0f, body.GetBlendShapeWeight(1));
+        idle.enabled = true;
+        Assert.True(Host.StepUntil(() => body.GetBlendShapeWeight(1) > 0, 7)); // blinking again
     }
 
     [Fact]

@@ -38,7 +38,7 @@ public class EntityTests
     }
 
     [Fact]
-    public void Spawning_FillsTheMaximumAtSpawnPoints_RedrawsFullKinds_ReleasesAuthority()
+    public void Spawning_FillsTheMaximumAtSpawnPoints_RedrawsFullKinds_StopsWhenEveryKindIsFull_ReleasesAuthority()
     {
         Entity smiler = null;
         Vector3[] points = { new Vector3(-20, 0, 0), new Vector3(-30, 0, 20) };
@@ -49,12 +49,12 @@ public class EntityTests
             Object.FindObjectOfType<ObjectSpawner>().Set("maximumNumberOfEntities", 8)
                 .Set("entities", new[] { GameScenes.EntityPrefab, smiler }).Set("entitySpawnPoints", spawns);
         });
-        smiler = GameScenes.BuildEntity("Smiler", EntityType.Smiler, 7);
+        smiler = GameScenes.BuildEntity("Smiler", EntityType.Smiler, 6);
         GameScenes.StartLevel("Level 0", true, GameMode.Shared);
 
         var all = Object.FindObjectsOfType<Entity>();
         Assert.Equal(1, all.Count(e => e.entityName == EntityType.Hound)); // Hound max 1: drawn again
-        Assert.Equal(7, all.Count(e => e.entityName == EntityType.Smiler));
+        Assert.Equal(6, all.Count(e => e.entityName == EntityType.Smiler)); // 1 + 6 kinds' maxima: the eighth is not spawned
         Assert.All(all, e =>
         {
             Assert.Contains(e.transform.position, points);
@@ -182,7 +182,9 @@ public class EntityTests
         Assert.Equal(S.Died, e.myState);
         Host.Step(1);
         Assert.Contains(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Death Effect"));
-        Host.StepSeconds(4.8f);
+        Host.StepSeconds(1.5f); // the death runs once, so its clip plays on at full volume
+        Assert.Equal(("Die", 1f), (Source(e).clip.name, Source(e).volume));
+        Host.StepSeconds(3.3f);
         Assert.True(e);
         Assert.True(Host.StepUntil(() => !e, 0.3f));
         Assert.Contains(Object.FindObjectsOfType<Item>(), i => i.itemName == Items.Chips && Vector3.Distance(i.transform.position, fell + Vector3.up) < 0.01f);
@@ -223,7 +225,8 @@ public class EntityTests
         e.RPC_Hit(100, p.Object);
         Assert.Equal(S.Died, e.myState);
         e.RPC_Hit(10, p.Object);
-        Assert.Equal(0f, e.hp);
+        Assert.Equal(-1f, e.hp);
+        Assert.True(Host.StepUntil(() => !e, 5.3f));
     }
 
     [Fact]
@@ -253,7 +256,7 @@ public class EntityTests
     }
 
     [Fact]
-    public void Sound_EachStateChangeFadesTheSourceAndStartsTheStatesClip()
+    public void Sound_EachStateChangeStartsTheStatesClipAtFullVolume()
     {
         var (p, e) = StartUnseen();
         var source = Source(e);
@@ -264,7 +267,7 @@ public class EntityTests
         Host.Step(1); // the change detector sees the new state on the next tick
         Assert.Equal(("Pursuit", true), (source.clip.name, source.isPlaying));
         Host.StepSeconds(0.5f);
-        Assert.InRange(source.volume, 0.01f, 0.99f);
+        Assert.Equal(1f, source.volume); // not faded out and restarted
         Host.StepSeconds(0.6f);
         Assert.Equal(("Pursuit", true, true, 1f), (source.clip.name, source.loop, source.isPlaying, source.volume));
     }

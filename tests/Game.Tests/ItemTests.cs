@@ -48,6 +48,25 @@ public class ItemTests : System.IDisposable
         Assert.All(items.Where(i => i.itemName is Items.Flashlight or Items.SquirtGun), i => Assert.InRange(i.charge, 20, 69));
     }
 
+    // More picks than free points: ground items share a point; once the one wall point is used and only wall items are left,
+    // spawning stops (and items[0], spawned as the exit, shares the wall point).
+    [Theory, InlineData(false), InlineData(true)]
+    public void Placement_MorePicksThanPoints_SharesAPointOrStops(bool onlyWallItems)
+    {
+        Item picture = null;
+        GameScenes.Register(scene =>
+        {
+            if (scene != "Level 0") return;
+            Spawner().Set("maximumNumberOfItems", 5).Set("itemSpawnPoints", Points(new Vector3(10, 0, 10), new Vector3(13, 0, 10)))
+                .Set("itemWallSpawnPoints", Points(new Vector3(0, 2, 30)));
+            if (onlyWallItems) Spawner().Set("items", new List<Item> { picture });
+        });
+        picture = GameScenes.BuildItem("Picture", Items.Flashlight, 9, onWall: true);
+        Random.InitState(3);
+        GameScenes.StartLevel("Level 0", waitForTheStart: true);
+        Assert.Equal(onlyWallItems ? 2 : 5, All().Length);
+    }
+
     [Fact]
     public void Placement_InLevel3LocksTheDoorsOfEmptyCarRooms()
     {

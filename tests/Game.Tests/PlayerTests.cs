@@ -37,12 +37,13 @@ public class PlayerTests
     [InlineData("A", "1&2&3&4&5&40", 40f, "Administrator")]
     [InlineData("$", "1&2&3&4&5", 100f, "Donor")]
     [InlineData("3", "", 100f, "")]
+    [InlineData("0", "", 100f, "")]
     public void Spawned_LocalPlayerTakesTheAccountAndJoinsTheLeaderboard(string rank, string inventory, float hp, string title)
     {
         var p = Start(extra: s => { AccountInfo.rank = rank; AccountInfo.inventory = inventory; });
         Assert.Same(p, CommonVars.ourPlayer);
         Assert.Equal((hp, "Tester", rank, GameScenes.DefaultAvatar, 4), (p.hp, p.username, p.rank, p.avatar, p.platform));
-        Assert.Equal(("Tester", rank, title), (Row(0, "Username"), Row(0, "Rank"), Row(0, "Special Rank")));
+        Assert.Equal(("Tester", rank == "0" ? "<color=red>E</color>" : rank, title), (Row(0, "Username"), Row(0, "Rank"), Row(0, "Special Rank")));
         var colour = UIStuff.leaderboard.GetChild(0).Find("Rank BG").GetComponent<Image>().color;
         Assert.Equal(rank == "A" ? Color.red : rank == "$" ? Color.green : Color.white, colour);
         Assert.Contains(GameScenes.Notifications(), t => t.text == "<color=yellow><b>Tester</color> joined the game!");

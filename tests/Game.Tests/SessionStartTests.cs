@@ -39,7 +39,7 @@ public class SessionStartTests
     }
 
     [Fact]
-    public void SecondPlayerSpawnsAtAnotherRespawnPoint()
+    public void SecondPlayerSpawnsAtAnotherRespawnPoint_AFifthSharesOneOfTheFour()
     {
         StartInStartup();
         Caller.PlaySinglePlayerGame();
@@ -48,6 +48,9 @@ public class SessionStartTests
         Object.FindObjectOfType<ObjectSpawner>().SpawnAPlayer(PlayerRef.FromIndex(2));
         var second = Object.FindObjectsOfType<Player>().Single(p => p != CommonVars.ourPlayer).transform.position;
         Assert.True(Vector3.Distance(first, second) >= 2);
+        for (int i = 3; i <= 5; i++) Object.FindObjectOfType<ObjectSpawner>().SpawnAPlayer(PlayerRef.FromIndex(i));
+        Assert.Equal(4, Object.FindObjectsOfType<Player>().Select(p => p.transform.position).Distinct().Count());
+        Assert.Equal(5, Object.FindObjectsOfType<Player>().Length);
     }
 
     [Theory]
@@ -195,6 +198,7 @@ public class SessionStartTests
     {
         GameScenes.Register();
         GameScenes.StartLevel("Level 1");
+        Host.Platform = RuntimePlatform.WebGLPlayer; // the browser player opens links through the page
         Caller.AskIfOpenThisLink("This Level's wiki page");
         UIStuff.code.Yes();
         Assert.EndsWith("backrooms-wiki.wikidot.com/level-1", Host.OpenedUrls.Single());

@@ -113,6 +113,7 @@ public class WidgetTests
             .Set("currentSlide", cur = Ui<RawImage>("Current", s.transform)).Set("nextSlide", next = Ui<RawImage>("Next", s.transform)));
         cur.texture = next.texture = slides[0];
         var fadedIn = new List<Texture>();
+        int last = 0;
         for (int f = 0; f < 60 * 20; f++)
         {
             var showing = cur.texture;
@@ -121,6 +122,8 @@ public class WidgetTests
             if (next.color.a <= alpha) continue;
             Assert.Same(showing, next.texture);
             Assert.NotSame(showing, cur.texture);
+            if (fadedIn.Count > 0) Assert.InRange(f - last, 60 * 2.5f - 3, 60 * 2.5f + 3); // a one-second fade, then the 1.5 s wait
+            last = f;
             fadedIn.Add(cur.texture);
         }
         Assert.True(fadedIn.Count >= 6);
@@ -142,17 +145,18 @@ public class WidgetTests
         Assert.Equal(3f, s.transform.localPosition.y);
     }
 
-    [Theory, InlineData(true, false), InlineData(false, true)]
-    public void PopJiggle_PopsUpThenPulsesNearTwiceItsMagnitude(bool growFirst, bool flipZ)
+    // Scale 1 pulses between about 1.0 and 1.2; a scale of 0.05 between its own size and the growth limit, never through zero.
+    [Theory, InlineData(true, false, 1f), InlineData(false, true, 1f), InlineData(false, false, 0.05f)]
+    public void PopJiggle_PopsUpThenPulsesNearTwiceItsMagnitude(bool growFirst, bool flipZ, float scale)
     {
         Register();
-        var p = Make<PopJiggle>(x => x.Set("growFirst", growFirst).Set("flipZ", flipZ).Set("speed", 2f).Set("rotate", true));
+        var p = Make<PopJiggle>(x => { x.Set("growFirst", growFirst).Set("flipZ", flipZ).Set("speed", 2f * scale).Set("rotate", true); x.transform.localScale = Vector3.one * scale; });
         Host.Step();
-        Assert.True(p.transform.localScale.x < (growFirst ? 0.1f : 1.01f));
+        Assert.True(p.transform.localScale.x < (growFirst ? 0.1f : 1.01f * scale));
         var xs = new List<float>();
         for (int i = 0; i < 180; i++) { Host.Step(); xs.Add(p.transform.localScale.x); }
-        Assert.InRange(xs.Skip(60).Min(), 1f, 1.1f);
-        Assert.InRange(xs.Skip(60).Max(), 1.15f, 1.25f);
+        Assert.InRange(xs.Skip(60).Min(), scale == 1 ? 1f : 0.5f * scale, 1.1f * scale);
+        Assert.InRange(xs.Skip(60).Max(), 1.15f * scale, 1.25f * scale);
         Assert.Equal(flipZ ? -1 : 1, Math.Sign(p.transform.localScale.z));
         Assert.InRange(p.transform.eulerAngles.y, 250f, 350f);
     }
