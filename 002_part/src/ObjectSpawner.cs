@@ -55,7 +55,7 @@ public class ObjectSpawner : NetworkBehaviour
         {
             randomPosIndex = UnityEngine.Random.Range(0, respawnPoints.childCount);
         }
-        while (TheresAnotherPlayerNearby(respawnPoints.GetChild(randomPosIndex).position) && respawnPoints.Cast<Transform>().Any(point => !TheresAnotherPlayerNearby(point.position)));
+        while (TheresAnotherPlayerNearby(respawnPoints.GetChild(randomPosIndex).position) && AnyPointFree(respawnPoints.Cast<Transform>(), TheresAnotherPlayerNearby));
 
         var spawnedPlayer = CommonVars.netRunner.Spawn(_playerPrefab, respawnPoints.GetChild(randomPosIndex).position,
             respawnPoints.GetChild(randomPosIndex).rotation, player);
@@ -272,7 +272,7 @@ public class ObjectSpawner : NetworkBehaviour
                         {
                             randomPosIndex = UnityEngine.Random.Range(0, itemWallSpawnPoints.Length);
                         }
-                        while (TheresAnotherItemNearby(itemWallSpawnPoints[randomPosIndex].position) && itemWallSpawnPoints.Any(point => !TheresAnotherItemNearby(point.position)));
+                        while (TheresAnotherItemNearby(itemWallSpawnPoints[randomPosIndex].position) && AnyPointFree(itemWallSpawnPoints, TheresAnotherItemNearby));
 
 
                         tempItem = CommonVars.netRunner.Spawn(items[randomIndex], itemWallSpawnPoints[randomPosIndex].position,
@@ -288,7 +288,7 @@ public class ObjectSpawner : NetworkBehaviour
                         {
                             randomPosIndex = UnityEngine.Random.Range(0, itemSpawnPoints.Length);
                         }
-                        while (TheresAnotherItemNearby(itemSpawnPoints[randomPosIndex].position) && itemSpawnPoints.Any(point => !TheresAnotherItemNearby(point.position)));
+                        while (TheresAnotherItemNearby(itemSpawnPoints[randomPosIndex].position) && AnyPointFree(itemSpawnPoints, TheresAnotherItemNearby));
                         
                         
                         tempItem = CommonVars.netRunner.Spawn(items[randomIndex], itemSpawnPoints[randomPosIndex].position,
@@ -329,7 +329,7 @@ public class ObjectSpawner : NetworkBehaviour
                     {
                         randomPosIndex = UnityEngine.Random.Range(0, itemWallSpawnPoints.Length);
                     }
-                    while (TheresAnotherItemNearby(itemWallSpawnPoints[randomPosIndex].position) && itemWallSpawnPoints.Any(point => !TheresAnotherItemNearby(point.position)));
+                    while (TheresAnotherItemNearby(itemWallSpawnPoints[randomPosIndex].position) && AnyPointFree(itemWallSpawnPoints, TheresAnotherItemNearby));
 
 
                     tempItem = CommonVars.netRunner.Spawn(items[0], itemWallSpawnPoints[randomPosIndex].position,
@@ -342,7 +342,7 @@ public class ObjectSpawner : NetworkBehaviour
                     {
                         randomPosIndex = UnityEngine.Random.Range(0, itemSpawnPoints.Length);
                     }
-                    while (TheresAnotherItemNearby(itemSpawnPoints[randomPosIndex].position) && itemSpawnPoints.Any(point => !TheresAnotherItemNearby(point.position)));
+                    while (TheresAnotherItemNearby(itemSpawnPoints[randomPosIndex].position) && AnyPointFree(itemSpawnPoints, TheresAnotherItemNearby));
 
                     tempItem = CommonVars.netRunner.Spawn(items[0], itemSpawnPoints[randomPosIndex].position,
                     itemSpawnPoints[randomPosIndex].rotation);
@@ -473,6 +473,9 @@ public class ObjectSpawner : NetworkBehaviour
 
         return false;
     }
+
+    // Whether any of the points is not taken, so a draw for a free one can end.
+    private static bool AnyPointFree(IEnumerable<Transform> points, System.Func<Vector3, bool> taken) => points.Any(point => !taken(point.position));
 
     private bool TheresAnotherPlayerNearby(Vector3 what)
     {
