@@ -320,10 +320,7 @@ public class UICaller : MonoBehaviour
     private void OpenTheLink()
     {
         StartCoroutine(EnableLoadingPanelForASec());
-        if (Application.platform == RuntimePlatform.WebGLPlayer)
-            Application.OpenURL(linkToOpen);
-        else
-            System.Diagnostics.Process.Start(linkToOpen);
+        Application.OpenURL(linkToOpen);
     }
     /// <summary>
     /// Shows a notice for one scaled second. WaitForSeconds does not advance while timeScale is 0.

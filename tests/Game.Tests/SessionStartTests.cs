@@ -198,10 +198,14 @@ public class SessionStartTests
     {
         GameScenes.Register();
         GameScenes.StartLevel("Level 1");
-        Host.Platform = RuntimePlatform.WebGLPlayer; // the browser player opens links through the page
-        Caller.AskIfOpenThisLink("This Level's wiki page");
-        UIStuff.code.Yes();
-        Assert.EndsWith("backrooms-wiki.wikidot.com/level-1", Host.OpenedUrls.Single());
+        foreach (var platform in new[] { RuntimePlatform.LinuxPlayer, RuntimePlatform.WebGLPlayer })
+        {
+            Host.Platform = platform;
+            Caller.AskIfOpenThisLink("This Level's wiki page");
+            UIStuff.code.Yes();
+            Assert.EndsWith("backrooms-wiki.wikidot.com/level-1", Host.OpenedUrls.Last());
+        }
+        Assert.Equal(2, Host.OpenedUrls.Count);
 
         Caller.AskIfQuitTheGame();
         UIStuff.code.Yes();
