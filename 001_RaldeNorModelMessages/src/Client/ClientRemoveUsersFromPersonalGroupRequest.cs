@@ -34,12 +34,12 @@ namespace RaldeNor.Model.Messages.Client
         protected override void DeserializeInternal(BinaryReader reader)
         {
             OtherUserIds.Clear();
-            var numberOfObserved = reader.ReadInt32();
-            if (numberOfObserved < 0 || numberOfObserved > _maxUserCount)
+            var userCount = reader.ReadInt32();
+            if (userCount < 0 || userCount > _maxUserCount)
             {
                 throw new InvalidDataException($"Number of user ids must be between 0 and {_maxUserCount}");
             }
-            for (var i = 0; i < numberOfObserved; ++i)
+            for (var i = 0; i < userCount; ++i)
             {
                 OtherUserIds.Add(reader.ReadString(Encoding.UTF8, false));
             }

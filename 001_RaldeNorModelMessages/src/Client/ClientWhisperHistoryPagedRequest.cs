@@ -46,10 +46,10 @@ namespace RaldeNor.Model.Messages.Client
 
             if (ApiVersion >= new Version(1, 2))
             {
-                Guid messageKey = reader.ReadGuid();
-                if (messageKey != Guid.Empty)
+                Guid pageKey = reader.ReadGuid();
+                if (pageKey != Guid.Empty)
                 {
-                    PageKey = messageKey;
+                    PageKey = pageKey;
                 }
             }
 

@@ -17,9 +17,9 @@ namespace RaldeNor.Model.Messages.Server
         protected override void SerializeInternal(BinaryWriter writer)
         {
             writer.Write(Groups.Count);
-            foreach (var subject in Groups)
+            foreach (var group in Groups)
             {
-                writer.Write(subject, Encoding.UTF8);
+                writer.Write(group, Encoding.UTF8);
             }
 
             base.SerializeInternal(writer);
