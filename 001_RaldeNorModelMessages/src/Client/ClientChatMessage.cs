@@ -54,7 +54,7 @@ namespace RaldeNor.Model.Messages.Client
             Content = reader.ReadString(Encoding.UTF8, false);
             if (ApiVersion.Major == 0 && ApiVersion.Minor < 4)
             {
-                var messageId = reader.ReadGuid();
+                reader.ReadGuid();
             }
             if (ApiVersion >= new Version(1, 7))
             {

@@ -7,10 +7,6 @@ using RaldeNor.Model.Messages;
 
 namespace RaldeNor.Helpers 
 {
-    using System;
-    using System.Collections.Generic;
-    using System.Text;
-    using System.IO;
     using RaldeNor.Model.Messages.Client;
     using RaldeNor.Model.Messages.Server;
     
