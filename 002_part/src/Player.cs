@@ -8,13 +8,12 @@ using UnityEngine.Localization.Settings;
 using TMPro;
 using System.Linq;
 using RTLTMPro;
-using NetPlayer = Fusion.PlayerRef;
 using System;
 using UnityEngine.Rendering;
 
 public class Player : NetworkBehaviour, IPlayerLeft
 {
-    public NetPlayer myRef;
+    public PlayerRef myRef;
     [SerializeField] GameObject playerScoreboardName, gemEffect;
     [SerializeField] Text usernameText, rankText;
     [SerializeField] Image hpBar;
