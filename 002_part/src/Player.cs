@@ -355,15 +355,15 @@ public class Player : NetworkBehaviour, IPlayerLeft
         }
         else
         {
-            InventoryUtil inventory = GetComponent<InventoryUtil>();
-            Inventory inventory2 = GetComponent<Inventory>();
-            if (inventory.items.TryGet(Items.AlmondWater, out int m) && m > 0)
+            InventoryUtil inventoryUtil = GetComponent<InventoryUtil>();
+            Inventory inventory = GetComponent<Inventory>();
+            if (inventoryUtil.items.TryGet(Items.AlmondWater, out int almondWaterCount) && almondWaterCount > 0)
             {
-                inventory2.almondWaterPocket.SetActive(true);
+                inventory.almondWaterPocket.SetActive(true);
             }
-            if (inventory.items.TryGet(Items.Flashlight, out int j) && j > 0)
+            if (inventoryUtil.items.TryGet(Items.Flashlight, out int flashlightCount) && flashlightCount > 0)
             {
-                inventory2.flashlightPocket.SetActive(true);
+                inventory.flashlightPocket.SetActive(true);
             }
 
             yield return CommonVars.oneSec;
