@@ -534,18 +534,18 @@ public class Player : NetworkBehaviour, IPlayerLeft
                 for (int i = 0; i < vehiclesParent.childCount; i++)
                 {
                     Item aVehicle = vehiclesParent.GetChild(i).GetComponentInChildren<Item>();
-                    bool anim = false;
+                    bool seatFound = false;
                     if (aVehicle.ownerName == whoseVehicle)
                     {
                         for (int j = 0; j < aVehicle.seats.Length; j++)
                         {
                             if (aVehicle.seats[j].gameObject.name == inAVehicle)
                             {
-                                anim = true;
+                                seatFound = true;
                             }
                         }
                     }
-                    if (anim)
+                    if (seatFound)
                     {
                         theCarImIn = aVehicle;
                         break;
