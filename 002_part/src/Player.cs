@@ -99,8 +99,7 @@ public class Player : NetworkBehaviour, IPlayerLeft
 
         beforeHP = 100;
         hpBar.fillAmount = hp / 100;
-        var scene = SceneManager.GetActiveScene();
-        if (scene.name.Contains("Social"))
+        if (SceneManager.GetActiveScene().name.Contains("Social"))
         {
             hpBar.transform.parent.gameObject.SetActive(false);
             isSocialSpace = true;
