@@ -221,7 +221,7 @@ public sealed class SpawnedCarPhysicsLogger : NetworkBehaviour
                 transform.position,
                 _rigidbody.position) > positionMismatchThreshold,
             SceneName = scene.name,
-            SceneHandle = (int)scene.handle,
+            SceneHandle = scene.handle,
             IsDefaultPhysicsScene = physicsScene.Equals(Physics.defaultPhysicsScene),
             ProxyKinematicSetting = proxySetting,
         };
