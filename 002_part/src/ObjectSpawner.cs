@@ -511,9 +511,9 @@ public class ObjectSpawner : NetworkBehaviour
     private bool MaximumNumberOfEntityReached(Entity ofWhat)
     {
         int currentNumberOfChildEntities = 0;
-        foreach (var item in FindObjectsOfType<Entity>())
+        foreach (var entity in FindObjectsOfType<Entity>())
         {
-            if (item.entityName == ofWhat.entityName)
+            if (entity.entityName == ofWhat.entityName)
                 ++currentNumberOfChildEntities;
         }
 
