@@ -21,7 +21,7 @@ public class JoinSessionOfMyName : MonoBehaviour
             SceneManager = GameObject.FindWithTag("NetManager").GetComponent<NetworkSceneManagerDefault>(),
             Scene = netMan.GetFusionSceneRef(indexOfCommonSceneRef),
             CustomLobbyName = "TheLobby",
-            CustomPhotonAppSettings = (Fusion.Photon.Realtime.FusionAppSettings)CommonVars.appSettings,
+            CustomPhotonAppSettings = CommonVars.appSettings,
             AuthValues = AccountInfo.authValues,
         } ));
     }
