@@ -131,10 +131,10 @@ public class AddGemsAndRank : MonoBehaviour
 
         prevRank.text = AccountInfo.rank;
 
-        int rankInt2 = int.Parse(AccountInfo.rank);
-        rankInt2++;
+        int nextRankNumber = int.Parse(AccountInfo.rank);
+        nextRankNumber++;
 
-        nextRank.text = rankInt2.ToString();
+        nextRank.text = nextRankNumber.ToString();
 
         animateRank = true;
 
