@@ -141,7 +141,7 @@ public class UICaller : MonoBehaviour
         // Input is handled only in gameplay scenes, and only when no players exist or our living
         // player has started, and never at a terminal.
         if (SceneManager.GetActiveScene().name != "Menu" && SceneManager.GetActiveScene().name != "Startup" &&
-            (CommonVars.playersParent.childCount == 0 || (CommonVars.ourPlayer && CommonVars.ourPlayer && !CommonVars.died && CommonVars.ourPlayer.gameStarted)) &&
+            (CommonVars.playersParent.childCount == 0 || (CommonVars.ourPlayer && !CommonVars.died && CommonVars.ourPlayer.gameStarted)) &&
             !CommonVars.usingTerminal)
         {
             if (CommonVars.inputManager.pause || Input.GetButtonDown("Cancel"))
