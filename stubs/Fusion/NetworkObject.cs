@@ -42,12 +42,12 @@ namespace Fusion
             inputAuthority = player;
         }
 
-        internal void Attach(NetworkRunner by, NetworkId newId, PlayerRef input)
+        internal void Attach(NetworkRunner by, NetworkId newId, PlayerRef inputAuthority)
         {
             runner = by;
             id = newId;
             stateAuthority = by.LocalPlayer;
-            inputAuthority = input;
+            this.inputAuthority = inputAuthority;
             valid = true;
         }
 
