@@ -32,7 +32,7 @@ public class LTDescr
     }
 }
 
-public static class LeanTweenExtensions
+public static class LeanTweenExt
 {
     internal static readonly List<LTDescr> active = new List<LTDescr>();
 

@@ -7,21 +7,21 @@ namespace UnityEngine
     {
         static partial void TweenStep()
         {
-            foreach (var tween in LeanTweenExtensions.active.ToArray())
+            foreach (var tween in LeanTweenExt.active.ToArray())
             {
-                if (!tween.target) { LeanTweenExtensions.active.Remove(tween); continue; }
+                if (!tween.target) { LeanTweenExt.active.Remove(tween); continue; }
                 tween.elapsed += Time.deltaTime;
                 float t = tween.time > 0 ? Mathf.Clamp01(tween.elapsed / tween.time) : 1f;
                 tween.Apply(Color.Lerp(tween.from, tween.to, t));
                 if (t < 1f) continue;
-                LeanTweenExtensions.active.Remove(tween);
+                LeanTweenExt.active.Remove(tween);
                 tween.onComplete?.Invoke();
             }
         }
 
         static partial void ResetOthers()
         {
-            LeanTweenExtensions.active.Clear();
+            LeanTweenExt.active.Clear();
             LocalizationSettings.ResetLocalization();
             FiveMinuteChat.ChatConnection.Sent.Clear();
         }
