@@ -33,7 +33,4 @@ public struct Rect
         get => new Vector2(x + width * 0.5f, y + height * 0.5f);
         set { x = value.x - width * 0.5f; y = value.y - height * 0.5f; }
     }
-
-    // Setting one edge keeps the opposite edge where it is.
-
 }
